@@ -1,0 +1,52 @@
+using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Markup.Xaml;
+using ElmeDor.GUI;
+using ElmeDor.Utilities;
+using ElmeDor.Models;
+using System.Runtime.CompilerServices;
+using Microsoft.AspNetCore.DataProtection.Repositories;
+using Avalonia.Controls;
+using System.Diagnostics;
+using System;
+using Avalonia.Controls.Primitives;
+using ElmeDor.Converters;
+
+namespace ElmeDor;
+
+public partial class App : Application
+{
+
+
+    public override void Initialize()
+    {
+        AvaloniaXamlLoader.Load(this);
+
+
+    }
+
+
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+        if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
+        {
+            // Load settings first
+            ApplicationSettingsManager.Load();
+
+            desktop.MainWindow = new SelectUser();
+        }
+
+        base.OnFrameworkInitializationCompleted();
+    }
+
+    private void AboutMenuItem_Click(object sender, EventArgs e)
+    {
+        // Open the page in the default web browser
+        var url = "https://www.vendor-site.example/dm";
+        // UseShellExecute must be true so the operating system opens the URL in a browser instead
+        // of trying to run it as an executable.
+        Process.Start(new ProcessStartInfo { FileName = url, UseShellExecute = true });
+    }
+
+}
