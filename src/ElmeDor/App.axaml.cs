@@ -2,15 +2,12 @@ using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
 using ElmeDor.GUI;
-using ElmeDor.Utilities;
-using ElmeDor.Models;
 using System.Runtime.CompilerServices;
 using Microsoft.AspNetCore.DataProtection.Repositories;
 using Avalonia.Controls;
 using System.Diagnostics;
 using System;
 using Avalonia.Controls.Primitives;
-using ElmeDor.Converters;
 
 namespace ElmeDor;
 

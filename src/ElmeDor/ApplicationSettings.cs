@@ -24,13 +24,12 @@ public class ApplicationSettings
     {
         
         {
-            // Only Windows and macOS store a new path; on any other system the call changes
-            // nothing, and the getters keep returning a folder under the user profile.
+            // Windows keeps its own path; every other system uses the Mac one, as the windows do.
             if (OperatingSystem.IsWindows())
             {
                 PathToDatabasesWin = newPath;
             }
-            else if (OperatingSystem.IsMacOS())
+            else
             {
                 PathToDatabasesMac = newPath;
             }
@@ -40,15 +39,13 @@ public class ApplicationSettings
     public string GetCurrentDatabasePath()
     {
         if (OperatingSystem.IsWindows()) return PathToDatabasesWin;
-        else if (OperatingSystem.IsMacOS()) return PathToDatabasesMac;
-        else return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "AVCAD");
+        else return PathToDatabasesMac;
     }
 
     public string GetCurrentSharedDatabasePath()
     {
         if (OperatingSystem.IsWindows()) return PathToDatabasesWinShared;
-        else if (OperatingSystem.IsMacOS()) return PathToDatabasesMacShared;
-        else return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "AVCAD");
+        else return PathToDatabasesMacShared;
     }
 
     public string SystemSettings { get; set; } = "Metric";

@@ -59,3 +59,8 @@ namespace ElmeDor
         }
     }
 }
+
+namespace ElmeDor
+{
+    public enum DialogResult { OK, Cancel }
+}

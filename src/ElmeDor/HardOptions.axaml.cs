@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ElmeDor.Model.CanvasCreator;
 using ElmeDor.SQLite;
 using Avalonia;
 using Avalonia.Controls;
@@ -9,16 +8,9 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Microsoft.Data.Sqlite;
-using SpreadsheetLight;
-using static ElmeDor.WPF.Base;
 using static ElmeDor.WPF.CanvasMethods;
-using static ElmeDor.WPF.GlobalOptions.Variables;
-using static ElmeDor.WPF.Variables.CanvasVariables;
-using static ElmeDor.WPF.Variables.Variables;
 using static ElmeDor.Additional.BlockCalculations;
 using static ElmeDor.Additional.CanvasClass;
-using ElmeDor.WPF.GlobalOptions;
-using ElmeDor.WPF.Variables;
 
 namespace ElmeDor
 {
@@ -266,8 +258,8 @@ namespace ElmeDor
         {
             DefaultInformation();
 
-            List<Additional.Connector> listIns = GetConnectorsFromCanvas(Canvas_IN);
-            List<Additional.Connector> listOuts = GetConnectorsFromCanvas(Canvas_OUT);
+            List<Additional.Connector> listIns = WPF.CanvasMethods.GetConnectorsFromCanvas(Canvas_IN);
+            List<Additional.Connector> listOuts = WPF.CanvasMethods.GetConnectorsFromCanvas(Canvas_OUT);
 
 
             Additional.Device d = new Additional.Device();
@@ -286,8 +278,8 @@ namespace ElmeDor
 
             DefaultInformation();
 
-            List<Additional.Connector> listIns = GetConnectorsFromCanvas(Canvas_IN);
-            List<Additional.Connector> listOuts = GetConnectorsFromCanvas(Canvas_OUT);
+            List<Additional.Connector> listIns = WPF.CanvasMethods.GetConnectorsFromCanvas(Canvas_IN);
+            List<Additional.Connector> listOuts = WPF.CanvasMethods.GetConnectorsFromCanvas(Canvas_OUT);
 
 
             Additional.Device d = new Additional.Device();
@@ -559,11 +551,11 @@ namespace ElmeDor
             fixHeight();
 
             //Розкрываем входы в Canvas
-            List<Additional.Connector> listIns = GetConnectorsFromCanvas(Canvas_IN);
+            List<Additional.Connector> listIns = WPF.CanvasMethods.GetConnectorsFromCanvas(Canvas_IN);
             INs = GetConnectorsStringFromList(listIns);
 
             //Розкрываем выходы в Canvas
-            List<Additional.Connector> listOuts = GetConnectorsFromCanvas(Canvas_OUT);
+            List<Additional.Connector> listOuts = WPF.CanvasMethods.GetConnectorsFromCanvas(Canvas_OUT);
             OUTs = GetConnectorsStringFromList(listOuts);
             // Block is ready to add to database
 
@@ -762,21 +754,21 @@ namespace ElmeDor
 
         private void AddInBTN_Click(object? sender, RoutedEventArgs e)
         {
-            AddUCtoCanvas(Canvas_IN);
+            WPF.CanvasMethods.AddUCtoCanvas(Canvas_IN);
         }
 
         private void AddOutBTN_Click(object? sender, RoutedEventArgs e)
         {
-            AddUCtoCanvas(Canvas_OUT);
+            WPF.CanvasMethods.AddUCtoCanvas(Canvas_OUT);
         }
 
         /// <summary>
         /// The index must be within Canvas_IN.Children. If Top was never set on the control,
         /// Canvas.GetTop returns NaN.
         /// </summary>
-        public double GetTopOnIndexHO(int index)
+        public double GetTopOnIndexHO(int index, Canvas canvas)
         {
-            Control control = Canvas_IN.Children[index];
+            Control control = canvas.Children[index];
             double top = Canvas.GetTop(control);
 
             return top;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Avalonia;
+using ElmeDor;
 
 namespace ZenvaVan
 {

@@ -138,7 +138,7 @@ public partial class CreateDevice : Window
     private string FindValue(string parameter, List<ElmeDor.Classes.Parameter> parameters)
     {
         string result = "0";
-        ElmeDor.Classes.Parameter temp = new ElmeDor.Classes.Parameter();
+        ElmeDor.Classes.Parameter temp = null;
         if (parameters.Count > 0)
         {
             var tempList =

@@ -10,16 +10,12 @@ using Avalonia.Media.Immutable;
 using Avalonia.Platform;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
-using AvcadDatabase;
 using DocumentFormat.OpenXml.Drawing.Diagrams;
-using DxfBlock;
-using SpreadsheetLight;
 using System;
 using System.ComponentModel.Design;
 using System.IO;
 using System.IO.Compression;
 using System.Text.Json;
-using static AvaloniaUserControls.CableSelector;
 
 using IOPath = System.IO.Path;
 using Point = Avalonia.Point;

@@ -37,6 +37,127 @@ namespace ZenvaVan
             if (String.IsNullOrEmpty(Comment_TextBox.Text))
             { Comment_TextBox.Text = "No comments"; }
         }
+        private double inchValue = 25.4;
+        private static bool _updatingNumericText;
+        private bool initial;
+        private bool _optionsExists;
+        // The options of the device this one was duplicated from; "Add to database" stores them
+        // under the new model.
+        private List<HardOption> HardOptions;
+        private List<SoftOption> SoftOptions;
+
+        public CreateDevice(string database, string table, string folder) : this(database, table, folder, null, null, null) { }
+
+        public CreateDevice(string database, string table, string folder, Device dv) : this(database, table, folder, dv, null, null) { }
+
+        /// <summary>
+        /// With no device the form starts empty for a new device of this database; otherwise it
+        /// is filled from dv, in the units chosen in the settings.
+        /// </summary>
+        public CreateDevice(string database, string table, string folder, Device dv, List<HardOption> hardOptions, List<SoftOption> softOptions)
+        {
+            InitializeComponent();
+            RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
+            Database_local = database;
+            Table_local = table;
+            _addressOfBases = folder;
+            HardOptions = hardOptions;
+            SoftOptions = softOptions;
+
+            initial = true;
+            widthComboBoxList.Clear();
+            heightComboBoxList.Clear();
+            fillWidthComboBox(widthComboBoxList);
+            fillHeightComboBox(heightComboBoxList);
+            Width_ComboBox.ItemsSource = widthComboBoxList.ToList();
+            Height_ComboBox.ItemsSource = heightComboBoxList.ToList();
+            bool inches = ApplicationSettingsManager.Current.SystemSettings == "Inches";
+            Inches_RBTN.IsChecked = inches;
+            Metric_RBTN.IsChecked = !inches;
+
+            if (dv == null)
+            {
+                TextBox_ShortName.Text = database;
+                CanvasMethods.CanvasRedrawUC(_quantityOfStrings, Canvas_IN);
+                CanvasMethods.CanvasRedrawUC(_quantityOfStrings, Canvas_OUT);
+                // The option windows and the synchronization need the saved device.
+                AddSoft_BTN.IsEnabled = false;
+                AddHard_BTN.IsEnabled = false;
+                Button_Base_Import.IsEnabled = false;
+            }
+            else
+            {
+                TextBox_ShortName.Text = dv.Manufacturer;
+                TextBox_ShortModel.Text = dv.Model;
+                TextBox_Sysname.Text = dv.Sysname;
+                TextBox_Width.Text = inches ? ToInches(dv.Width, mmToInchValue) : dv.Width;
+                TextBox_Height.Text = inches ? ToInches(dv.Height, anotherMmToInchValue) : dv.Height;
+                TextBox_Depth.Text = inches ? ToInches(dv.Depth, mmToInchValue) : dv.Depth;
+                TextBox_Power.Text = dv.Power.ToString(CultureInfo.InvariantCulture);
+                Comment_TextBox.Text = dv.Comment;
+                List<Connector> listIns = BlockCalculations.GetConnectors(dv.INs, new List<string>());
+                List<Connector> listOuts = BlockCalculations.GetConnectors(dv.OUTs, new List<string>());
+                CanvasMethods.CanvasRedrawUC(Math.Max(_quantityOfStrings, Math.Max(listIns.Count, listOuts.Count) * 2), Canvas_IN);
+                CanvasMethods.CanvasRedrawUC(Math.Max(_quantityOfStrings, Math.Max(listIns.Count, listOuts.Count) * 2), Canvas_OUT);
+                CanvasMethods.CanvasAddConnector(listIns, Canvas_IN);
+                CanvasMethods.CanvasAddConnector(listOuts, Canvas_OUT);
+            }
+            initial = false;
+            ParametersLoad();
+            RefreshBlock();
+            SetButton();
+        }
+
+        private static string ToInches(string mm, double factor) =>
+            (ElmeDor.HardOptions.GetDouble(mm ?? "0", 0) * factor).ToString(CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// The device as the form describes it, sizes in millimetres; the connector strings are
+        /// left empty for the caller.
+        /// </summary>
+        private Device GetDeviceInfo()
+        {
+            return new Device
+            {
+                Manufacturer = TextBox_ShortName.Text ?? "",
+                Model = getModel() ?? "",
+                Sysname = TextBox_Sysname.Text ?? "",
+                Width = getWidth(),
+                Height = getHeight(),
+                Depth = getDepth(),
+                Power = ElmeDor.HardOptions.GetDouble(getPower() ?? "0", 0),
+                Comment = getComment() ?? "",
+                INs = "",
+                OUTs = "",
+                SoftOptions = "No",
+                HardOptions = "No",
+            };
+        }
+
+        /// <summary>
+        /// Draws the form's device from the current connector rows.
+        /// </summary>
+        public void RefreshBlock()
+        {
+            if (initial || Block_Canvas_Create == null) return;
+            List<Connector> listIns = CanvasMethods.GetConnectorsFromCanvas(Canvas_IN);
+            List<Connector> listOuts = CanvasMethods.GetConnectorsFromCanvas(Canvas_OUT);
+            Device d = new Device
+            {
+                Manufacturer = Database_local,
+                Model = getModel(),
+                Sysname = TextBox_Sysname.Text,
+                Power = ElmeDor.HardOptions.GetDouble(TextBox_Power.Text ?? "", 0),
+            };
+            CanvasClass.CanvasDraw(d, listIns, listOuts, Block_Canvas_Create, new List<string>());
+        }
+
+        private void BTN_Test_Block_Click(object sender, RoutedEventArgs e)
+        {
+            DefaultInformation();
+            RefreshBlock();
+        }
+
         private async void BTN_Add_To_Base_Click(object sender, RoutedEventArgs e)//add device to the database
         {
             DefaultInformation();
@@ -463,10 +584,10 @@ namespace ZenvaVan
             }
         }
 
-        private void AddSoft_BTN_Click(object sender, RoutedEventArgs e)
+        private async void AddSoft_BTN_Click(object sender, RoutedEventArgs e)
         {
             ElmeDor.SoftOptions softOptions = new SoftOptions(Database_local, Table_local, getModel(), _addressOfBases);
-            softOptions.ShowDialog(this);
+            await softOptions.ShowDialog(this);
             _optionsExists = softOptions.ReturnIfOptionsExist();
         }
 
@@ -611,10 +732,11 @@ namespace ZenvaVan
         public void NewSetTop(double i)
         {
         }
-        public double GetTopOnIndex(int index)
+        public double GetTopOnIndex(int index, Canvas canvas)
         {
-            // Reads the top offset of the input child at index; an index outside Children throws.
-            var ctrl = Canvas_IN.Children[index];
+            // Reads the top offset of the row at index on its canvas; an index outside Children
+            // throws.
+            var ctrl = canvas.Children[index];
             var top = Canvas.GetTop(ctrl);
             return top;
         }

@@ -9,6 +9,7 @@ using Avalonia.Media;
 using System.IO;
 using Avalonia.Input;
 using ElmeDor.Additional;
+using ElmeDor;
 using System.Collections.ObjectModel;
 
 namespace ZenvaVan;

@@ -23,7 +23,6 @@ using ElmeDor;
 using ZenvaVan;
 using ElmeDor.SQLite;
 using ElmeDor.Classes;
-using ElmeDor.Merge_Database;
 
 
 namespace ZenvaVan
@@ -753,7 +752,7 @@ namespace ZenvaVan
         {
             List<string> selectedFiles = new List<string>();
 
-            using (var openFileDialog = new OpenFileDialog())
+            using (var openFileDialog = new ElmeDor.OpenFileDialog())
             {
                 openFileDialog.Filter = "AVCAD Databases (*.xml)|*xml";
 

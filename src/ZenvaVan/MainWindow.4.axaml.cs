@@ -10,7 +10,6 @@ using ElmeDor;
 using Avalonia.Threading;
 using Avalonia.Platform.Storage;
 using Microsoft.Data.Sqlite;
-using YandexDisk.Client;
 using Avalonia.Controls.Presenters;
 using System.IO;
 using System.Data;

@@ -13,13 +13,12 @@ using Avalonia.Platform;
 using DocumentFormat.OpenXml.Spreadsheet;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using SpreadsheetLight;
-using WebDav;
 
 namespace ZenvaVan
 {
     public partial class MainWindow : Window
     {
+        private MainWindow MW => this;
         private Button Button_Base_Import;
         private Button Sync_All_BTN;
         private Button ParametersImportBTN;
@@ -27,7 +26,7 @@ namespace ZenvaVan
         private Button PremiumDatabasesBTN;
         private Button ParametersBTN;
         private TextBox TextBox_Find_Manufacturer;
-        private ListBox Listbox_Base;
+        internal ListBox Listbox_Base;
         private TextBox TextBox_Find_Table;
         private ListBox Listbox_Tables;
         private Button Button_Tables_Add;
@@ -37,7 +36,7 @@ namespace ZenvaVan
         private Button Button_Devices_Add;
         private TabItem TabItem_MainInfo;
         private TextBox Textbox_Description;
-        private Canvas Block_Canvas;
+        internal Canvas Block_Canvas;
         private GroupBox.Avalonia.Controls.GroupBox GB_HO;
         private RadioButton Rbtn_HO_yes;
         private RadioButton Rbtn_HO_no;

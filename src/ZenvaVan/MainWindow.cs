@@ -15,11 +15,9 @@ using ElmeDor.Additional;
 using ElmeDor.UserControls;
 using ElmeDor.Classes;
 using System.Linq;
-using SpreadsheetLight;
 using DocumentFormat.OpenXml.Bibliography;
 using System.Text.Json;
 using Avalonia.Media;
-using GroupBox.Avalonia.Models;
 
 namespace ZenvaVan;
 

@@ -22,7 +22,7 @@ namespace ElmeDor.API
             this.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Wait);
             try
             {
-                GetFiles(yandexToken, "/Paid");
+                GetAllFiles(yandexToken, "/Paid");
 
             }
             finally
@@ -44,8 +44,9 @@ namespace ElmeDor.API
 
                 for (int i = 0; i < (total / limit) + 1; i++)
                 {
+                    var page = await diskApi.MetaInfo.GetInfoAsync(new YandexDisk.Client.Protocol.ResourceRequest { Path = $"{fromFolder}", Limit = limit, Offset = i * limit });
                     // Folders are skipped; only file entries can become databases.
-                    var allFilesInFolder = fooResourceDescription.Embedded.Items.Where(item => item.Type == YandexDisk.Client.Protocol.ResourceType.File);
+                    var allFilesInFolder = page.Embedded.Items.Where(item => item.Type == YandexDisk.Client.Protocol.ResourceType.File);
                     foreach (var file in allFilesInFolder)
                     {
                         // The match is case-sensitive, so a name ending in ".XML" is not listed.

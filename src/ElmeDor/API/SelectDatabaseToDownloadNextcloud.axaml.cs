@@ -18,8 +18,8 @@ namespace ElmeDor.API;
 public partial class SelectDatabaseToDownloadNextcloud : Window
 {
     int limit = 20;
-    string username = "<USERNAME>";
-    string password = "<PASSWORD>";
+    internal static string username = "<USERNAME>";
+    static string password = "<PASSWORD>";
     public SelectDatabaseToDownloadNextcloud()
     {
         InitializeComponent();
@@ -45,19 +45,7 @@ public partial class SelectDatabaseToDownloadNextcloud : Window
         this.Cursor = new Cursor(StandardCursorType.Wait);
         var databases = new List<Database>();
 
-        // Basic credentials are the Base64 of UTF-8 "user:password". For "a:b" the header value is
-        // "YTpi".
-        var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
-
-        var client = new HttpClient();
-        // The trailing slash makes relative request paths append to this base instead of replacing
-        // its last segment.
-        client.BaseAddress = new Uri("https://files.example/files/");
-        client.DefaultRequestHeaders.Add("OCS-APIRequest", "true");
-        //Setting the Authorization header
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", encoded);
-
-        var webdav = new WebDav(client);
+        var webdav = new WebDav(CreateClient());
 
         IEnumerable<Task> downloadingTasks = new List<Task>();
 
@@ -95,6 +83,24 @@ public partial class SelectDatabaseToDownloadNextcloud : Window
         }
         this.Cursor = new Cursor(StandardCursorType.Arrow);
         this.Cursor = null;
+    }
+    /// <summary>
+    /// The HTTP client for the Nextcloud server, signed in as the shared user.
+    /// </summary>
+    internal static HttpClient CreateClient()
+    {
+        // Basic credentials are the Base64 of UTF-8 "user:password". For "a:b" the header value is
+        // "YTpi".
+        var encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password));
+
+        var client = new HttpClient();
+        // The trailing slash makes relative request paths append to this base instead of replacing
+        // its last segment.
+        client.BaseAddress = new Uri("https://files.example/files/");
+        client.DefaultRequestHeaders.Add("OCS-APIRequest", "true");
+        //Setting the Authorization header
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", encoded);
+        return client;
     }
     private string RemoveSpecialCharacters(string input)
     {

@@ -1,4 +1,3 @@
-using ElmeDor.GUI.Windows;
 using ElmeDor.SQLite;
 using Avalonia.Controls;
 using Microsoft.Data.Sqlite;

@@ -1,8 +1,6 @@
 using ElmeDor.Classes;
 using ElmeDor.GUI;
 using Avalonia.Controls;
-using GroupBox.Avalonia;
-using GroupBox.Avalonia.Tasks;
 using Microsoft.Data.Sqlite;
 using SpreadsheetLight;
 using System;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Microsoft.Data.Sqlite;
-using MessageBox;
+using static ElmeDor.MessageBox;
 
 namespace ElmeDor.GUI;
 

@@ -7,7 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media.Imaging;
-using MessageBox;
+using static ElmeDor.MessageBox;
 using Microsoft.Data.Sqlite;
 using SpreadsheetLight;
 using DocumentFormat.OpenXml.Spreadsheet;

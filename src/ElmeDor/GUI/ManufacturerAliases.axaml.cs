@@ -1,7 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using Dropbox.Api.Users;
-using MessageBox;
+using static ElmeDor.MessageBox;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,6 +1,5 @@
 using ElmeDor.Additional;
 using ElmeDor.Classes;
-using ElmeDor.Downloader;
 using ElmeDor.SQLite;
 using Avalonia.Controls;
 using Avalonia.Interactivity;

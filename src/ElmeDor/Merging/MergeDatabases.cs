@@ -40,14 +40,14 @@ public class MergeDatabases
             // Models are compared by exact string, so a renamed or differently cased model is
             // copied as a new device.
             var query = "SELECT Model from Full_Table";
-            var listMain = SQLiteMethods.ReturnList(fullPath, query, "Model");
-            var listAdd = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query, "Model");
+            var listMain = SQLiteMethods.ReturnList(fullPath, query, "Model", true);
+            var listAdd = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query, "Model", true);
 
             // Every table except Full_Table, Parameters, Options and Options_Hard is treated as a
             // type table holding devices of one type.
             var query1 = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';";
-            var listMainTypes = SQLiteMethods.ReturnList(fullPath, query1, "name");
-            var listAddTypes = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query1, "name");
+            var listMainTypes = SQLiteMethods.ReturnList(fullPath, query1, "name", true);
+            var listAddTypes = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query1, "name", true);
             
             foreach (var db in listMain)
             {
@@ -224,14 +224,14 @@ public class MergeDatabases
                     $"{fileName}.xml")) // Если файл существует, копируем отдельные устройства
             {
                 var query = "SELECT Model from Full_Table";
-                var listMain = SQLiteMethods.ReturnList(fullPath, query, "Model");
-                var listAdd = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query, "Model");
+                var listMain = SQLiteMethods.ReturnList(fullPath, query, "Model", true);
+                var listAdd = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query, "Model", true);
 
                 var query1 =
                     "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';";
-                var listMainTypes = SQLiteMethods.ReturnList(fullPath, query1, "name");
+                var listMainTypes = SQLiteMethods.ReturnList(fullPath, query1, "name", true);
                 var listAddTypes =
-                    SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query1, "name");
+                    SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query1, "name", true);
 
                 // An option counts as present when both Model and OptName match. Only those
                 // missing from the shared file are created and listed.
@@ -386,14 +386,14 @@ public class MergeDatabases
             }
             // The flag pass runs after a plain import too, but not when fullPath is the shared
             // file itself.
-            var listDev = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), $"SELECT Model from Full_Table", "Model");
-            var listType1 = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), $"SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';", "name");
+            var listDev = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), $"SELECT Model from Full_Table", "Model", true);
+            var listType1 = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), $"SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';", "name", true);
             // Maps each type table to its models, so one query per type replaces one per device.
             Dictionary<string, List<string>> dicModel = new Dictionary<string, List<string>>();
             foreach (var ty in listType1)
             {
                 string sQu = $@"SELECT Model from {QuoteIdentifier(ty)}";
-                dicModel.Add(ty, SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), sQu, "Model"));
+                dicModel.Add(ty, SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), sQu, "Model", true));
             }
             
             foreach (var sDev in listDev)

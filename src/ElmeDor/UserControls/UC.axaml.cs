@@ -5,7 +5,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia;
-using SpreadsheetLight;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,9 +13,6 @@ using System.Text.RegularExpressions;
 using ZenvaVan;
 using ElmeDor.Additional;
 using ElmeDor.WPF;
-using ElmeDor.ReadFromBase;
-using ZenvaVan.FileProcessing;
-using ZenvaVan.ReadFromBase;
 
 namespace ElmeDor.UserControls
 {
@@ -249,12 +245,12 @@ namespace ElmeDor.UserControls
                 CreateDevice createDevice = (CreateDevice)parentGrid.Parent;
                 // The field deltaY is set to the row's top on its canvas minus 10, as reported by
                 // the owning window.
-                deltaY = createDevice.GetTopOnIndex(index) - 10;
+                deltaY = createDevice.GetTopOnIndex(index, can) - 10;
             }
             catch (InvalidCastException e1) 
             { 
                 HardOptions ho = (HardOptions)parentGrid.Parent;
-                deltaY = ho.GetTopOnIndexHO(index) - 10;
+                deltaY = ho.GetTopOnIndexHO(index, can) - 10;
             }
             
         }

@@ -42,7 +42,7 @@ namespace ElmeDor.WPF
             };
         }
 
-        public static void AddUCtoCanvas(Canvas canvas)
+        public static void AddUCtoCanvas(this Canvas canvas)
         {
             // Grows the canvas by one row pitch before appending, so the new row at the bottom
             // stays inside the height.
@@ -168,7 +168,7 @@ namespace ElmeDor.WPF
         /// Resets text, visibility state, layer and dimming, but not EmptyTextBox or the hidden
         /// editors.
         /// </summary>
-        public static void CanvasClean(Canvas canvas)
+        public static void CanvasClean(this Canvas canvas)
         {
             foreach (var child in canvas.Children)
             {
@@ -190,7 +190,7 @@ namespace ElmeDor.WPF
         /// Skips rows with no layer or no quantity, so the result is compacted and ConnectorY steps
         /// by 30 from 0 over the kept rows only: 0, 30, 60.
         /// </summary>
-        public static List<Connector> GetConnectorsFromCanvas(Canvas canvas)
+        public static List<Connector> GetConnectorsFromCanvas(this Canvas canvas)
         {
             List<Connector> list = new List<Connector>();
             double yToSet = -30;
@@ -257,7 +257,7 @@ namespace ElmeDor.WPF
         /// Keeps one entry per row, so the list index matches the canvas index; incomplete rows
         /// still take a 40 slot in ConnectorY.
         /// </summary>
-        public static List<Connector> GetConnectorsFromCanvas(Canvas canvas, bool something)
+        public static List<Connector> GetConnectorsFromCanvas(this Canvas canvas, bool something)
         {
             List<Connector> list = new List<Connector>();
             double yToSet = -connectorDistance;

@@ -6,7 +6,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using ElmeDor.SQLite;
-using ElmeDor.Languages;
 using ElmeDor.Classes;
 
 

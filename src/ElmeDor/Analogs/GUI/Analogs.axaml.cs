@@ -1,5 +1,4 @@
 using ElmeDor.Classes;
-using ElmeDor.CustomControls;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Microsoft.Data.Sqlite;

@@ -3,7 +3,7 @@ using ElmeDor.VM;
 using Avalonia.Controls;
 using System;
 using System.IO;
-using static ElmeDor.Classes.CustomMessageBox;
+using static ElmeDor.MessageBox;
 
 namespace ElmeDor.Analogs.GUI;
 

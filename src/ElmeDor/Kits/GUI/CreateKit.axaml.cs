@@ -8,7 +8,7 @@ using System.IO;
 using System.Data.Common;
 using Avalonia.Media;
 using Avalonia.Controls.Shapes;
-using static ElmeDor.Support.MessageBox;
+using static ElmeDor.MessageBox;
 using Avalonia.Controls.Primitives;
 using System;
 
@@ -115,7 +115,7 @@ namespace ElmeDor.Kits.GUI
                     string directory = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
 
                     //Local
-                    SoftDatabase.RunQuery($"Data Source={Path.Combine(directory, "Parameters.sqlite3")}", string.Format("INSERT INTO Kits(kit_title,kit_version) VALUES('{0}','{1}');", kitTitle.Replace("'", "''"), kitVersion.Replace("'", "''")));
+                    SoftDatabase.RunQuery($"Data Source={System.IO.Path.Combine(directory, "Parameters.sqlite3")}", string.Format("INSERT INTO Kits(kit_title,kit_version) VALUES('{0}','{1}');", kitTitle.Replace("'", "''"), kitVersion.Replace("'", "''")));
                     //Save the name of the kit
                     _kitTitle = kitTitle;
                     _kitVersion = kitVersion;
@@ -127,7 +127,7 @@ namespace ElmeDor.Kits.GUI
                 else
                 {
                     // The dialog stays open so the user can change the values and try again.
-                    await Support.MessageBox.Show("This kit already exists", "Information", MessageBoxButton.OK);
+                    await ElmeDor.MessageBox.Show("This kit already exists", "Information", MessageBoxButton.OK);
                 }
             }
         }

@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using ElmeDor.Classes;
-using ElmeDor.DCIM.Classes;
 using System;
 using System.Collections.Generic;
 using System.IO;
