@@ -18,6 +18,8 @@ public partial class App : Application
     public override void Initialize()
     {
         AvaloniaXamlLoader.Load(this);
+        // The shared control styles come after the Fluent theme, so that they win.
+        CompiledAvaloniaXaml.hz.ctj(Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), Styles);
 
 
     }
