@@ -9,7 +9,7 @@ namespace ElmeDor;
 /// </summary>
 public static class ApplicationSettingsManager
 {
-    public static string SettingsFilePath { get; set; } = Path.Combine(
+    public static string SettingsFilePath { get; } = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ElmeDor", "settings.json");
 
     public static ApplicationSettings Current { get; private set; } = new ApplicationSettings();

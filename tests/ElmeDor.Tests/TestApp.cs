@@ -1,0 +1,89 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
+using ElmeDor.Tests;
+
+[assembly: AvaloniaTestApplication(typeof(TestApp))]
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ElmeDor.Tests;
+
+/// <summary>
+/// Starts the program's App headless, with the settings and the databases in a folder of its own.
+/// </summary>
+public static class TestApp
+{
+    public static readonly string Home = Directory.CreateTempSubdirectory("elmedor-tests").FullName;
+
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Home);
+        Picker.Install();
+        return AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    }
+}
+
+/// <summary>
+/// Keeps the windows the program opens, so that a test can answer them as a user would.
+/// </summary>
+public static class Ui
+{
+    private static readonly List<Window> Opened = new();
+
+    static Ui()
+    {
+        Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (s, _) => Opened.Add((Window)s));
+        Window.WindowClosedEvent.AddClassHandler(typeof(Window), (s, _) => Opened.Remove((Window)s));
+    }
+
+    public static void Start() { }
+
+    /// <summary>
+    /// Runs the dispatcher until a window of type T is open, and returns it.
+    /// </summary>
+    public static T WaitFor<T>(Func<T, bool> match = null) where T : Window
+    {
+        for (int i = 0; i < 400; i++)
+        {
+            Dispatcher.UIThread.RunJobs();
+            var w = Opened.OfType<T>().LastOrDefault(x => match == null || match(x));
+            if (w != null) return w;
+            Thread.Sleep(5);
+        }
+        throw new TimeoutException("No window " + typeof(T).Name + " opened; open: " + string.Join(", ", Opened.Select(w => w.Title)));
+    }
+
+    /// <summary>
+    /// The message box with this text in it (a plain Window titled as the caption).
+    /// </summary>
+    public static Window Message(string part) =>
+        WaitFor<Window>(w => w.GetType() == typeof(Window) && Texts(w).Any(t => t.Contains(part)));
+
+    /// <summary>
+    /// Answers the message box that holds the text by pressing its button.
+    /// </summary>
+    public static void Answer(string part, string button = "OK")
+    {
+        var box = Message(part);
+        Click(box.GetLogicalDescendants().OfType<Button>().First(b => b.Content?.ToString() == button));
+    }
+
+    public static IEnumerable<string> Texts(Window w) =>
+        w.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text ?? "");
+
+    public static void Click(Button button)
+    {
+        button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.RunJobs();
+    }
+
+    public static void Settle()
+    {
+        for (int i = 0; i < 20; i++) { Dispatcher.UIThread.RunJobs(); Thread.Sleep(2); }
+    }
+
+    public static IReadOnlyList<Window> Windows => Opened;
+}
