@@ -32,6 +32,9 @@ public partial class App : Application
         {
             // Load settings first
             ApplicationSettingsManager.Load();
+            // The mode windows ask for a folder while the databases folder is missing, so the
+            // first run starts with it in place.
+            System.IO.Directory.CreateDirectory(ApplicationSettingsManager.Current.GetCurrentDatabasePath());
 
             desktop.MainWindow = new SelectUser();
         }

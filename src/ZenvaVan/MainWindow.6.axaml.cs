@@ -50,6 +50,7 @@ namespace ZenvaVan
         private void InitializeComponent()
         {
             var nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
 
             Name = "MW";
             nameScope.Register("MW", this);
@@ -528,7 +529,6 @@ namespace ZenvaVan
             Grid.SetRow(SaveParametersBTN, 1);
             parametersGrid.Children.Add(SaveParametersBTN);
 
-            NameScope.SetNameScope(this, nameScope);
             nameScope.Complete();
         }
 
@@ -574,12 +574,12 @@ namespace ZenvaVan
             return button;
         }
 
-        private static void BindEnabledToSelection(Button button, string listBoxName)
+        private void BindEnabledToSelection(Button button, string listBoxName)
         {
             // Binds through the name scope by element name, so the list box must be registered
             // under exactly this name; a count of 0 converts to false and disables the button, any
             // selection enables it.
-            var binding = new Avalonia.Data.Binding("SelectedItems.Count") { ElementName = listBoxName };
+            var binding = new Avalonia.Data.Binding("SelectedItems.Count") { ElementName = listBoxName, NameScope = new WeakReference<INameScope>(NameScope.GetNameScope(this)) };
             Avalonia.AvaloniaObjectExtensions.Bind(button, InputElement.IsEnabledProperty, binding);
         }
 

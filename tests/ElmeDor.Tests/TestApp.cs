@@ -39,7 +39,7 @@ public static class Ui
         Window.WindowClosedEvent.AddClassHandler(typeof(Window), (s, _) => Opened.Remove((Window)s));
     }
 
-    public static void Start() { }
+
 
     /// <summary>
     /// Runs the dispatcher until a window of type T is open, and returns it.
