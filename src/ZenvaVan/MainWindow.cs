@@ -148,10 +148,10 @@ public partial class MainWindow : Window
 					//Draw the block of device
 					CanvasClass.CanvasDraw(dv, Inputs, Outputs, Block_Canvas, new List<string>());
 					//Get Options of hard and software redundancy
-					string HO = GetHOOfDevice(Database, Table, Device);
+					string HO = GetHOOfDevice(Database, selectedItem.Table, Device);
 					// Database, not the manufacturer of the search item, decides which base file
 					// is read here.
-					string SO = GetSOOfDevice(Database, Table, Device);
+					string SO = GetSOOfDevice(Database, selectedItem.Table, Device);
 					//Load Options
 					if (HO == "Yes")
 						Rbtn_HO_yes.IsChecked = true;

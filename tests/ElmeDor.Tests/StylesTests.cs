@@ -30,7 +30,7 @@ public class StylesTests
         var dialog = new EnterTheName("Enter the name");
         dialog.Show();
         var box = dialog.FindControl<TextBox>("NameTextBox");
-        Assert.True(box.Classes.Contains("GalririoTextBox"));
+        Assert.Contains("GalririoTextBox", box.Classes);
         box.Focus();
         dialog.KeyTextInput("Rack");
         Assert.Equal("Rack", box.Text);
