@@ -758,7 +758,7 @@ namespace ZenvaVan
 
                 if (await openFileDialog.ShowDialog(this, false))
                 {
-                    string fullPath = openFileDialog.FileName;
+                    string fullPath = openFileDialog.SelectedPath;
                     string fileName = Path.GetFileNameWithoutExtension(fullPath);
                     // The constructor call is kept only for its effect; the list is rebuilt
                     // afterwards from the folder contents.

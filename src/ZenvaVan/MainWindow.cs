@@ -283,7 +283,7 @@ public partial class MainWindow : Window
 	private string FindValue(string parameter, List<Parameter> parameters)
 	{
 		string result = "0";
-		Parameter parameter_Find = new Parameter();
+		Parameter parameter_Find = null;
 		//Check if cout of parameters is more than 0
 		if (parameters.Count > 0)
 		{
@@ -297,7 +297,7 @@ public partial class MainWindow : Window
 			}
             
         }
-        // parameter_Find is never null here, because it starts as a new Parameter.
+        // parameter_Find stays null when the device has no value for this parameter.
         if (parameter_Find != null)
 			result = parameter_Find.Value;
 		return result;

@@ -383,7 +383,7 @@ namespace ZenvaVan
         private string FindValue(string parameter, List<ElmeDor.Classes.Parameter> parameters)
         {
             string value = "0";
-            ElmeDor.Classes.Parameter parameterClass = new ElmeDor.Classes.Parameter();
+            ElmeDor.Classes.Parameter parameterClass = null;
             if (parameters.Count > 0)
             {
                 var sublist = parameters.Where(x => x.ParameterForeign == parameter).ToList();

@@ -125,4 +125,42 @@ public static class Dm
     }
 
     public static string Db(string name) => Path.Combine(Folder, name + ".xml");
+
+    /// <summary>
+    /// Adds parameters through the parameters list that the window opens from its button.
+    /// </summary>
+    public static void AddParameters(this Window owner, string tip, params string[] names)
+    {
+        owner.Press(tip);
+        var list = Ui.WaitFor<GUI.ParametersList>();
+        foreach (var name in names)
+        {
+            Ui.Click(list.Get<Button>("AddParameterBTN"));
+            var edit = Ui.WaitFor<GUI.CreateEditParameter>();
+            edit.Get<TextBox>("ParameterTitleTextBox").Text = name;
+            Ui.Click(edit.Get<Button>("SubmitBTN"));
+            Ui.Settle();
+        }
+        list.Close();
+        Ui.Settle();
+    }
+
+    /// <summary>
+    /// Makes a manufacturer database in another folder through a device edit window opened on it,
+    /// then points the settings back at the databases folder.
+    /// </summary>
+    public static string MakeElsewhere(string folder, string database, string table, params string[] models)
+    {
+        string home = Folder;
+        Directory.CreateDirectory(folder);
+        ApplicationSettingsManager.Current.SetCurrentDatabasePath(folder);
+        var mw = OpenDeviceEdit();
+        mw.AddDatabase(database);
+        mw.AddTable(table);
+        foreach (var m in models) mw.AddDevice(m, new[] { "HDMI" }, new[] { "HDMI" });
+        mw.Close();
+        ApplicationSettingsManager.Current.SetCurrentDatabasePath(home);
+        SqliteConnection.ClearAllPools();
+        return Path.Combine(folder, database + ".xml");
+    }
 }

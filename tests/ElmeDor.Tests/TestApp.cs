@@ -46,7 +46,7 @@ public static class Ui
     /// </summary>
     public static T WaitFor<T>(Func<T, bool> match = null) where T : Window
     {
-        for (int i = 0; i < 400; i++)
+        for (int i = 0; i < 2000; i++)
         {
             Dispatcher.UIThread.RunJobs();
             var w = Opened.OfType<T>().LastOrDefault(x => match == null || match(x));

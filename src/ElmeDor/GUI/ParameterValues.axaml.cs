@@ -105,7 +105,7 @@ namespace ElmeDor.GUI
         {
             string returnValue = "0";
 
-            Parameter param = new Parameter();
+            Parameter param = null;
 
             if (parameters.Count > 0)
             {
