@@ -6,7 +6,7 @@ using ZenvaVan;
 
 namespace ElmeDor.Tests;
 
-public class DeviceEditTests
+public class DeviceEditTests : UiTest
 {
     [AvaloniaFact]
     public void AddsADatabaseWithItsSchemaAndRefusesAnExistingName()

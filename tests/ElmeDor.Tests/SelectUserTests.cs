@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ElmeDor.Tests;
 
-public class SelectUserTests
+public class SelectUserTests : UiTest
 {
     [AvaloniaFact]
     public void OffersTheElevenModesAndSavesTheChosenTheme()
@@ -25,5 +25,28 @@ public class SelectUserTests
         Assert.Equal("Light Mode", picker.FindControl<Button>("DarkModeBtn").Content);
         Ui.Click(picker.FindControl<Button>("DarkModeBtn"));
         picker.Close();
+    }
+
+    [AvaloniaTheory]
+    [InlineData("Device edit", typeof(ZenvaVan.MainWindow))]
+    [InlineData("Parameters edit", typeof(ZenvaVan.Parameters))]
+    [InlineData("Equipment Lists", typeof(WorkWithEquipmentLists))]
+    [InlineData("Analogs", typeof(Analogs.GUI.Analogs))]
+    [InlineData("Kits", typeof(Kits.GUI.Kits))]
+    [InlineData("Layers", typeof(LayersGUI.LayersGUI))]
+    [InlineData("Assignments", typeof(EquipmentAssignments))]
+    [InlineData("Device Assignments", typeof(DeviceAssignments))]
+    [InlineData("Manufacturer Aliases", typeof(ManufacturerAliases))]
+    [InlineData("Backup/Restore", typeof(BackupRestore))]
+    [InlineData("Settings", typeof(Settings.Settings))]
+    public void OkOpensTheChosenModeAndClosesThePicker(string mode, Type window)
+    {
+        Dm.Reset();
+        var picker = new SelectUser();
+        picker.Show();
+        picker.FindControl<ComboBox>("AccessComboBox").SelectedItem = mode;
+        Ui.Click(picker.FindControl<Button>("SubmitBTN"));
+        Assert.IsType(window, Ui.WaitFor<Window>(w => w.GetType() == window));
+        Assert.DoesNotContain(picker, Ui.Windows);
     }
 }

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace ElmeDor.Tests;
 
-public class StylesTests
+public class StylesTests : UiTest
 {
     [AvaloniaFact]
     public void GalririoButtonTakesTheThemeAccentBrush()

@@ -87,3 +87,15 @@ public static class Ui
 
     public static IReadOnlyList<Window> Windows => Opened;
 }
+
+/// <summary>
+/// Closes the windows a test left open, dialogs included, so that the next test starts clean.
+/// </summary>
+public abstract class UiTest : IDisposable
+{
+    public void Dispose()
+    {
+        foreach (var w in Ui.Windows.Reverse().ToList()) w.Close();
+        Ui.Settle();
+    }
+}
