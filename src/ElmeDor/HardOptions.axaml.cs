@@ -160,11 +160,9 @@ namespace ElmeDor
 
             Layers = CreateLayers(Layers).Keys.ToList();
 
-            // This builds the same file path as the Path.Combine calls elsewhere:
-            // <folder>\<Database>.xml, which is opened as a SQLite database.
-            string HardQueryString = string.Format("Data Source={0}\\{1}.xml;",
-                    _addressOfBases_From_Outer,
-                    Database);
+            // <folder>/<Database>.xml, opened as a SQLite database.
+            string HardQueryString = string.Format("Data Source={0};",
+                    System.IO.Path.Combine(_addressOfBases_From_Outer, Database + ".xml"));
 
             Additional.HardOption HO_1 = SQLiteMethods.GetHardOption(HardQueryString, Database, optionName);
 

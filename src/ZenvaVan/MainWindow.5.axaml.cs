@@ -197,7 +197,7 @@ namespace ZenvaVan
             catch (Exception ex)
             {
                 string date = DateTime.Now.ToString();
-                string userpath = System.IO.Path.GetTempPath().ToString() + "AVCAD" + @"\";
+                string userpath = System.IO.Path.GetTempPath().ToString() + "AVCAD" + System.IO.Path.DirectorySeparatorChar;
                 string avcadpath = @"avcad_DM_logs.txt";
                 DirectoryInfo directory = new DirectoryInfo(userpath);
                 if (!directory.Exists)

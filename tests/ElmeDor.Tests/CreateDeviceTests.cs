@@ -88,6 +88,7 @@ public class CreateDeviceTests : UiTest
         cd.Get<TextBox>("TextBox_Depth").Text = "254";
         Save(cd);
         cd.Close();
+        Ui.Settle();
         ApplicationSettingsManager.Current.SystemSettings = "Inches";
         mw.Select("Listbox_Devices", "SW 8");
         mw.Press("Edit selected device");
@@ -121,11 +122,189 @@ public class CreateDeviceTests : UiTest
         Assert.Equal("SDI", Rows(cd, "Canvas_OUT")[0].FindControl<TextBox>("ConnTextBox").Text);
         var first = Rows(cd, "Canvas_IN")[0];
         first.FindControl<CheckBox>("EmptyTextBox").IsChecked = true;
-        first.FindControl<CheckBox>("EmptyTextBox").RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Ui.Click(first.FindControl<CheckBox>("EmptyTextBox"));
         Ui.Settle();
         Assert.False(first.FindControl<TextBox>("ConnTextBox").IsVisible);
         Save(cd);
         Assert.Contains("SDI", Dm.Scalar(Dm.Db("Acme"), "SELECT OUTs FROM Switchers WHERE Model='SW 8'"));
         cd.Close();
+    }
+
+    /// <summary>
+    /// Saves a device and opens its hard options window from the device editor.
+    /// </summary>
+    private static (CreateDevice, ElmeDor.ShowHardOptions) HardOptionsOf(MainWindow mw, string model)
+    {
+        var cd = NewDevice(mw);
+        cd.Fill(model, new[] { "HDMI" }, new[] { "HDMI" });
+        Save(cd);
+        Ui.Click(cd.Get<Button>("AddHard_BTN"));
+        return (cd, Ui.WaitFor<ElmeDor.ShowHardOptions>());
+    }
+
+    private static void CreateHardOption(ElmeDor.ShowHardOptions sho, string name, string connector)
+    {
+        Ui.Click(sho.Get<Button>("CreateHO_BTN"));
+        var ho = Ui.WaitFor<ElmeDor.HardOptions>();
+        ho.Get<TextBox>("TextBox_OptName").Text = name;
+        var row = Rows(ho, "Canvas_IN")[0];
+        row.FindControl<ComboBox>("LayerComboBox").SelectedIndex = 0;
+        row.FindControl<TextBox>("QuantityTextBox").Text = "2";
+        row.FindControl<TextBox>("ConnTextBox").Text = connector;
+        Ui.Click(ho.Get<Button>("BTN_Add_To_Base"));
+        Ui.Answer(name + " was added to database");
+        ho.Close();
+        Ui.Settle();
+    }
+
+    private static ElmeDor.SoftOptions SoftOptionsOf(CreateDevice cd)
+    {
+        Ui.Click(cd.Get<Button>("AddSoft_BTN"));
+        return Ui.WaitFor<ElmeDor.SoftOptions>();
+    }
+
+    private static void AddSoftOption(ElmeDor.SoftOptions so, string name)
+    {
+        Ui.Click(so.Get<Button>("Add_SoftOption_BTN"));
+        var add = Ui.WaitFor<ElmeDor.AddSoftOption>();
+        add.Get<TextBox>("OptName_TextBox").Text = name;
+        add.Get<TextBox>("OptDescr_TextBox").Text = name + " licence";
+        Ui.Click(add.Get<Button>("AddOptionBTN"));
+        Ui.Settle();
+    }
+
+    [AvaloniaFact]
+    public void CreatesEditsAndRemovesHardOptions()
+    {
+        var mw = Acme();
+        var (cd, sho) = HardOptionsOf(mw, "SW 8");
+        CreateHardOption(sho, "Card A", "SDI");
+        Assert.Equal(new[] { "Card A" }, sho.Items("HO_ListBox"));
+        Assert.Equal("Yes", Dm.Scalar(Dm.Db("Acme"), "SELECT Options_Hard FROM Switchers WHERE Model='SW 8'"));
+        sho.Select("HO_ListBox", "Card A");
+        Assert.NotEmpty(sho.Get<Canvas>("Block_Canvas").Children);
+        Ui.Click(sho.Get<Button>("EditHO_BTN"));
+        var ho = Ui.WaitFor<ElmeDor.HardOptions>();
+        Assert.Equal("SDI", Rows(ho, "Canvas_IN")[0].FindControl<TextBox>("ConnTextBox").Text);
+        ho.Close();
+        Ui.Settle();
+        Ui.Click(sho.Get<Button>("RemoveHO_BTN"));
+        Ui.Answer("really want to delete Hard Option", "Yes");
+        Ui.Settle();
+        Assert.Empty(sho.Items("HO_ListBox"));
+        Assert.Equal("No", Dm.Scalar(Dm.Db("Acme"), "SELECT Options_Hard FROM Switchers WHERE Model='SW 8'"));
+    }
+
+    [AvaloniaFact]
+    public void AddsAndDeletesSoftOptionsAndRefusesADuplicate()
+    {
+        var mw = Acme();
+        var cd = NewDevice(mw);
+        cd.Fill("SW 8", new[] { "HDMI" }, new[] { "HDMI" });
+        Save(cd);
+        var so = SoftOptionsOf(cd);
+        AddSoftOption(so, "Dante");
+        Assert.Equal(new[] { "Dante" }, so.Items("Listbox_SoftOptions"));
+        Assert.Equal("Yes", Dm.Scalar(Dm.Db("Acme"), "SELECT Options FROM Switchers WHERE Model='SW 8'"));
+        Ui.Click(so.Get<Button>("Add_SoftOption_BTN"));
+        var add = Ui.WaitFor<ElmeDor.AddSoftOption>();
+        add.Get<TextBox>("OptName_TextBox").Text = "Dante";
+        Ui.Click(add.Get<Button>("AddOptionBTN"));
+        Ui.Answer("Option already exists");
+        add.Close();
+        so.Select("Listbox_SoftOptions", "Dante");
+        Ui.Click(so.Get<Button>("Delete_SoftOption_BTN"));
+        Ui.Answer("really want to delete Soft Option", "Yes");
+        Ui.Settle();
+        Assert.Empty(so.Items("Listbox_SoftOptions"));
+        Assert.Equal("No", Dm.Scalar(Dm.Db("Acme"), "SELECT Options FROM Switchers WHERE Model='SW 8'"));
+    }
+
+    [AvaloniaFact]
+    public void DuplicatesADeviceWithItsOptions()
+    {
+        var mw = Acme();
+        var (cd, sho) = HardOptionsOf(mw, "SW 8");
+        CreateHardOption(sho, "Card A", "SDI");
+        sho.Close();
+        AddSoftOption(SoftOptionsOf(cd), "Dante");
+        cd.Close();
+        Ui.Settle();
+        mw.Select("Listbox_Devices", "SW 8");
+        var menu = mw.Get<ListBox>("Listbox_Devices").ContextMenu.Items.OfType<MenuItem>().First();
+        Ui.Click(menu, MenuItem.ClickEvent);
+        Dm.Enter("SW 16");
+        Ui.Answer("copy the options of the original device", "Yes");
+        var copy = Ui.WaitFor<CreateDevice>(w => w.Get<TextBox>("TextBox_ShortModel").Text == "SW 16");
+        Save(copy);
+        Assert.Equal("1", Dm.Scalar(Dm.Db("Acme"), "SELECT count(*) FROM Options_Hard WHERE Model='SW 16' AND OptName='Card A'"));
+        Assert.Equal("1", Dm.Scalar(Dm.Db("Acme"), "SELECT count(*) FROM Options WHERE Model='SW 16' AND OptName='Dante'"));
+        Assert.Equal("Yes", Dm.Scalar(Dm.Db("Acme"), "SELECT Options_Hard FROM Switchers WHERE Model='SW 16'"));
+    }
+
+    [AvaloniaFact]
+    public void CopiesOptionsFromAnotherDevice()
+    {
+        var mw = Acme();
+        var (cd, sho) = HardOptionsOf(mw, "SW 8");
+        CreateHardOption(sho, "Card A", "SDI");
+        sho.Close();
+        AddSoftOption(SoftOptionsOf(cd), "Dante");
+        cd.Close();
+        (cd, sho) = HardOptionsOf(mw, "SW 4");
+        Ui.Click(sho.Get<Button>("CopyBTN"));
+        var devices = Ui.WaitFor<DeviceList>();
+        devices.Select("DevicesListBox", "SW 8");
+        Ui.Click(devices.Get<ListBox>("DevicesListBox").ContextMenu.Items.OfType<MenuItem>().First(), MenuItem.ClickEvent);
+        var options = Ui.WaitFor<OptionsList>();
+        options.Get<ListBox>("OptionsListBox").SelectAll();
+        Ui.Click(options.Get<Button>("SubmitBTN"));
+        Ui.Answer("Done.");
+        devices.Close();
+        Ui.Settle();
+        Assert.Equal(new[] { "Card A" }, sho.Items("HO_ListBox"));
+        sho.Close();
+        var so = SoftOptionsOf(cd);
+        Ui.Click(so.Get<Button>("CopyBTN"));
+        devices = Ui.WaitFor<DeviceList>();
+        devices.Select("DevicesListBox", "SW 8");
+        Ui.Click(devices.Get<ListBox>("DevicesListBox").ContextMenu.Items.OfType<MenuItem>().First(), MenuItem.ClickEvent);
+        options = Ui.WaitFor<OptionsList>();
+        options.Get<ListBox>("OptionsListBox").SelectAll();
+        Ui.Click(options.Get<Button>("SubmitBTN"));
+        Ui.Answer("Done.");
+        devices.Close();
+        Ui.Settle();
+        Assert.Equal("1", Dm.Scalar(Dm.Db("Acme"), "SELECT count(*) FROM Options WHERE Model='SW 4' AND OptName='Dante'"));
+    }
+
+    [AvaloniaFact]
+    public void SavesOptionAndDeviceParametersAndSynchronizesTheDatabase()
+    {
+        var mw = Acme();
+        mw.AddParameters("List of parameters", "Weight");
+        var cd = NewDevice(mw);
+        cd.Fill("SW 8", new[] { "HDMI" }, new[] { "HDMI" });
+        Save(cd);
+        cd.Get<TextBox>("TextBox_ShortModel").Text = "SW 8";
+        var row = cd.Get<Canvas>("MainCanvas").Children.OfType<ParameterValueSmall>().Single();
+        Assert.Equal("0", row.FindControl<TextBox>("ValueTextBox").Text);
+        row.FindControl<TextBox>("ValueTextBox").Text = "3";
+        Ui.Click(cd.Get<Button>("SaveParametersBTN"));
+        Ui.Answer("Parameters saved");
+        Assert.Equal("3", Dm.Scalar(Dm.Parameters, "SELECT value FROM Devices WHERE manufacturer='Acme' AND model='SW 8'"));
+        var so = SoftOptionsOf(cd);
+        AddSoftOption(so, "Dante");
+        so.Select("Listbox_SoftOptions", "Dante");
+        Ui.Click(so.Get<Button>("Parameters_BTN"));
+        var pv = Ui.WaitFor<ParameterValues>();
+        pv.Get<Canvas>("MainCanvas").Children.OfType<Value>().Single().FindControl<TextBox>("ValueTextBox").Text = "0.1";
+        Ui.Click(pv.Get<Button>("SubmitBTN"));
+        Ui.Settle();
+        Assert.Equal("0.1", Dm.Scalar(Dm.Parameters, "SELECT value FROM Devices WHERE manufacturer='Acme' AND model='Dante'"));
+        so.Close();
+        Ui.Click(cd.Get<Button>("Button_Base_Import"));
+        Ui.Answer("Synchronization of Acme was successful");
+        Assert.True(File.Exists(Path.Combine(Dm.Shared, "Acme.xml")));
     }
 }

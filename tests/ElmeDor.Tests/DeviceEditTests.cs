@@ -54,7 +54,7 @@ public class DeviceEditTests : UiTest
     private static void Menu(MainWindow mw, string header)
     {
         var item = mw.Get<ListBox>("Listbox_Devices").ContextMenu.Items.OfType<MenuItem>().First(m => (string)m.Header == header);
-        item.RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(MenuItem.ClickEvent));
+        Ui.Click(item, MenuItem.ClickEvent);
         Ui.Settle();
     }
 
@@ -94,7 +94,7 @@ public class DeviceEditTests : UiTest
     {
         var mw = WithDevice();
         mw.Get<RadioButton>("Rbtn_HO_yes").IsChecked = true;
-        mw.Get<RadioButton>("Rbtn_HO_yes").RaiseEvent(new Avalonia.Interactivity.RoutedEventArgs(Button.ClickEvent));
+        Ui.Click(mw.Get<RadioButton>("Rbtn_HO_yes"));
         Assert.Equal("Yes", Dm.Scalar(Dm.Db("Acme"), "SELECT Options_Hard FROM Switchers WHERE Model='SW 8'"));
         mw.AddTable("Scalers");
         mw.Get<CheckBox>("SearchEverywhereCheckBox").IsChecked = true;

@@ -74,9 +74,13 @@ public static class Ui
     public static IEnumerable<string> Texts(Window w) =>
         w.GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text ?? "");
 
-    public static void Click(Button button)
+    /// <summary>
+    /// Clicks as the user does: the handler runs from the dispatcher, so an async handler still
+    /// waiting on a dialog when the test ends is not awaited by the test.
+    /// </summary>
+    public static void Click(Control control, RoutedEvent click = null)
     {
-        button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Dispatcher.UIThread.Post(() => control.RaiseEvent(new RoutedEventArgs(click ?? Button.ClickEvent)));
         Dispatcher.UIThread.RunJobs();
     }
 
