@@ -162,7 +162,7 @@ public static class ParametersMethod
                         doc.SetCellStyle(j, i, style);
                     }
                 }
-                doc.Filter(1, 1, rowCounter, counter - 1);
+                doc.Filter(1, 1, rows - 1, counter - 1);
                 doc.AutoFitColumn(1, counter - 1);
                 try
                 {
