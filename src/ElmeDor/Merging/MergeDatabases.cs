@@ -196,9 +196,8 @@ public class MergeDatabases
         var listDB1 = listDB.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
 
         
-        // The shared file is read before the existence check. If it is missing, these reads run
-        // against a path with no catalogue, and the host lists are used again in the flag pass
-        // below.
+        // The host lists stay empty when the folder has no catalogue of that name yet, so that no
+        // empty file is opened in its place; they are used again in the flag pass below.
         var mainConStr = $@"Data Source={Path.Combine(Path.GetDirectoryName(fullPath), $"{fileName}.xml")};";
         var hostConStr = $@"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")};";
         
@@ -208,9 +207,9 @@ public class MergeDatabases
         var mainListSoft = SQLiteMethods.GetSoftOptions(mainConStr, sSoftMain);
         
         var sHardHost = $@"select * from Options_Hard";
-        var hostListHard = SQLiteMethods.GetHardOptions(hostConStr, sHardHost);
+        var hostListHard = listDB1.Contains(fileName) ? SQLiteMethods.GetHardOptions(hostConStr, sHardHost) : new List<HardOption>();
         var sSoftHost = $@"select * from Options";
-        var hostListSoft = SQLiteMethods.GetSoftOptions(hostConStr, sSoftHost);
+        var hostListSoft = listDB1.Contains(fileName) ? SQLiteMethods.GetSoftOptions(hostConStr, sSoftHost) : new List<SoftOption>();
         
         if (!listDB1.Contains(fileName)) //Если такого файла на стороне нет - копируем весь
         {
