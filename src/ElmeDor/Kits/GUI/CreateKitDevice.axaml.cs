@@ -163,7 +163,7 @@ public partial class CreateKitDevice : Window
                 return;
             }
 
-            Close();
+            Close(true);
         }
         else
         {
@@ -181,7 +181,7 @@ public partial class CreateKitDevice : Window
                 return;
             }
 
-            Close();
+            Close(true);
         }
     }
 
@@ -222,7 +222,7 @@ public partial class CreateKitDevice : Window
         // This is set only after the insert succeeded, so a failed save never asks the caller to
         // reopen the dialog.
         _showAgain = true;
-        Close();
+        Close(true);
     }
 
     private void TextBox_TextChanged(object? sender, TextChangedEventArgs e)

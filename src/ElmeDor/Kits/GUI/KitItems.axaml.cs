@@ -169,6 +169,7 @@ public partial class KitItems : Avalonia.Controls.Window
         CreateKitDevice ckd = new CreateKitDevice(_kit);
 
         bool? result;
+        bool again;
 
         // The dialog reopens while it returns true and its show-again flag is set. Each pass
         // reloads the grid so the row just added is visible behind the next dialog.
@@ -176,7 +177,8 @@ public partial class KitItems : Avalonia.Controls.Window
         {
             result = await ckd.ShowDialog<bool?>(this);
 
-            if (result == true && ckd.GetShowAgain())
+            again = result == true && ckd.GetShowAgain();
+            if (again)
             {
                 List<KitDevice> kitsDevices = SoftDatabase.ReturnKitsDevices($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")}", $"SELECT * FROM KitsDevices WHERE kit_id='{_kit.ID}'");
                 this.DevicesDataGrid.ItemsSource = kitsDevices;
@@ -185,7 +187,7 @@ public partial class KitItems : Avalonia.Controls.Window
                 ckd = new CreateKitDevice(_kit);
             }
 
-        } while (result == true && ckd.GetShowAgain());
+        } while (again);
 
         // если пользователь закрыл окно крестиком — обновляем таблицу
         if (result != true || ckd.GetShowAgain() == false)
@@ -302,12 +304,14 @@ public partial class KitItems : Avalonia.Controls.Window
         CreateKitAdditional ckd = new CreateKitAdditional(_kit);
 
         bool? result;
+        bool again;
 
         do
         {
             result = await ckd.ShowDialog<bool?>(this);
 
-            if (result == true && ckd.GetShowAgain())
+            again = result == true && ckd.GetShowAgain();
+            if (again)
             {
                 List<KitAdditional> kitsAdditional = SoftDatabase.ReturnKitsAdditional($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")}", $"SELECT * FROM KitsAdditional WHERE kit_id='{_kit.ID}'");
                 this.AdditionalDataGrid.ItemsSource = kitsAdditional;
@@ -316,7 +320,7 @@ public partial class KitItems : Avalonia.Controls.Window
                 ckd = new CreateKitAdditional(_kit);
             }
 
-        } while (result == true && ckd.GetShowAgain());
+        } while (again);
 
         // если пользователь закрыл окно крестиком — обновляем таблицу
         if (result != true || ckd.GetShowAgain() == false)
