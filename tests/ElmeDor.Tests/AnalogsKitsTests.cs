@@ -12,14 +12,14 @@ namespace ElmeDor.Tests;
 
 public class AnalogsKitsTests : UiTest
 {
-    private static void Databases()
+    internal static void Databases()
     {
         Dm.Reset();
         Dm.MakeElsewhere(Dm.Folder, "Acme", "Switchers", "SW 8", "SW 4");
         Dm.MakeElsewhere(Dm.Folder, "Beta", "Cams", "B8");
     }
 
-    private static void Pick(Window w, string combo, string item)
+    internal static void Pick(Window w, string combo, string item)
     {
         Ui.Settle();
         if (w.Get<Control>(combo) is AutoCompleteBox auto)
@@ -32,7 +32,7 @@ public class AnalogsKitsTests : UiTest
         Ui.Settle();
     }
 
-    private static void AddPair(AnalogsWindow analogs, string m1, string d1, string m2, string d2, string refusal = null)
+    internal static void AddPair(AnalogsWindow analogs, string m1, string d1, string m2, string d2, string refusal = null)
     {
         Ui.Click(analogs.Get<Button>("AddAnalogBtn"));
         var add = Ui.WaitFor<AddAnalog>();
@@ -83,7 +83,7 @@ public class AnalogsKitsTests : UiTest
         Ui.Click(grid.ContextMenu.Items.OfType<MenuItem>().First(m => m.Header?.ToString().Contains(header) == true), MenuItem.ClickEvent);
     }
 
-    private static void CreateKit(KitsWindow kits, string title, string version, string refusal = null)
+    internal static void CreateKit(KitsWindow kits, string title, string version, string refusal = null)
     {
         Ui.Click(kits.Get<Button>("AddKitBtn"));
         var create = Ui.WaitFor<CreateKit>();
