@@ -93,10 +93,10 @@ public partial class AddEditDeviceAssignment : Window
     {
         try
         {
-            var manufacturer = ManufacturerTextBox.Text.Trim();
-            var model = ModelTextBox.Text.Trim();
-            var description = DescriptionTextBox.Text.Trim();
-            var family = FamilyComboBox.Text.Trim();
+            var manufacturer = ManufacturerTextBox.Text?.Trim() ?? "";
+            var model = ModelTextBox.Text?.Trim() ?? "";
+            var description = DescriptionTextBox.Text?.Trim() ?? "";
+            var family = FamilyComboBox.Text?.Trim() ?? "";
             var dbPath = $"Data Source={databasePath};";
             // Only manufacturer and model are required; description and family may be stored as
             // empty strings.

@@ -123,7 +123,7 @@ WHERE Name1 = @Name1 AND Name2 = @Name2;";
                 // but already exists in the table.
                 if ((count.HasValue && count.Value > 0) && isValidCount && (originalDatabase != database || originalAlias != alias))
                 {
-                    var result = await MessageBox.Show("This entry already exists", "Information", MessageBox.MessageBoxButton.OK);
+                    var result = await MessageBox.Show("This entry already exists", "Information", MessageBox.MessageBoxButton.YesNo);
                     if (result == MessageBox.MessageBoxResult.Yes)
                     {
                         var updateQuery = @"

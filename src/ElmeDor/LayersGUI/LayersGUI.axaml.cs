@@ -190,7 +190,7 @@ namespace ElmeDor.LayersGUI
                         File.Create(_layersPath).Close();
                     }
                     //Create copy
-                    File.Copy(_layersPath, betterFolderBrowser.FileName, true);
+                    File.Copy(_layersPath, betterFolderBrowser.SelectedPath, true);
 
                     await MessageBox.Show("Saved", "Information", MessageBox.MessageBoxButton.OK);
                 }
@@ -224,7 +224,7 @@ namespace ElmeDor.LayersGUI
                     }
 
                     //Lines from the selected file
-                    List<string> l1 = File.ReadAllLines(betterFolderBrowser.FileName).ToList();
+                    List<string> l1 = File.ReadAllLines(betterFolderBrowser.SelectedPath).ToList();
 
                     //Lines from the current file
                     List<string> l2 = File.ReadAllLines(_layersPath).ToList();
