@@ -49,4 +49,13 @@ public class SelectUserTests : UiTest
         Assert.IsType(window, Ui.WaitFor<Window>(w => w.GetType() == window));
         Assert.DoesNotContain(picker, Ui.Windows);
     }
+
+    [AvaloniaFact]
+    public void CheckForUpdatesEndsInItsErrorWithNoServer()
+    {
+        var picker = new SelectUser();
+        picker.Show();
+        Ui.Click(picker.FindControl<Button>("CheckForUpdate"));
+        Ui.Answer("Error while checking version");
+    }
 }
