@@ -220,8 +220,10 @@ public class CreateDeviceTests : UiTest
         Assert.Equal("No", Dm.Scalar(Dm.Db("Acme"), "SELECT Options FROM Switchers WHERE Model='SW 8'"));
     }
 
-    [AvaloniaFact]
-    public void DuplicatesADeviceWithItsOptions()
+    /// <summary>
+    /// SW 8 with the hard option "Card A" and the soft option "Dante".
+    /// </summary>
+    private static MainWindow WithOptions()
     {
         var mw = Acme();
         var (cd, sho) = HardOptionsOf(mw, "SW 8");
@@ -229,6 +231,28 @@ public class CreateDeviceTests : UiTest
         sho.Close();
         AddSoftOption(SoftOptionsOf(cd), "Dante");
         cd.Close();
+        return mw;
+    }
+
+    /// <summary>
+    /// In the device list that a Copy button opened, copies every option of the model.
+    /// </summary>
+    private static void CopyAllOptionsOf(string model)
+    {
+        var devices = Ui.WaitFor<DeviceList>();
+        devices.Select("DevicesListBox", model);
+        Ui.Click(devices.Get<ListBox>("DevicesListBox").ContextMenu.Items.OfType<MenuItem>().First(), MenuItem.ClickEvent);
+        var options = Ui.WaitFor<OptionsList>();
+        options.Get<ListBox>("OptionsListBox").SelectAll();
+        Ui.Click(options.Get<Button>("SubmitBTN"));
+        Ui.Answer("Done.");
+        devices.Close();
+    }
+
+    [AvaloniaFact]
+    public void DuplicatesADeviceWithItsOptions()
+    {
+        var mw = WithOptions();
         Ui.Settle();
         mw.Select("Listbox_Devices", "SW 8");
         var menu = mw.Get<ListBox>("Listbox_Devices").ContextMenu.Items.OfType<MenuItem>().First();
@@ -245,35 +269,16 @@ public class CreateDeviceTests : UiTest
     [AvaloniaFact]
     public void CopiesOptionsFromAnotherDevice()
     {
-        var mw = Acme();
-        var (cd, sho) = HardOptionsOf(mw, "SW 8");
-        CreateHardOption(sho, "Card A", "SDI");
-        sho.Close();
-        AddSoftOption(SoftOptionsOf(cd), "Dante");
-        cd.Close();
-        (cd, sho) = HardOptionsOf(mw, "SW 4");
+        var mw = WithOptions();
+        var (cd, sho) = HardOptionsOf(mw, "SW 4");
         Ui.Click(sho.Get<Button>("CopyBTN"));
-        var devices = Ui.WaitFor<DeviceList>();
-        devices.Select("DevicesListBox", "SW 8");
-        Ui.Click(devices.Get<ListBox>("DevicesListBox").ContextMenu.Items.OfType<MenuItem>().First(), MenuItem.ClickEvent);
-        var options = Ui.WaitFor<OptionsList>();
-        options.Get<ListBox>("OptionsListBox").SelectAll();
-        Ui.Click(options.Get<Button>("SubmitBTN"));
-        Ui.Answer("Done.");
-        devices.Close();
+        CopyAllOptionsOf("SW 8");
         Ui.Settle();
         Assert.Equal(new[] { "Card A" }, sho.Items("HO_ListBox"));
         sho.Close();
         var so = SoftOptionsOf(cd);
         Ui.Click(so.Get<Button>("CopyBTN"));
-        devices = Ui.WaitFor<DeviceList>();
-        devices.Select("DevicesListBox", "SW 8");
-        Ui.Click(devices.Get<ListBox>("DevicesListBox").ContextMenu.Items.OfType<MenuItem>().First(), MenuItem.ClickEvent);
-        options = Ui.WaitFor<OptionsList>();
-        options.Get<ListBox>("OptionsListBox").SelectAll();
-        Ui.Click(options.Get<Button>("SubmitBTN"));
-        Ui.Answer("Done.");
-        devices.Close();
+        CopyAllOptionsOf("SW 8");
         Ui.Settle();
         Assert.Equal("1", Dm.Scalar(Dm.Db("Acme"), "SELECT count(*) FROM Options WHERE Model='SW 4' AND OptName='Dante'"));
     }
