@@ -9,8 +9,10 @@ namespace ElmeDor;
 /// </summary>
 public static class ApplicationSettingsManager
 {
+    // Created if missing, before the default settings below look up the same folder (on Linux
+    // an application-data folder that does not exist yet is reported as "").
     public static string SettingsFilePath { get; } = Path.Combine(
-        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ElmeDor", "settings.json");
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "ElmeDor", "settings.json");
 
     public static ApplicationSettings Current { get; private set; } = new ApplicationSettings();
 
