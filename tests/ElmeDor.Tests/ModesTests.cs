@@ -2,6 +2,7 @@ using System.IO.Compression;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using ElmeDor.GUI;
 using ElmeDor.Layers;
 using SpreadsheetLight;
@@ -138,6 +139,13 @@ public class ModesTests : UiTest
         }
         Assert.Equal("2", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM ManufacturerAliases"));
         var grid = w.Get<DataGrid>("ManufacturerAliasesDatagrid");
+        Ui.Settle();
+        foreach (var tick in grid.GetVisualDescendants().OfType<CheckBox>().ToList())
+        {
+            tick.IsChecked = true;
+            Ui.Click(tick);
+        }
+        Assert.Equal("1", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM ManufacturerAliases WHERE UseAsDefaultExport IN ('1', 1, 'True')"));
         grid.SelectedIndex = 1;
         Menu(grid, "Edit");
         var edit = Ui.WaitFor<AddEditManufacturerAlias>();
