@@ -95,27 +95,35 @@ public class NextcloudLog : LogWindow
 }
 
 /// <summary>
+/// Downloads the chosen files of a remote folder into a temporary folder.
+/// </summary>
+public abstract class PaidDownloadLog : LogWindow
+{
+    protected readonly string TempFolder;
+    protected readonly string RemoteFolder;
+    protected readonly List<string> Names;
+
+    protected PaidDownloadLog(string tempFolder, string remoteFolder, List<string> names) : base("Downloading databases")
+    {
+        TempFolder = tempFolder;
+        RemoteFolder = remoteFolder;
+        Names = names;
+    }
+}
+
+/// <summary>
 /// Downloads the chosen files of a Nextcloud folder into a local folder.
 /// </summary>
-public class NextcloudLogPaid : LogWindow
+public class NextcloudLogPaid : PaidDownloadLog
 {
-    private readonly string _tempFolder;
-    private readonly string _remoteFolder;
-    private readonly List<string> _names;
-
-    public NextcloudLogPaid(string tempFolder, string remoteFolder, List<string> names) : base("Downloading databases")
-    {
-        _tempFolder = tempFolder;
-        _remoteFolder = remoteFolder;
-        _names = names;
-    }
+    public NextcloudLogPaid(string tempFolder, string remoteFolder, List<string> names) : base(tempFolder, remoteFolder, names) { }
 
     protected override async Task RunAsync()
     {
         using var client = new WebDavClient(SelectDatabaseToDownloadNextcloud.CreateClient());
-        foreach (string name in _names)
+        foreach (string name in Names)
         {
-            await Download(client, "remote.php/dav/files/" + SelectDatabaseToDownloadNextcloud.username + _remoteFolder + "/" + Uri.EscapeDataString(name), Path.Combine(_tempFolder, name));
+            await Download(client, "remote.php/dav/files/" + SelectDatabaseToDownloadNextcloud.username + RemoteFolder + "/" + Uri.EscapeDataString(name), Path.Combine(TempFolder, name));
             LogBox.AppendText("Downloaded " + name);
         }
     }
@@ -132,25 +140,16 @@ public class NextcloudLogPaid : LogWindow
 /// <summary>
 /// Downloads the chosen files of a Yandex Disk folder into a local folder.
 /// </summary>
-public class YandexLogPaid : LogWindow
+public class YandexLogPaid : PaidDownloadLog
 {
-    private readonly string _tempFolder;
-    private readonly string _remoteFolder;
-    private readonly List<string> _names;
-
-    public YandexLogPaid(string tempFolder, string remoteFolder, List<string> names) : base("Downloading databases")
-    {
-        _tempFolder = tempFolder;
-        _remoteFolder = remoteFolder;
-        _names = names;
-    }
+    public YandexLogPaid(string tempFolder, string remoteFolder, List<string> names) : base(tempFolder, remoteFolder, names) { }
 
     protected override async Task RunAsync()
     {
         var diskApi = new DiskHttpApi("YANDEX_OAUTH_TOKEN");
-        foreach (string name in _names)
+        foreach (string name in Names)
         {
-            await diskApi.Files.DownloadFileAsync(_remoteFolder + "/" + name, Path.Combine(_tempFolder, name));
+            await diskApi.Files.DownloadFileAsync(RemoteFolder + "/" + name, Path.Combine(TempFolder, name));
             LogBox.AppendText("Downloaded " + name);
         }
     }
@@ -159,26 +158,17 @@ public class YandexLogPaid : LogWindow
 /// <summary>
 /// Downloads the chosen files of a Dropbox folder into a local folder.
 /// </summary>
-public class DropboxLogPaid : LogWindow
+public class DropboxLogPaid : PaidDownloadLog
 {
-    private readonly string _tempFolder;
-    private readonly string _remoteFolder;
-    private readonly List<string> _names;
-
-    public DropboxLogPaid(string tempFolder, string remoteFolder, List<string> names) : base("Downloading databases")
-    {
-        _tempFolder = tempFolder;
-        _remoteFolder = remoteFolder;
-        _names = names;
-    }
+    public DropboxLogPaid(string tempFolder, string remoteFolder, List<string> names) : base(tempFolder, remoteFolder, names) { }
 
     protected override async Task RunAsync()
     {
         using var dbx = new DropboxClient(Additional.StaticProperties.RefreshToken, Additional.StaticProperties.Appkey, Additional.StaticProperties.Appsecret);
-        foreach (string name in _names)
+        foreach (string name in Names)
         {
-            using var response = await dbx.Files.DownloadAsync(_remoteFolder + "/" + name);
-            await File.WriteAllBytesAsync(Path.Combine(_tempFolder, name), await response.GetContentAsByteArrayAsync());
+            using var response = await dbx.Files.DownloadAsync(RemoteFolder + "/" + name);
+            await File.WriteAllBytesAsync(Path.Combine(TempFolder, name), await response.GetContentAsByteArrayAsync());
             LogBox.AppendText("Downloaded " + name);
         }
     }
