@@ -97,8 +97,9 @@ namespace ZenvaVan
                 Comment_TextBox.Text = dv.Comment;
                 List<Connector> listIns = BlockCalculations.GetConnectors(dv.INs, new List<string>());
                 List<Connector> listOuts = BlockCalculations.GetConnectors(dv.OUTs, new List<string>());
-                CanvasMethods.CanvasRedrawUC(Math.Max(_quantityOfStrings, Math.Max(listIns.Count, listOuts.Count) * 2), Canvas_IN);
-                CanvasMethods.CanvasRedrawUC(Math.Max(_quantityOfStrings, Math.Max(listIns.Count, listOuts.Count) * 2), Canvas_OUT);
+                int rows = Math.Max(_quantityOfStrings, Math.Max(listIns.Count, listOuts.Count) * 2);
+                CanvasMethods.CanvasRedrawUC(rows, Canvas_IN);
+                CanvasMethods.CanvasRedrawUC(rows, Canvas_OUT);
                 CanvasMethods.CanvasAddConnector(listIns, Canvas_IN);
                 CanvasMethods.CanvasAddConnector(listOuts, Canvas_OUT);
             }
