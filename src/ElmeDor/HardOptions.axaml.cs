@@ -97,6 +97,7 @@ namespace ElmeDor
         public HardOptions()
         {
             InitializeComponent();
+            TextBox_Power.AddHandler(TextInputEvent, TextBox_Power_TextInput, RoutingStrategies.Tunnel);
         }
 
         /// <summary>
@@ -106,6 +107,7 @@ namespace ElmeDor
         public HardOptions(string Database, string Model, string Table, string _addressOfBases_From_Outer)
         {
             InitializeComponent();
+            TextBox_Power.AddHandler(TextInputEvent, TextBox_Power_TextInput, RoutingStrategies.Tunnel);
             this.RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
             BTN_Add_To_Base.IsEnabled = false;
             BTN_Test_Block.IsEnabled = false;
@@ -152,6 +154,7 @@ namespace ElmeDor
         public HardOptions(string Database, string Model, string Table, string _addressOfBases_From_Outer, string optionName)
         {
             InitializeComponent();
+            TextBox_Power.AddHandler(TextInputEvent, TextBox_Power_TextInput, RoutingStrategies.Tunnel);
             this.RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
             _model = Model;

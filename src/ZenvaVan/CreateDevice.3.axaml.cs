@@ -142,20 +142,20 @@ namespace ZenvaVan
             TextBox_Width = Named(CreateValueBox(), "TextBox_Width");
             TextBox_Width.Margin = new Thickness(0);
             TextBox_Width.TextChanged += TextBox_Width_TextChanged;
-            TextBox_Width.TextInput += TextBox_Width_TextInput;
+            TextBox_Width.AddHandler(TextInputEvent, TextBox_Width_TextInput, RoutingStrategies.Tunnel);
             TextBox_Width.KeyDown += TextBox_Width_KeyDown;
             AddToGrid(deviceGrid, TextBox_Width, 3, 0);
 
             TextBox_Height = Named(CreateValueBox(), "TextBox_Height");
             TextBox_Height.TextChanged += TextBox_Height_TextChanged;
-            TextBox_Height.TextInput += TextBox_Height_TextInput;
+            TextBox_Height.AddHandler(TextInputEvent, TextBox_Height_TextInput, RoutingStrategies.Tunnel);
             TextBox_Height.KeyDown += TextBox_Height_KeyDown;
             TextBox_Height.BorderThickness = new Thickness(1);
             AddToGrid(deviceGrid, TextBox_Height, 3, 1);
 
             TextBox_Depth = Named(CreateValueBox(), "TextBox_Depth");
             TextBox_Depth.TextChanged += TextBox_Depth_TextChanged;
-            TextBox_Depth.TextInput += TextBox_Depth_TextInput;
+            TextBox_Depth.AddHandler(TextInputEvent, TextBox_Depth_TextInput, RoutingStrategies.Tunnel);
             TextBox_Depth.KeyDown += TextBox_Depth_KeyDown;
             TextBox_Depth.BorderThickness = new Thickness(1);
             AddToGrid(deviceGrid, TextBox_Depth, 3, 2);
@@ -244,7 +244,7 @@ namespace ZenvaVan
             TextBox_Power = Named(CreateValueBox(), "TextBox_Power");
             TextBox_Power.Margin = new Thickness(3);
             TextBox_Power.TextChanged += TextBox_Power_TextChanged;
-            TextBox_Power.TextInput += TextBox_Power_TextInput;
+            TextBox_Power.AddHandler(TextInputEvent, TextBox_Power_TextInput, RoutingStrategies.Tunnel);
             TextBox_Power.KeyDown += TextBox_Power_KeyDown;
             TextBox_Power.BorderThickness = new Thickness(1);
             AddToGrid(powerGrid, TextBox_Power, 1, 0);

@@ -110,7 +110,7 @@ namespace ZenvaVan
         }
 
         private static string ToInches(string mm, double factor) =>
-            (ElmeDor.HardOptions.GetDouble(mm ?? "0", 0) * factor).ToString(CultureInfo.InvariantCulture);
+            Math.Round(ElmeDor.HardOptions.GetDouble(mm ?? "0", 0) * factor, 2).ToString(CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The device as the form describes it, sizes in millimetres; the connector strings are

@@ -127,9 +127,10 @@ public class AnalogsKitsTests : UiTest
         Ui.Click(items.Get<Button>("AddKitAdditional"));
         var extra = Ui.WaitFor<CreateKitAdditional>();
         extra.Get<TextBox>("AdditionalTextBox").Text = "Cables";
-        extra.Get<TextBox>("QuantityTextBox").Text = "10";
+        Ui.Type(extra.Get<TextBox>("QuantityTextBox"), "1x0");
         Ui.Click(extra.Get<Button>("SubmitBTN"));
         Ui.Settle();
+        Assert.Equal("10", Dm.Scalar(Dm.Parameters, "SELECT quantity FROM KitsAdditional"));
         devices.SelectedItem = devices.ItemsSource.Cast<KitDevice>().First(d => d.Model == "SW 8");
         Menu(devices, "nalog");
         var select = Ui.WaitFor<SelectAnalog>();

@@ -94,6 +94,7 @@ public class CreateDeviceTests : UiTest
         mw.Press("Edit selected device");
         cd = Ui.WaitFor<CreateDevice>();
         Assert.True(cd.Get<RadioButton>("Inches_RBTN").IsChecked);
+        Assert.Equal("19.02", cd.Get<TextBox>("TextBox_Width").Text);
         Assert.Equal(3.5, double.Parse(cd.Get<TextBox>("TextBox_Height").Text, System.Globalization.CultureInfo.InvariantCulture), 3);
         Assert.Equal(10, double.Parse(cd.Get<TextBox>("TextBox_Depth").Text, System.Globalization.CultureInfo.InvariantCulture), 3);
         Assert.Equal(new[] { "HDMI", "SDI" }, Rows(cd, "Canvas_IN").Take(2).Select(r => r.FindControl<TextBox>("ConnTextBox").Text));

@@ -23,7 +23,6 @@ public class EquipmentListTests : UiTest
     private static WorkWithEquipmentLists Open()
     {
         AnalogsKitsTests.Databases();
-        foreach (var db in new[] { "Acme", "Beta" }) File.Copy(Dm.Db(db), Path.Combine(Dm.Shared, db + ".xml"));
         var analogs = new AnalogsWindow();
         analogs.Show();
         AnalogsKitsTests.AddPair(analogs, "Acme", "SW 8", "Beta", "B8");
@@ -111,10 +110,14 @@ public class EquipmentListTests : UiTest
         Ui.Click(select.Get<Button>("SubmitBTN"));
         Ui.Settle();
         Assert.Equal("Studio 2 x4", string.Join(";", Kits(w).Select(k => $"{k.Kit} x{k.Quantity}")));
+        Dm.Scalar(Dm.Parameters, "CREATE TABLE IF NOT EXISTS KitsDevices (id INTEGER PRIMARY KEY AUTOINCREMENT, kit_id VARCHAR(250), manufacturer VARCHAR(250), model VARCHAR(250), quantity VARCHAR(250)); INSERT INTO KitsDevices (kit_id, manufacturer, model, quantity) SELECT id, 'Acme', 'SW 4', '3' FROM Kits WHERE kit_version = '2'");
         kits.SelectedIndex = 0;
         Ui.Click(w.Get<Button>("KitItemsBTN"));
-        Assert.Equal("Studio 2", Ui.WaitFor<KitItems>().Title);
-        Ui.WaitFor<KitItems>().Close();
+        var contents = Ui.WaitFor<KitItems>();
+        Assert.Equal("Studio 2", contents.Title);
+        Assert.Equal("SW 4", contents.Get<DataGrid>("DevicesDataGrid").ItemsSource.Cast<KitDevice>().Single().Model);
+        Assert.False(contents.Get<Button>("AddKitDevice").IsVisible || contents.Get<Button>("AddKitAdditional").IsVisible);
+        contents.Close();
         Ui.Click(w.Get<Button>("AddKitBTN"));
         Ui.Click(Ui.WaitFor<SelectKit>().Get<Button>("CancelBTN"));
         Ui.Settle();

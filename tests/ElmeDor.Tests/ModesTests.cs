@@ -94,6 +94,18 @@ public class ModesTests : UiTest
     }
 
     [AvaloniaFact]
+    public void TypedLayerNamesLoseTheConnectorSeparators()
+    {
+        Dm.Reset();
+        var w = new LayersGUI.LayersGUI();
+        w.Show();
+        w.Press("Add rows");
+        var box = w.Get<Canvas>("MainCanvas").Children.OfType<LayerRow>().Last().FindControl<TextBox>("LayerRowTextBox");
+        Ui.Type(box, "Dante/Net:2");
+        Assert.Equal("Dante Net 2", box.Text);
+    }
+
+    [AvaloniaFact]
     public void DeviceAssignmentsNeedManufacturerAndModelAndKeepAnEmptyDescription()
     {
         Dm.Reset();
@@ -116,7 +128,7 @@ public class ModesTests : UiTest
         Ui.Answer("Export completed successfully.");
         Dm.Scalar(Dm.Parameters, "DELETE FROM Assignments");
         Picker.Choose(export);
-        w.Press("Import from Excel");
+        Ui.MouseClick(w.Tip("Import from Excel"));
         Ui.Answer("Import completed successfully.");
         Assert.Equal("1", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM Assignments"));
     }
@@ -126,13 +138,19 @@ public class ModesTests : UiTest
     {
         Dm.Reset();
         Dm.MakeElsewhere(Dm.Folder, "Acme", "Switchers", "SW 8");
+        File.Create(Dm.Db("Beta")).Dispose();
         var w = new ManufacturerAliases();
         w.Show();
+        w.Press("Add alias");
+        var empty = Ui.WaitFor<AddEditManufacturerAlias>();
+        Ui.Click(empty.Get<Button>("SubmitBTN"));
+        Ui.Answer("Database and Alias are required.");
+        empty.Close();
         foreach (var alias in new[] { "ACME Corp", "Acme Inc" })
         {
             w.Press("Add alias");
             var add = Ui.WaitFor<AddEditManufacturerAlias>();
-            add.Get<AutoCompleteBox>("ManufacturerComboBox").SelectedItem = "Acme";
+            Ui.MousePick(add.Get<AutoCompleteBox>("ManufacturerComboBox"), "Acme");
             add.Get<TextBox>("ManufacturerTextBox").Text = alias;
             Ui.Click(add.Get<Button>("SubmitBTN"));
             Ui.Settle();

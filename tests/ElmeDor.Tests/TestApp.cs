@@ -1,8 +1,11 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
 using Avalonia.Threading;
 using ElmeDor.Tests;
 
@@ -82,6 +85,47 @@ public static class Ui
     {
         Dispatcher.UIThread.Post(() => control.RaiseEvent(new RoutedEventArgs(click ?? Button.ClickEvent)));
         Dispatcher.UIThread.RunJobs();
+    }
+
+    /// <summary>
+    /// Presses and releases the left mouse button over the middle of the control, in the window or
+    /// drop-down that shows it.
+    /// </summary>
+    public static void MouseClick(Control control)
+    {
+        var top = TopLevel.GetTopLevel(control);
+        var p = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), top).Value;
+        top.MouseDown(p, MouseButton.Left);
+        top.MouseUp(p, MouseButton.Left);
+        Settle();
+    }
+
+    /// <summary>
+    /// Focuses the box, so that its list drops down, and picks the item from the list with the mouse.
+    /// The headless list is drawn inside the window, where reopening it before its close has ended
+    /// goes unnoticed; in a real drop-down window it ends the program, so the pick fails on it.
+    /// </summary>
+    public static void MousePick(AutoCompleteBox box, string item)
+    {
+        box.Focus();
+        Settle();
+        var popup = box.GetVisualDescendants().OfType<Popup>().Single();
+        bool closed = false, reopenedWhileClosing = false;
+        popup.PropertyChanged += (_, e) => closed |= e.Property == Popup.IsOpenProperty && Equals(e.NewValue, false);
+        box.PropertyChanged += (_, e) => reopenedWhileClosing |= e.Property == AutoCompleteBox.IsDropDownOpenProperty && Equals(e.NewValue, true) && !closed;
+        MouseClick(popup.Child.GetVisualDescendants().OfType<ListBoxItem>().First(i => i.Content?.ToString() == item));
+        Xunit.Assert.False(reopenedWhileClosing, "the list was reopened while the pick was closing it");
+    }
+
+    /// <summary>
+    /// Types over the box's text one character at a time, as the keyboard does.
+    /// </summary>
+    public static void Type(TextBox box, string text)
+    {
+        box.Focus();
+        box.SelectAll();
+        foreach (char c in text) TopLevel.GetTopLevel(box).KeyTextInput(c.ToString());
+        Settle();
     }
 
     public static void Settle()

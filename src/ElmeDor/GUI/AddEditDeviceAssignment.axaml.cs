@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Avalonia.Controls;
+using Avalonia.Threading;
 using Avalonia.Interactivity;
 using Microsoft.Data.Sqlite;
 using static ElmeDor.MessageBox;
@@ -35,7 +36,7 @@ public partial class AddEditDeviceAssignment : Window
         FamilyComboBox.MaxDropDownHeight = 600;
         FamilyComboBox.GotFocus += (_, __) =>
         {
-            FamilyComboBox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => FamilyComboBox.IsDropDownOpen = true);
         };
     }
     
@@ -61,7 +62,7 @@ public partial class AddEditDeviceAssignment : Window
         FamilyComboBox.MaxDropDownHeight = 600;
         FamilyComboBox.GotFocus += (_, __) =>
         {
-            FamilyComboBox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => FamilyComboBox.IsDropDownOpen = true);
         };
     }
     

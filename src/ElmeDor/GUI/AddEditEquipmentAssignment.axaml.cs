@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Threading;
 using Avalonia.Interactivity;
 using Microsoft.Data.Sqlite;
 using System;
@@ -55,7 +56,7 @@ public partial class AddEditEquipmentAssignment : Window
         FamilyComboBox.MinimumPrefixLength = 0;
         FamilyComboBox.MaxDropDownHeight = 600;
 
-        FamilyComboBox.GotFocus += (_, __) => { FamilyComboBox.IsDropDownOpen = true; };
+        FamilyComboBox.GotFocus += (_, __) => { Dispatcher.UIThread.Post(() => FamilyComboBox.IsDropDownOpen = true); };
 
         if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
         {
@@ -93,7 +94,7 @@ public partial class AddEditEquipmentAssignment : Window
         FamilyComboBox.MinimumPrefixLength = 0;
         FamilyComboBox.MaxDropDownHeight = 600;
 
-        FamilyComboBox.GotFocus += (_, __) => { FamilyComboBox.IsDropDownOpen = true; };
+        FamilyComboBox.GotFocus += (_, __) => { Dispatcher.UIThread.Post(() => FamilyComboBox.IsDropDownOpen = true); };
 
         if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
         {

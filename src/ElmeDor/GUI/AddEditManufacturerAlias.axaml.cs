@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Threading;
 using Avalonia.Interactivity;
 using Microsoft.Data.Sqlite;
 using System;
@@ -34,7 +35,7 @@ namespace ElmeDor.GUI
             // list before anything is typed.
             this.ManufacturerComboBox.MinimumPrefixLength = 0;
             this.ManufacturerComboBox.MaxDropDownHeight = 600;
-            this.ManufacturerComboBox.GotFocus += (_, _) => this.ManufacturerComboBox.IsDropDownOpen = true;
+            this.ManufacturerComboBox.GotFocus += (_, _) => Dispatcher.UIThread.Post(() => this.ManufacturerComboBox.IsDropDownOpen = true);
             // Simple case-insensitive "contains" filtering match
             ManufacturerComboBox.ItemFilter = (string search, object item) => string.IsNullOrWhiteSpace(search) ? true : item?.ToString()?.Contains(search, StringComparison.OrdinalIgnoreCase) ?? false;
 
@@ -83,8 +84,8 @@ namespace ElmeDor.GUI
         {
             try
             {
-                var database = this.ManufacturerComboBox.SelectedItem.ToString().Trim();
-                var alias = this.ManufacturerTextBox.Text.Trim();
+                var database = this.ManufacturerComboBox.SelectedItem?.ToString().Trim() ?? "";
+                var alias = this.ManufacturerTextBox.Text?.Trim() ?? "";
                 var connectionString = $"Data Source={this.databasePath};";
                 // Runs after Trim, so whitespace-only input counts as empty, and before any
                 // connection is opened.

@@ -28,6 +28,7 @@ namespace ElmeDor.GUI
         public ChangeModel()
         {
             InitializeComponent();
+            QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
             RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
             string path = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
@@ -47,12 +48,12 @@ namespace ElmeDor.GUI
 
             ManufacturerCombobox.GotFocus += (_, _) =>
             {
-                ManufacturerCombobox.IsDropDownOpen = true;
+                Dispatcher.UIThread.Post(() => ManufacturerCombobox.IsDropDownOpen = true);
             };
 
             ModelCombobox.GotFocus += (_, _) =>
             {
-                ModelCombobox.IsDropDownOpen = true;
+                Dispatcher.UIThread.Post(() => ModelCombobox.IsDropDownOpen = true);
             };
             if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
             {
@@ -72,6 +73,7 @@ namespace ElmeDor.GUI
         public ChangeModel(string manufacturer, string model)
         {
             InitializeComponent();
+            QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
             RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
             string path = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
@@ -97,12 +99,12 @@ namespace ElmeDor.GUI
 
             ManufacturerCombobox.GotFocus += (_, _) =>
             {
-                ManufacturerCombobox.IsDropDownOpen = true;
+                Dispatcher.UIThread.Post(() => ManufacturerCombobox.IsDropDownOpen = true);
             };
 
             ModelCombobox.GotFocus += (_, _) =>
             {
-                ModelCombobox.IsDropDownOpen = true;
+                Dispatcher.UIThread.Post(() => ModelCombobox.IsDropDownOpen = true);
             };
             if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
             {
@@ -117,9 +119,11 @@ namespace ElmeDor.GUI
         public ChangeModel(string manufacturer, string model, string quantity)
         {
             InitializeComponent();
+            QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
             RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
-            _manufacturers = GetFilesFromFolder(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath());
+            _addressOfBases = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
+            _manufacturers = GetFilesFromFolder(_addressOfBases);
             ManufacturerCombobox.ItemsSource = _manufacturers.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
             ManufacturerCombobox.SelectedItem = manufacturer;
             ModelCombobox.SelectedItem = model;
@@ -134,12 +138,12 @@ namespace ElmeDor.GUI
 
             ManufacturerCombobox.GotFocus += (_, _) =>
             {
-                ManufacturerCombobox.IsDropDownOpen = true;
+                Dispatcher.UIThread.Post(() => ManufacturerCombobox.IsDropDownOpen = true);
             };
 
             ModelCombobox.GotFocus += (_, _) =>
             {
-                ModelCombobox.IsDropDownOpen = true;
+                Dispatcher.UIThread.Post(() => ModelCombobox.IsDropDownOpen = true);
             };
             if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
             {
@@ -166,8 +170,8 @@ namespace ElmeDor.GUI
             {
                 string command = @"SELECT Model from Full_Table";
                 // The database file is chosen by the selected manufacturer's name inside the
-                // shared database folder. A null selection throws here and ends in the catch.
-                string databaseFile = @"Data Source=" + System.IO.Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), ManufacturerCombobox.SelectedItem.ToString() + ".xml") + ";";
+                // databases folder. A null selection throws here and ends in the catch.
+                string databaseFile = @"Data Source=" + System.IO.Path.Combine(_addressOfBases, ManufacturerCombobox.SelectedItem.ToString() + ".xml") + ";";
                 string rowName = "Model";
                 _models = SQLite.SQLiteMethods.ReturnList(databaseFile, command, rowName);
             }

@@ -9,11 +9,13 @@ public partial class LayerRow : UserControl
     public LayerRow()
     {
         InitializeComponent();
+        LayerRowTextBox.AddHandler(TextInputEvent, LayerRowTextBox_TextInput, RoutingStrategies.Bubble, true);
     }
 
     public LayerRow(string text)
     {
         InitializeComponent();
+        LayerRowTextBox.AddHandler(TextInputEvent, LayerRowTextBox_TextInput, RoutingStrategies.Bubble, true);
         LayerRowTextBox.Text = text;
     }
 

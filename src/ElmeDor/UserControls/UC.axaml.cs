@@ -28,10 +28,12 @@ namespace ElmeDor.UserControls
         public UC()
         {
             InitializeComponent();
+            QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
         }
         public UC(List<string> Layers)
         {
             InitializeComponent();
+            QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
             // The given list becomes the layer choices, and the Light theme overrides the
             // backgrounds.
             LayerComboBox.ItemsSource = Layers;

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Threading;
 using Avalonia.Interactivity;
 using System;
 using System.Collections.Generic;
@@ -61,11 +62,11 @@ public partial class AddAnalog : Window
         Model1Combobox.MaxDropDownHeight = 600;
         Manufacturer1Combobox.GotFocus += (_, __) =>
         {
-            Manufacturer1Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Manufacturer1Combobox.IsDropDownOpen = true);
         };
         Model1Combobox.GotFocus += (_, __) =>
         {
-            Model1Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Model1Combobox.IsDropDownOpen = true);
         };  
         Manufacturer2Combobox.MinimumPrefixLength = 0;
         Manufacturer2Combobox.MaxDropDownHeight = 600;
@@ -73,11 +74,11 @@ public partial class AddAnalog : Window
         Model2Combobox.MaxDropDownHeight = 600;
         Manufacturer2Combobox.GotFocus += (_, __) =>
         {
-            Manufacturer2Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Manufacturer2Combobox.IsDropDownOpen = true);
         };
         Model2Combobox.GotFocus += (_, __) =>
         {
-            Model2Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Model2Combobox.IsDropDownOpen = true);
         };
         // The black backgrounds are applied only when the theme setting is exactly "Dark".
         if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
@@ -159,11 +160,11 @@ public partial class AddAnalog : Window
         Model1Combobox.MaxDropDownHeight = 600;
         Manufacturer1Combobox.GotFocus += (_, __) =>
         {
-            Manufacturer1Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Manufacturer1Combobox.IsDropDownOpen = true);
         };
         Model1Combobox.GotFocus += (_, __) =>
         {
-            Model1Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Model1Combobox.IsDropDownOpen = true);
         };
         Manufacturer2Combobox.MinimumPrefixLength = 0;
         Manufacturer2Combobox.MaxDropDownHeight = 600;
@@ -171,11 +172,11 @@ public partial class AddAnalog : Window
         Model2Combobox.MaxDropDownHeight = 600;
         Manufacturer2Combobox.GotFocus += (_, __) =>
         {
-            Manufacturer2Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Manufacturer2Combobox.IsDropDownOpen = true);
         };
         Model2Combobox.GotFocus += (_, __) =>
         {
-            Model2Combobox.IsDropDownOpen = true;
+            Dispatcher.UIThread.Post(() => Model2Combobox.IsDropDownOpen = true);
         };
         
         if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")

@@ -22,11 +22,13 @@ public partial class CreateKitAdditional : Window
     public CreateKitAdditional()
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
     }
 
     public CreateKitAdditional(Kit kit)
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
         this.RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
         string addressBases = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
         _addressOfBases = addressBases;
@@ -39,6 +41,7 @@ public partial class CreateKitAdditional : Window
     public CreateKitAdditional(KitAdditional kd)
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
         this.RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
         _kd = kd;
         string addressOfBases = ApplicationSettingsManager.Current.GetCurrentDatabasePath();

@@ -5,6 +5,7 @@ using System.Linq;
 using ElmeDor.Classes;
 using ElmeDor.SQLite;
 using Avalonia.Controls;
+using Avalonia.Threading;
 using Avalonia.Interactivity;
 
 namespace ElmeDor.Kits.GUI;
@@ -27,11 +28,13 @@ public partial class CreateKitDevice : Window
     public CreateKitDevice()
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
     }
 
     public CreateKitDevice(Kit kit)
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
         RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
         var addressOfBases = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
@@ -49,8 +52,8 @@ public partial class CreateKitDevice : Window
         ManufacturerCombobox.MaxDropDownHeight = 600;
         ModelCombobox.MinimumPrefixLength = 0;
         ModelCombobox.MaxDropDownHeight = 600;
-        ManufacturerCombobox.GotFocus += (_, __) => ManufacturerCombobox.IsDropDownOpen = true;
-        ModelCombobox.GotFocus += (_, __) => ModelCombobox.IsDropDownOpen = true;
+        ManufacturerCombobox.GotFocus += (_, __) => Dispatcher.UIThread.Post(() => ManufacturerCombobox.IsDropDownOpen = true);
+        ModelCombobox.GotFocus += (_, __) => Dispatcher.UIThread.Post(() => ModelCombobox.IsDropDownOpen = true);
 
         // Blank search text shows everything. Otherwise the filter is a case-insensitive substring
         // match.
@@ -68,6 +71,7 @@ public partial class CreateKitDevice : Window
     public CreateKitDevice(KitDevice kd)
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
         RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
         _kd = kd;
@@ -86,8 +90,8 @@ public partial class CreateKitDevice : Window
         ManufacturerCombobox.MaxDropDownHeight = 600;
         ModelCombobox.MinimumPrefixLength = 0;
         ModelCombobox.MaxDropDownHeight = 600;
-        ManufacturerCombobox.GotFocus += (_, __) => ManufacturerCombobox.IsDropDownOpen = true;
-        ModelCombobox.GotFocus += (_, __) => ModelCombobox.IsDropDownOpen = true;
+        ManufacturerCombobox.GotFocus += (_, __) => Dispatcher.UIThread.Post(() => ManufacturerCombobox.IsDropDownOpen = true);
+        ModelCombobox.GotFocus += (_, __) => Dispatcher.UIThread.Post(() => ModelCombobox.IsDropDownOpen = true);
     }
 
     private void GetModelsFromDatabase(AutoCompleteBox manufacturers, AutoCompleteBox models)

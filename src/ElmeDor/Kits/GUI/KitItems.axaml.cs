@@ -115,6 +115,10 @@ public partial class KitItems : Avalonia.Controls.Window
         this.DevicesDataGrid.ContextMenu = contextMenu;
 
         this.AdditionalDataGrid.ContextMenu = contextMenu;
+
+        // The window is read-only here: with no kit, nothing can be added to it.
+        this.AddKitDevice.IsVisible = false;
+        this.AddKitAdditional.IsVisible = false;
         #endregion
 
 

@@ -19,6 +19,7 @@ public partial class SelectKit : Window
     public SelectKit()
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
         RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
         #region Get path of Database
@@ -40,6 +41,7 @@ public partial class SelectKit : Window
     public SelectKit(KitQuantity kq)
     {
         InitializeComponent();
+        QuantityTextBox.AddHandler(TextInputEvent, QuantityTextBox_TextInput, RoutingStrategies.Tunnel);
         RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
         #region Get path of Database
         string path = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
