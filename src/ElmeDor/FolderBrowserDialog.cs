@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
+using Avalonia.Threading;
 
 namespace ElmeDor
 {
@@ -63,4 +64,22 @@ namespace ElmeDor
 namespace ElmeDor
 {
     public enum DialogResult { OK, Cancel }
+
+    public static class DialogTaskExtensions
+    {
+        /// <summary>
+        /// Waits for a dialog from code that cannot await, such as a constructor, on the UI thread.
+        /// The dispatcher goes on running meanwhile, since the dialog's answer comes through it.
+        /// </summary>
+        public static T WaitOnDispatcher<T>(this Task<T> task)
+        {
+            if (!task.IsCompleted)
+            {
+                var frame = new DispatcherFrame();
+                task.ContinueWith(_ => Dispatcher.UIThread.Post(() => frame.Continue = false), TaskScheduler.Default);
+                Dispatcher.UIThread.PushFrame(frame);
+            }
+            return task.Result;
+        }
+    }
 }

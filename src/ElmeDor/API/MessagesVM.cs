@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 
 namespace ElmeDor.API;
 
-internal class MessagesVM
+internal class MessagesVM : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler? PropertyChanged;
     public void OnPropertyChanged([CallerMemberName] string prop = "") =>
@@ -19,7 +19,7 @@ internal class MessagesVM
         set
         {
             messages = value;
-            OnPropertyChanged("ParametersItems");
+            OnPropertyChanged();
         }
     }
 

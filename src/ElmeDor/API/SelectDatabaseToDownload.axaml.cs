@@ -57,11 +57,12 @@ namespace ElmeDor.API
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await MessageBox.Show(ex.Message, "Error", MessageBox.MessageBoxButton.OK);
             }
-            // Any failure above leaves the list empty or partial, and it is still sorted and
-            // shown. The grid lists names alphabetically, so the returned selection follows that
+            // Any failure above is shown to the user, and the list, empty or partial, is still
+            // sorted and shown. The grid lists names alphabetically, so the returned selection follows that
             // order too.
             databases = databases.OrderBy(x => x.DatabaseName).ToList();
             DatabasesListBox.ItemsSource = databases;
@@ -113,9 +114,8 @@ namespace ElmeDor.API
         public List<string> ReturnSelectedDatabases()
         {
             List<string> selectedList = new List<string>();
-            // Expects ItemsSource to be set to the Database list. Returns an empty list when
-            // nothing is ticked.
-            foreach (Database dk in DatabasesListBox.ItemsSource)
+            // Returns an empty list when nothing is ticked or the listing has not been shown yet.
+            foreach (Database dk in DatabasesListBox.ItemsSource ?? Array.Empty<Database>())
             {
                 if (dk.Selected)
                 {

@@ -124,7 +124,8 @@ public partial class SelectDatabaseToDownloadDropbox : Window
     {
         List<string> selectedDatabases = new List<string>();
 
-        foreach (Database Item in DatabasesListBox.ItemsSource)
+        // Before the listing has been shown, nothing can be ticked.
+        foreach (Database Item in DatabasesListBox.ItemsSource ?? Array.Empty<Database>())
         {
             if (Item.Selected)
             {

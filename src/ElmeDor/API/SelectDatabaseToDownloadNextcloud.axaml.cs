@@ -151,7 +151,8 @@ public partial class SelectDatabaseToDownloadNextcloud : Window
     {
         var result = new List<string>();
 
-        foreach (Database database in DatabasesListBox.ItemsSource)
+        // Before the listing has been shown, nothing can be ticked.
+        foreach (Database database in DatabasesListBox.ItemsSource ?? Array.Empty<Database>())
         {
             if (database.Selected)
             {

@@ -138,6 +138,7 @@ WHERE Name1 = @OldDatabase and Name2 = @OldAlias;";
                         command.Parameters.AddWithValue("@OldAlias", originalAlias);
                         command.ExecuteNonQuery();
                     }
+                    else return;
                 }
                 else if (count.HasValue && count.Value > 0 && (originalDatabase != database || originalAlias != alias))
                 {

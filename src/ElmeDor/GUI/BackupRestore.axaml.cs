@@ -103,7 +103,13 @@ public partial class BackupRestore : Window
                         {
                             foreach (ZipArchiveEntry entry in archive.Entries)
                             {
-                                string destinationPath = Path.Combine(databaseFolder, entry.FullName);
+                                string destinationPath = Path.GetFullPath(Path.Combine(databaseFolder, entry.FullName));
+                                // An entry whose path leads out of the database folder is refused,
+                                // so a restore writes nothing outside it.
+                                if (!destinationPath.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(databaseFolder)) + Path.DirectorySeparatorChar))
+                                {
+                                    throw new IOException($"The entry {entry.FullName} lies outside the database folder.");
+                                }
 
                                 if (string.IsNullOrEmpty(entry.Name))
                                 {

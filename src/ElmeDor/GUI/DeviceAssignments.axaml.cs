@@ -21,8 +21,8 @@ public partial class DeviceAssignments : Window
 
     /// <summary>
     /// The folder comes from the settings or, if it is unset or gone, from a picker whose choice is
-    /// saved. On cancel the constructor returns before the table check and load, and the grid stays
-    /// empty.
+    /// saved. On cancel the window is closed and the constructor returns before the table check and
+    /// load.
     /// </summary>
     public DeviceAssignments()
     {
@@ -35,13 +35,13 @@ public partial class DeviceAssignments : Window
         {
             using (FolderBrowserDialog dialog = new FolderBrowserDialog())
             {
-                if (dialog.ShowDialog(this).Result == DialogResult.OK)
+                if (dialog.ShowDialog(this).WaitOnDispatcher() == DialogResult.OK)
                 {
                     ApplicationSettingsManager.Current.SetCurrentDatabasePath(dialog.SelectedPath);
                     ApplicationSettingsManager.Save();
                     databaseFolder = dialog.SelectedPath;
                 }
-                else return;
+                else { Close(); return; }
             }
         }
         else
@@ -229,8 +229,9 @@ public partial class DeviceAssignments : Window
             }
 
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            MessageBox.Show("Error during synchronization: " + ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
 

@@ -31,7 +31,7 @@ public partial class EquipmentAssignments : Window
 
     /// <summary>
     /// If no valid database folder is configured, the user is asked to choose one. On cancel the
-    /// constructor returns early, leaving databaseFolder empty and the grid unfilled.
+    /// window is closed and the constructor returns early.
     /// </summary>
     public EquipmentAssignments()
     {
@@ -44,14 +44,14 @@ public partial class EquipmentAssignments : Window
         {
             using (FolderBrowserDialog fldr = new FolderBrowserDialog())
             {
-                if (fldr.ShowDialog(this).Result == DialogResult.OK)
+                if (fldr.ShowDialog(this).WaitOnDispatcher() == DialogResult.OK)
                 {
                     // The chosen folder is saved to the settings before it is used.
                     ApplicationSettingsManager.Current.SetCurrentDatabasePath(fldr.SelectedPath);
                     ApplicationSettingsManager.Save();
                     databaseFolder = fldr.SelectedPath;
                 }
-                else return;
+                else { Close(); return; }
             }
         }
         else databaseFolder = path;
@@ -223,8 +223,9 @@ public partial class EquipmentAssignments : Window
                     MessageBox.MessageBoxButton.OK);
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            MessageBox.Show("Error during synchronization: " + ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
 
@@ -271,7 +272,7 @@ public partial class EquipmentAssignments : Window
                         {
                             string deleteQuery = @"
             DELETE FROM EquipmentAssignments
-            WHERE Description = @Description AND Quantity = @Quantity;";
+            WHERE Family = @Family AND Description = @Description AND Quantity = @Quantity;";
 
                             // All deletions share one transaction, so the selection is removed
                             // together, or not at all if a delete throws.
@@ -282,6 +283,7 @@ public partial class EquipmentAssignments : Window
                                     // The same command is reused for each item. The parameters are
                                     // cleared so each item binds its own values.
                                     command.Parameters.Clear();
+                                    command.Parameters.AddWithValue("@Family", item.Family ?? "");
                                     command.Parameters.AddWithValue("@Description", item.Description ?? "");
                                     command.Parameters.AddWithValue("@Quantity", item.Quantity);
 

@@ -34,14 +34,14 @@ namespace ElmeDor.GUI
 
             string parameterPath = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
 
-            // If the folder dialog is cancelled, the constructor returns early. databaseFolder
-            // stays empty, no database is opened and the grid stays empty.
+            // If the folder dialog is cancelled, the window is closed and the constructor returns
+            // early, so no database is opened.
             if (string.IsNullOrEmpty(parameterPath) || !Directory.Exists(parameterPath))
             {
                 using (var dialog = new FolderBrowserDialog())
                 {
                     var result = dialog.ShowDialog(this);
-                    if (result.Result == DialogResult.OK)
+                    if (result.WaitOnDispatcher() == DialogResult.OK)
                     {
                         // The chosen folder is saved in the settings, so later openings skip the
                         // dialog while the folder still exists.
@@ -50,6 +50,7 @@ namespace ElmeDor.GUI
                     }
                     else
                     {
+                        Close();
                         return;
                     }
                 }

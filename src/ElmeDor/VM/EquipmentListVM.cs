@@ -72,8 +72,10 @@ namespace ElmeDor.VM
         public static ObservableCollection<ExcelItem> GetExcelItems(string filePath)
         {
             ObservableCollection<ExcelItem> ExcelItems = new ObservableCollection<ExcelItem>();
-            SLDocument sl = new SLDocument(filePath);
-            sl.SelectWorksheet("Equipment List");
+            using SLDocument sl = new SLDocument(filePath);
+            // A workbook with no Equipment List sheet holds no equipment.
+            if (!sl.SelectWorksheet("Equipment List"))
+                return ExcelItems;
             SLWorksheetStatistics stats = sl.GetWorksheetStatistics();
             // Row 1 is the header. Columns 1 to 3 hold maker, model and count, all read as text.
             for (int row = 2; row <= stats.EndRowIndex; row++)

@@ -38,7 +38,7 @@ public partial class AddAnalog : Window
         {
             using var folder = new FolderBrowserDialog();
             var result = folder.ShowDialog(this);
-            if (result.Result == DialogResult.OK)
+            if (result.WaitOnDispatcher() == DialogResult.OK)
             {
                 ApplicationSettingsManager.Current.SetCurrentDatabasePath(folder.SelectedPath);
                 ApplicationSettingsManager.Save();
@@ -128,7 +128,7 @@ public partial class AddAnalog : Window
         {
             using var folder = new FolderBrowserDialog();
             var result = folder.ShowDialog(this);
-            if (result.Result == DialogResult.OK)
+            if (result.WaitOnDispatcher() == DialogResult.OK)
             {
                 ApplicationSettingsManager.Current.SetCurrentDatabasePath(folder.SelectedPath);
                 ApplicationSettingsManager.Save();
@@ -233,9 +233,8 @@ public partial class AddAnalog : Window
         catch (Exception e)
         {
             var message = e.Message;
-            // _models is replaced on each successful load, so clearing it empties whatever list
-            // the last load produced.
-            _models.Clear();
+            // A new empty list, since the last loaded one may still be shown by the other box.
+            _models = [];
             models.ItemsSource= _models;
         }
     }

@@ -27,7 +27,7 @@ public partial class Analogs : Window
         {
             using (FolderBrowserDialog fbd = new FolderBrowserDialog())
             {
-                if (fbd.ShowDialog(this).Result == DialogResult.OK)
+                if (fbd.ShowDialog(this).WaitOnDispatcher() == DialogResult.OK)
                 {
                     ApplicationSettingsManager.Current.SetCurrentDatabasePath(fbd.SelectedPath);
                     ApplicationSettingsManager.Save();
@@ -35,8 +35,9 @@ public partial class Analogs : Window
                 }
                 else
                 {
-                    // Cancelling leaves the window open without creating the database or loading
-                    // any entries.
+                    // Cancelling closes the window before the database is created or any entries
+                    // are loaded, so the mode is not opened.
+                    Close();
                     return;
                 }
             }    

@@ -109,7 +109,7 @@ public partial class CreateKitDevice : Window
         }
         catch (Exception)
         {
-            _models.Clear();
+            _models = [];
             models.ItemsSource = _models;
         }
     }

@@ -22,28 +22,27 @@ namespace ElmeDor.Kits.GUI
             RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
 
             string databasePath;
-            // The stored path is compared with this exact string and replaced only when the
-            // default folder had to be created; if that folder already exists, the setting is left
-            // as it is.
+            // The stored path is compared with this exact string and replaced by the default folder,
+            // which is created first when it does not exist yet.
             if (ApplicationSettingsManager.Current.GetCurrentDatabasePath() == "C:\\\\")
             {
                 string defaultPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "GALRIRIO", "Databases");
                 if (!Directory.Exists(defaultPath))
                 {
                     Directory.CreateDirectory(defaultPath);
-                    ApplicationSettingsManager.Current.SetCurrentDatabasePath(defaultPath);
-                    ApplicationSettingsManager.Save();
                 }
+                ApplicationSettingsManager.Current.SetCurrentDatabasePath(defaultPath);
+                ApplicationSettingsManager.Save();
             }
 
             databasePath = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
             if (databasePath == "" || !Directory.Exists(databasePath))
             {
-                // A folder must be chosen here; cancelling ends construction early, before the
-                // theme colours, the database file and the view model are set up.
+                // A folder must be chosen here; cancelling closes the window and ends construction
+                // early, before the theme colours, the database file and the view model are set up.
                 using (FolderBrowserDialog folderDialog = new FolderBrowserDialog())
                 {
-                    if (folderDialog.ShowDialog(this).Result == DialogResult.OK)
+                    if (folderDialog.ShowDialog(this).WaitOnDispatcher() == DialogResult.OK)
                     {
                         ApplicationSettingsManager.Current.SetCurrentDatabasePath(folderDialog.SelectedPath);
                         ApplicationSettingsManager.Save();
@@ -51,6 +50,7 @@ namespace ElmeDor.Kits.GUI
                     }
                     else
                     {
+                        Close();
                         return;
                     }
                 }
@@ -164,10 +164,9 @@ namespace ElmeDor.Kits.GUI
                     SoftDatabase.RunQuery(connection, "CREATE TABLE IF NOT EXISTS KitsDevices ( id INTEGER PRIMARY KEY AUTOINCREMENT, kit_id VARCHAR(250), manufacturer VARCHAR(250), model VARCHAR(250), quantity VARCHAR(250))");
                     SoftDatabase.RunQuery(connection, "CREATE TABLE IF NOT EXISTS KitsAdditional ( id INTEGER PRIMARY KEY AUTOINCREMENT, kit_id VARCHAR(250), description VARCHAR(250), quantity VARCHAR(250))");
 
-                    // The new kit's id is found by its title and version joined with one space.
-                    // "Box" with version "2" compares as "Box 2", as does title "Box 2" with an
-                    // empty version.
-                    string id = SoftDatabase.ReturnValue(connection, string.Format("SELECT id FROM Kits WHERE (kit_title || ' ' || kit_version) = '{0}'", EscapeSql(string.Format("{0} {1}", kitTitle, kitVersion))));
+                    // The new kit's id is found by its title and version, each compared on its own,
+                    // since CreateKit allows no second kit with both the same.
+                    string id = SoftDatabase.ReturnValue(connection, string.Format("SELECT id FROM Kits WHERE kit_title = '{0}' AND kit_version = '{1}'", EscapeSql(kitTitle), EscapeSql(kitVersion)));
                     // The rows are read by the source kit's id, and each copy below gets the new
                     // id as kit_id.
                     List<KitDevice> kitsDevices = SoftDatabase.ReturnKitsDevices(connection, string.Format("SELECT * FROM KitsDevices WHERE kit_id='{0}'", EscapeSql(kit.ID)));
@@ -271,8 +270,9 @@ namespace ElmeDor.Kits.GUI
                     MessageBox.Show("The parameter synchronization has been completed successfully", "Information", MessageBox.MessageBoxButton.OK);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Error during synchronization: " + ex.Message, "Information", MessageBox.MessageBoxButton.OK);
             }
         }
 

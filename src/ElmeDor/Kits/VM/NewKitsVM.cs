@@ -76,9 +76,12 @@ internal class NewKitsVM : INotifyPropertyChanged
     {
         var kits = new ObservableCollection<KitQuantity>();
 
-        SLDocument sl = new SLDocument(filePath);
+        using SLDocument sl = new SLDocument(filePath);
 
         bool success = sl.SelectWorksheet("Kits");
+        // A workbook with no Kits sheet holds no kits.
+        if (!success)
+            return kits;
 
         SLWorksheetStatistics stats = sl.GetWorksheetStatistics();
 
