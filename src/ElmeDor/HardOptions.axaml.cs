@@ -597,7 +597,7 @@ namespace ElmeDor
                             conn.Open();
                             using (SqliteCommand fmd = conn.CreateCommand())
                             {
-                                fmd.CommandText = @"DELETE FROM Options_Hard WHERE Model=@model AND OptName = @optName";
+                                fmd.CommandText = @"DELETE FROM Options_Hard WHERE Model=@model AND OptName = @optName COLLATE NOCASE";
                                 fmd.Parameters.AddWithValue("@model", _model ?? "");
                                 fmd.Parameters.AddWithValue("@optName", _optName ?? "");
                                 fmd.CommandType = System.Data.CommandType.Text;

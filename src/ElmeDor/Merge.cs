@@ -83,6 +83,15 @@ namespace ElmeDor
 				worker.WorkerReportsProgress = true;
 				worker.DoWork += new DoWorkEventHandler(ProcessLogsAsynch);
 				worker.ProgressChanged += new ProgressChangedEventHandler(Worker_ProgressChanged);
+				// A copy that fails ends the work; its error is shown here, on the UI thread.
+				worker.RunWorkerCompleted += (_, e) =>
+				{
+					if (e.Error != null)
+					{
+						pbw?.Close();
+						MessageBox.Show(e.Error.Message, "ERROR", MessageBox.MessageBoxButton.OK);
+					}
+				};
 				worker.RunWorkerAsync();
 			}
 			catch (Exception ex)
@@ -117,7 +126,8 @@ namespace ElmeDor
 			{
 				string fileName = Path.GetFileNameWithoutExtension(f);
 				// The target name is rebuilt as name plus ".xml", so "a.XML" is stored as "a.xml";
-				// a failed copy ends the loop and skips the list refresh.
+				// a failed copy ends the loop, skips the list refresh and is reported when the
+				// work completes.
 				File.Copy(f, Path.Combine(_addressOfBases, fileName + ".xml"), true);
 				(sender as BackgroundWorker)?.ReportProgress(fileCount + 1);
 				fileCount++;

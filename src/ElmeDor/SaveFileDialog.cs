@@ -99,7 +99,7 @@ namespace ElmeDor
                     
                     var type = new FilePickerFileType(filters[i])
                     {
-                        Patterns = extensions.Select(ext => "*." + ext).ToList()
+                        Patterns = extensions.Select(ext => ext == "" ? "*" : "*." + ext).ToList()
                     };
                     
                     types.Add(type);

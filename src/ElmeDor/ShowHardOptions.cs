@@ -17,16 +17,15 @@ namespace ElmeDor
     public partial class ShowHardOptions : Window
     {
         /// <summary>
-        /// These fields are static, so every open ShowHardOptions window shares them. The window
-        /// constructed last sets the manufacturer, model, table and folder for all of them.
+        /// Each window keeps its own manufacturer, model, table and folder.
         /// </summary>
-        private static string _manufacturer;
-        private static string _model;
-        private static string _table;
-        private static string _address;
-        private static string _optName;
-        private static string INs;
-        private static string OUTs;
+        private string _manufacturer;
+        private string _model;
+        private string _table;
+        private string _address;
+        private string _optName;
+        private string INs;
+        private string OUTs;
 
         /// <summary>
         /// This constructor leaves the fields unset and does not apply the theme. Only the

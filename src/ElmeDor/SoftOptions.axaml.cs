@@ -12,16 +12,15 @@ namespace ElmeDor;
 public partial class SoftOptions : Window
 {
     /// <summary>
-    /// These fields are static, so every SoftOptions window shares them and the most recently
-    /// constructed one sets the values the handlers use.
+    /// Each window keeps its own values, which its constructor sets for the handlers.
     /// </summary>
-    private static string _optName;
-    private static string _optDescr;
-    private static bool _optionsExist;
-    private static string _database;
-    private static string _table;
-    private static string _device;
-    private static string _address;
+    private string _optName;
+    private string _optDescr;
+    private bool _optionsExist;
+    private string _database;
+    private string _table;
+    private string _device;
+    private string _address;
     
     public SoftOptions()
     {
@@ -35,6 +34,7 @@ public partial class SoftOptions : Window
         InitializeComponent();
         
         FillSoftOptLB(Database, Device, Listbox_SoftOptions, _addressOfBases);
+        _optionsExist = Listbox_SoftOptions.ItemCount > 0;
         
         _database = Database;
         _table = Table;
@@ -74,7 +74,8 @@ public partial class SoftOptions : Window
     
     public bool ReturnIfOptionsExist()
     {
-        // Only a confirmed add sets this; nothing in this window sets it back to false.
+        // Set when the window opens, by a confirmed add, and back to false when the last option
+        // is deleted.
         return _optionsExist;
     }
     
@@ -136,6 +137,7 @@ public partial class SoftOptions : Window
 
         if (Convert.ToInt32(countOfOptName) == 0)
         {
+            _optionsExist = false;
             // Both the given table and Full_Table are reset so they stay in step.
             SoftDatabase.RunQuery("Data Source=" + Path.Combine(_address, _database + ".xml") + ";",
                 $"UPDATE '{EscapeSql(_table)}' SET Options = '{"No"}' WHERE Manufacturer = '{EscapeSql(_database)}' AND Model = '{EscapeSql(_device)}' AND User = 'Yes'");
@@ -149,7 +151,7 @@ public partial class SoftOptions : Window
     }
     
     /// <summary>
-    /// Uses parameters rather than the static fields, so the constructor can call it before
+    /// Uses parameters rather than the fields, so the constructor can call it before
     /// assigning them.
     /// </summary>
     private void FillSoftOptLB(string Database, string Device, ListBox LB, string _addressOfBases)

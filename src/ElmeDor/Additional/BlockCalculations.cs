@@ -67,7 +67,7 @@ namespace ElmeDor.Additional
             return d;
         }
 
-        static string regex5_12 = @"(.+)+( )(\d+)(.*)";
+        static string regex5_12 = @"(.+)( )(\d+)(.*)";
         static string quantityRegex = @"(\d+)(-)?(\d+)?";
 
         /// <summary>
@@ -200,9 +200,9 @@ namespace ElmeDor.Additional
                             }
 
                             var nextValue = Convert.ToInt16(Regex.Match(next.Description, regex5_12).Groups[3].Value);
-                            // A gap in the numbering does not stop the scan; later items are still
-                            // compared against start + i, where i counts every step.
-                            if (nextValue == startStep + i &&
+                            // The run ends at the first item that does not follow on: a gap in the
+                            // numbering, another type, layer, prefix or suffix, or several connectors.
+                            if (nextValue == startStep + i && next.Quantity == "1" &&
                                 startIns.ConnectorInfo == next.ConnectorInfo &&
                                 startIns.Layer == next.Layer &&
                                 Regex.Match(startIns.Description, regex5_12).Groups[1].Value == Regex.Match(next.Description, regex5_12).Groups[1].Value &&
@@ -212,6 +212,7 @@ namespace ElmeDor.Additional
                                 top = nextValue.ToString();
                                 elementsToDelete.Add(j2);
                             }
+                            else break;
                         }
                         else
                         {

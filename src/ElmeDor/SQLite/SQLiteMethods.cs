@@ -45,20 +45,22 @@ namespace ElmeDor.SQLite
                 conn.Open();
                 using (SqliteCommand cmd = conn.CreateCommand())
                 {
-                    // Fields are joined with '?' and split back apart, so the order of columns
-                    // here fixes the indexes read below. A '?' inside any stored value shifts
-                    // every later field and can push the last index past the array end.
-                    cmd.CommandText = "SELECT Manuf || '?' || Mod || '?' || Sysname || '?' || INs || '?' || OUTs || '?' || Power || '?' || Options || '?' || Type || '?' || Options_Hard || '?' || User || '?' || Comment || '?' || Width || '?' || Height || '?' || Depth FROM '" + table + "' WHERE upper(Model) = @Model";
+                    // The order of columns here fixes the indexes read below.
+                    cmd.CommandText = "SELECT Manuf, Mod, Sysname, INs, OUTs, Power, Options, Type, Options_Hard, User, Comment, Width, Height, Depth FROM '" + table + "' WHERE upper(Model) = @Model";
                     cmd.Parameters.AddWithValue("@Model", model.ToUpper());
                     cmd.CommandType = CommandType.Text;
-                    // ExecuteScalar returns null when no row matches the model, so ToString throws
-                    // here. With several matching rows only the first row's value is used.
-                    var findResult = cmd.ExecuteScalar().ToString();
+                    string[] subs;
+                    using (var reader = cmd.ExecuteReader())
+                    {
+                        // With several matching rows only the first row is used.
+                        if (!reader.Read())
+                            throw new InvalidOperationException($"The device {model} is not in the table {table}.");
+                        // Each column is read on its own, so an empty (NULL) column reads as "" and
+                        // a '?' in a value stays in its field.
+                        subs = Enumerable.Range(0, reader.FieldCount).Select(i => reader.IsDBNull(i) ? "" : reader.GetValue(i).ToString()!).ToArray();
+                    }
                     // This runs the same SELECT a second time and its result is discarded.
                     cmd.ExecuteNonQuery();
-                    // Concatenation with || yields NULL in SQLite if any one column is NULL, so a
-                    // device with an empty column comes back as no result at all.
-                    string[] subs = findResult.Split('?');
 
                     device.Manufacturer = subs[0];
                     device.Model = subs[1];
@@ -175,17 +177,17 @@ namespace ElmeDor.SQLite
                 string sql = "INSERT INTO '" + table + "' (Manufacturer, Model, Comment, Manuf, Mod, Sysname, INs, OUTs, Width, Height, Depth, Power, Options, Options_Hard) VALUES (@Manufacturer, @Model, @Comment, @Manuf, @Mod, @Sysname, @INs, @OUTs, @Width, @Height, @Depth, @Power, @Options, @Options_Hard)";
                 using (SqliteCommand command = new SqliteCommand(sql, conn))
                 {
-                    command.Parameters.AddWithValue("@Manufacturer", dv.Manufacturer);
-                    command.Parameters.AddWithValue("@Model", dv.Model);
-                    command.Parameters.AddWithValue("@Comment", dv.Comment);
-                    command.Parameters.AddWithValue("@Manuf", dv.Manufacturer);
-                    command.Parameters.AddWithValue("@Mod", dv.Model);
-                    command.Parameters.AddWithValue("@Sysname", dv.Sysname);
-                    command.Parameters.AddWithValue("@INs", dv.INs);
-                    command.Parameters.AddWithValue("@OUTs", dv.OUTs);
-                    command.Parameters.AddWithValue("@Width", dv.Width);
-                    command.Parameters.AddWithValue("@Height", dv.Height);
-                    command.Parameters.AddWithValue("@Depth", dv.Depth);
+                    command.Parameters.AddWithValue("@Manufacturer", dv.Manufacturer ?? "");
+                    command.Parameters.AddWithValue("@Model", dv.Model ?? "");
+                    command.Parameters.AddWithValue("@Comment", dv.Comment ?? "");
+                    command.Parameters.AddWithValue("@Manuf", dv.Manufacturer ?? "");
+                    command.Parameters.AddWithValue("@Mod", dv.Model ?? "");
+                    command.Parameters.AddWithValue("@Sysname", dv.Sysname ?? "");
+                    command.Parameters.AddWithValue("@INs", dv.INs ?? "");
+                    command.Parameters.AddWithValue("@OUTs", dv.OUTs ?? "");
+                    command.Parameters.AddWithValue("@Width", dv.Width ?? "");
+                    command.Parameters.AddWithValue("@Height", dv.Height ?? "");
+                    command.Parameters.AddWithValue("@Depth", dv.Depth ?? "");
                     command.Parameters.AddWithValue("@Power", dv.Power);
                     // Missing software or hardware options are stored as "No" rather than NULL.
                     command.Parameters.AddWithValue("@Options", dv.SoftOptions ?? "No");

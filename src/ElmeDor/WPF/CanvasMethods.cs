@@ -101,6 +101,7 @@ namespace ElmeDor.WPF
                     item.QuantityTextBox.IsVisible = true;
                     item.ConnTextBox.IsVisible = true;
                     item.DescrTextBox.IsVisible = true;
+                    item.EmptyTextBox.IsChecked = false;
                 }
                 index++;
             }
