@@ -145,7 +145,7 @@ namespace ZenvaVan
                 //Separation of control level units on level number, type and description
                 string[] temp_words = descript.Split(':');
                 Layer_INs = temp_words[0];
-                if (INs.Contains("No")) //If there is no input devices
+                if (INs == "No") //If there is no input devices
                     return;
                 Inputs(temp_words);
                 i++;
@@ -195,7 +195,7 @@ namespace ZenvaVan
                 var descript = words[i];
                 string[] temp_words = descript.Split(':');
                 Layer_OUTs = temp_words[0];
-                if (OUTs.Contains("No")) //If there is no output devices
+                if (OUTs == "No") //If there is no output devices
                     return;
                 Outputs(temp_words);
 

@@ -126,8 +126,9 @@ public partial class CreateDevice : Window
                 MainCanvas.Height = 420;
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
 

@@ -162,7 +162,19 @@ namespace ZenvaVan
         private async void BTN_Add_To_Base_Click(object sender, RoutedEventArgs e)//add device to the database
         {
             DefaultInformation();
-            Device dv = GetDeviceInfo();
+            Device dv;
+            try
+            {
+                dv = GetDeviceInfo();
+                // A size must be a number in either unit: "1..2" or a lone "." is refused.
+                foreach (string size in new[] { dv.Width, dv.Height, dv.Depth })
+                    Convert.ToDouble(size, CultureInfo.InvariantCulture);
+            }
+            catch (FormatException)
+            {
+                await MessageBox.Show("Width, height and depth must be numbers.", "Information", MessageBox.MessageBoxButton.OK);
+                return;
+            }
             List<Connector> listIns = CanvasMethods.GetConnectorsFromCanvas(Canvas_IN);
             dv.INs = BlockCalculations.GetConnectorsStringFromList(listIns);
             List<Connector> listOuts = CanvasMethods.GetConnectorsFromCanvas(Canvas_OUT);

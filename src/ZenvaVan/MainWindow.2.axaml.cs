@@ -58,28 +58,35 @@ public partial class MainWindow : Window
             {
                 Directory.CreateDirectory(defaultPath);
 
-                // The new path is saved before any file is copied. If a copy below throws, the
-                // setting already points at the new folder and the copy is not retried on a later
-                // start.
+                // The new path is saved before any file is copied. If a copy below fails, that is
+                // reported and the window opens on the new folder; the copy is not retried on a
+                // later start.
                 ApplicationSettingsManager.Current.SetCurrentDatabasePath(defaultPath);
                 ApplicationSettingsManager.Save();
 
                 // The source paths are relative, so they resolve against the process working
                 // directory, not the executable folder. Overwrite is false, but the folder was
                 // just created, so no target exists yet.
-                File.Copy(@"..\..\Database\Databases Resources\AJA.xml", Path.Combine(defaultPath, "AJA.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Biamp.xml", Path.Combine(defaultPath, "Biamp.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\BlackmagicDesign.xml", Path.Combine(defaultPath, "BlackmagicDesign.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Bosch.xml", Path.Combine(defaultPath, "Bosch.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Crestron.xml", Path.Combine(defaultPath, "Crestron.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Extron.xml", Path.Combine(defaultPath, "Extron.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Gefen.xml", Path.Combine(defaultPath, "Gefen.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\GrassValley.xml", Path.Combine(defaultPath, "GrassValley.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Kramer.xml", Path.Combine(defaultPath, "Kramer.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Qlogic.xml", Path.Combine(defaultPath, "Qlogic.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\QSC.xml", Path.Combine(defaultPath, "QSC.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Samsung.xml", Path.Combine(defaultPath, "Samsung.xml"), false);
-                File.Copy(@"..\..\Database\Databases Resources\Sennheiser.xml", Path.Combine(defaultPath, "Sennheiser.xml"), false);
+                try
+                {
+                    File.Copy(@"..\..\Database\Databases Resources\AJA.xml", Path.Combine(defaultPath, "AJA.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Biamp.xml", Path.Combine(defaultPath, "Biamp.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\BlackmagicDesign.xml", Path.Combine(defaultPath, "BlackmagicDesign.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Bosch.xml", Path.Combine(defaultPath, "Bosch.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Crestron.xml", Path.Combine(defaultPath, "Crestron.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Extron.xml", Path.Combine(defaultPath, "Extron.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Gefen.xml", Path.Combine(defaultPath, "Gefen.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\GrassValley.xml", Path.Combine(defaultPath, "GrassValley.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Kramer.xml", Path.Combine(defaultPath, "Kramer.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Qlogic.xml", Path.Combine(defaultPath, "Qlogic.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\QSC.xml", Path.Combine(defaultPath, "QSC.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Samsung.xml", Path.Combine(defaultPath, "Samsung.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Sennheiser.xml", Path.Combine(defaultPath, "Sennheiser.xml"), false);
+                }
+                catch (IOException ex)
+                {
+                    MessageBox.Show("The default databases could not be copied: " + ex.Message, "Information", MessageBox.MessageBoxButton.OK);
+                }
             }
         }
 

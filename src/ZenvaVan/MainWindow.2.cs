@@ -69,7 +69,7 @@ namespace ZenvaVan //BELDAVIO-Manager
                     connection.Close();
                 }
             }
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(_addressOfBases, Database + ".xml" + ";")))
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(_addressOfBases, BaseName + ".xml" + ";")))
             {
                 connection.Open();
                 using (var command = connection.CreateCommand())
@@ -115,6 +115,8 @@ namespace ZenvaVan //BELDAVIO-Manager
         /// </summary>
         private async void Button_Devices_Add_Click(object sender, RoutedEventArgs e)
         {
+            // With no catalogue selected there is nowhere to add a device.
+            if (Listbox_Base.SelectedValue == null) return;
             var Database = getBaseName();
             var Table = getTableName();
             var Dev1 = new CreateDevice(Database, Table, _addressOfBases);

@@ -73,14 +73,14 @@ namespace ZenvaVan
                     fmd.ExecuteNonQuery();
                     // Deleting a row here removes every Full_Table row with the same Model whose
                     // User is 'Yes'; rows with any other User value stay.
-                    fmd.CommandText = "CREATE TRIGGER Delete_From_Full_Because_" + TableName + " AFTER DELETE ON '" + TableName +
+                    fmd.CommandText = "CREATE TRIGGER IF NOT EXISTS Delete_From_Full_Because_" + TableName + " AFTER DELETE ON '" + TableName +
                     "' BEGIN DELETE FROM Full_Table WHERE OLD.Model = Model AND User = 'Yes';" +
                     "END;";
                     fmd.CommandType = CommandType.Text;
                     fmd.ExecuteNonQuery();
                     // All three triggers are created before the row copy, so every copied row also
                     // fires this insert trigger and lands in Full_Table.
-                    string sqliteSQL = @"CREATE TRIGGER Insert_to_Full_from_"+TableName+@"
+                    string sqliteSQL = @"CREATE TRIGGER IF NOT EXISTS Insert_to_Full_from_"+TableName+@"
             AFTER INSERT
             ON '"+TableName+@"'
             BEGIN
@@ -126,7 +126,7 @@ namespace ZenvaVan
                     fmd.ExecuteNonQuery();
                     // Updates reach only Full_Table rows whose Model and User match the old
                     // values, so changing Model here renames the mirrored row too.
-                    string sqliteSQL2 = @"CREATE TRIGGER Update_Full_Because_" + TableName + @"
+                    string sqliteSQL2 = @"CREATE TRIGGER IF NOT EXISTS Update_Full_Because_" + TableName + @"
             AFTER UPDATE
             ON '" + TableName + @"'
         BEGIN
@@ -164,8 +164,8 @@ namespace ZenvaVan
         }
 
         /// <summary>
-        /// Returns the names of all tables reported by the provider's schema for the given
-        /// connection, taken from the third column of each row.
+        /// Returns the names of all tables of the database behind the connection, read from
+        /// sqlite_master, since the provider has no schema collections.
         /// </summary>
         public static List<string> GetTables(string connectionString)
         {
@@ -174,13 +174,15 @@ namespace ZenvaVan
                 connection.Open();
 
                 // Получение информации о таблицах
-                var tables = connection.GetSchema("Tables");
+                using var command = connection.CreateCommand();
+                command.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
 
                 // Создание списка имен таблиц
                 List<string> tableNames = new List<string>();
-                foreach (DataRow row in tables.Rows)
+                using (var reader = command.ExecuteReader())
                 {
-                    tableNames.Add(row[2].ToString());
+                    while (reader.Read())
+                        tableNames.Add(reader.GetString(0));
                 }
 
                 return tableNames;
@@ -346,7 +348,11 @@ namespace ZenvaVan
                     catch (IOException ex)
                     {
                         await Dispatcher.UIThread.InvokeAsync(async () =>
-                            await MessageBox.Show(ex.Message, "ERROR", MessageBox.MessageBoxButton.OK));
+                        {
+                            Sync_All_BTN.IsEnabled = true;
+                            pbw?.Close();
+                            await MessageBox.Show(ex.Message, "ERROR", MessageBox.MessageBoxButton.OK);
+                        });
                         // A locked target ends the whole run, so later databases are not copied
                         // and the completion message is not shown.
                         return;
@@ -355,7 +361,10 @@ namespace ZenvaVan
                     File.Copy(source, target);
                 }
 
-                (sender as BackgroundWorker)?.ReportProgress(i + 1);
+                // The worker has already completed at the first await above, so progress goes to the
+                // window through the dispatcher rather than through ReportProgress.
+                int done = i + 1;
+                await Dispatcher.UIThread.InvokeAsync(() => pbw?.UpdateProgress(done));
             }
 
             // Show completion message on UI thread

@@ -229,8 +229,7 @@ END;", EscapeSqlName(TableName_S), EscapeSqlText(TableName_S));
         {
             string baseName = Listbox_Base.SelectedItem.ToString();
             string deviceInfo = Listbox_Devices.SelectedValue.ToString();
-            // Only the first character of the selected device string is passed on.
-            ElmeDor.GUI.ParameterValues parameterCreator = new ElmeDor.GUI.ParameterValues(_addressOfBases, baseName, deviceInfo[0].ToString());
+            ElmeDor.GUI.ParameterValues parameterCreator = new ElmeDor.GUI.ParameterValues(_addressOfBases, baseName, deviceInfo);
             parameterCreator.ShowDialog(this);
         }
         /// <summary>
@@ -329,7 +328,7 @@ END;", EscapeSqlName(TableName_S), EscapeSqlText(TableName_S));
         }
         /// <summary>
         /// Pushes the local parameters file to the shared path, replacing any copy there. Failures,
-        /// such as a missing local file, are swallowed without any message.
+        /// such as a missing local file, are shown to the user.
         /// </summary>
         private void ParametersImportBTN_Click(object sender, RoutedEventArgs e)
         {
@@ -350,8 +349,9 @@ END;", EscapeSqlName(TableName_S), EscapeSqlText(TableName_S));
                     MessageBox.Show("The parameter synchronization has been successfully completed", "Information", MessageBox.MessageBoxButton.OK);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("Error during synchronization: " + ex.Message, "Information", MessageBox.MessageBoxButton.OK);
             }
         }
         /// <summary>

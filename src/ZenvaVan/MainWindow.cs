@@ -416,10 +416,11 @@ public partial class MainWindow : Window
 	}
 
     /// <summary>
-    /// SelectedItem must not be null, because its ToString call is outside the try.
+    /// If no base is selected, nothing happens.
     /// </summary>
     private async void Button_Bases_Remove_Click(object sender, RoutedEventArgs e)
     {
+        if (Listbox_Base.SelectedItem == null) return;
         string BaseName = Listbox_Base.SelectedItem.ToString();
         // Create warning
         MessageBox.MessageBoxResult result = await MessageBox.Show("Do you really want to delete " + BaseName + " base?", "Information", MessageBox.MessageBoxButton.YesNo);
@@ -621,10 +622,11 @@ public partial class MainWindow : Window
 	}
 
 	/// <summary>
-	/// If no table is selected, nothing happens. SelectedItem of the base list must not be null.
+	/// If no base or no table is selected, nothing happens.
 	/// </summary>
 	private async void Button_Tables_Remove_Click(object sender, RoutedEventArgs e)
 	{
+		if (Listbox_Base.SelectedItem == null) return;
 		string BaseName = Listbox_Base.SelectedItem.ToString();
 		if (Listbox_Tables.SelectedValue != null)
 		{

@@ -222,6 +222,10 @@ namespace ZenvaVan
         {   //Вывод данных в Тип Параметра
             try
             {
+                // These are cleared before the device list is refilled, since refilling it
+                // selects and draws its first device through the device handler.
+                Block_Canvas.Children.Clear();
+                Textbox_Description.Text = string.Empty;
                 if (Listbox_Tables.Items.Count != 0)
                 {
                     if (Listbox_Tables.SelectedIndex == -1)
@@ -238,10 +242,6 @@ namespace ZenvaVan
                     Block_Canvas.Children.Clear();
                     Textbox_Description.Text = "";
                 }
-                // These are cleared before the first device is selected, so the device handler
-                // draws onto empty controls.
-                Block_Canvas.Children.Clear();
-                Textbox_Description.Text = string.Empty;
                 if (Listbox_Devices.Items.Count > 0)
                     {
                         Listbox_Devices.SelectedItem = Listbox_Devices.Items[0];
@@ -485,11 +485,11 @@ namespace ZenvaVan
                 if (result == true)
                 {
                     string BaseName = DatabaseName.ReturnValue();
-                    // The check sees only the names now in Listbox_Base. With a manufacturer
-                    // filter typed, hidden files are not counted.
+                    // The check sees the names now in Listbox_Base and, for those a manufacturer
+                    // filter hides, the files in the folder.
                     int count_bases = CheckIfBaseExists(BaseName, Listbox_Base);
 
-                    if (count_bases > 0)
+                    if (count_bases > 0 || File.Exists($@"{_addressOfBases}/{BaseName}.xml"))
                     {
                          await MessageBox.Show($@"Database {BaseName} is already in list of bases", "Information", MessageBox.MessageBoxButton.OK);
                         return;
@@ -540,14 +540,15 @@ namespace ZenvaVan
 
         private async void Button_Bases_Remove_Click(object? sender, RoutedEventArgs e)
         {   //Удаляем базу
+            if (Listbox_Base.SelectedItem == null) return;
             string BaseName = Listbox_Base.SelectedItem.ToString();
             MessageBox.MessageBoxResult result = 
                 await MessageBox.Show($@"Do you really want to modify {BaseName}?", "Information", MessageBox.MessageBoxButton.YesNo);
 
             try
             {
-                // Anything other than an explicit No deletes the file.
-                if (result != MessageBox.MessageBoxResult.No)
+                // Only an explicit Yes deletes the file.
+                if (result == MessageBox.MessageBoxResult.Yes)
                 {
                     File.Delete($@"{_addressOfBases}/{BaseName}.xml");
 
@@ -1194,10 +1195,10 @@ namespace ZenvaVan
 
                     command.CommandType = System.Data.CommandType.Text;
                     command.ExecuteNonQuery();
-                    command.CommandText = $@"CREATE TRIGGER Delete_From_Full_Because_{TableName} AFTER DELETE ON '{TableName}' BEGIN DELETE FROM Full_Table WHERE OLD.Model = Model AND User = 'Yes';END;";
+                    command.CommandText = $@"CREATE TRIGGER IF NOT EXISTS Delete_From_Full_Because_{TableName} AFTER DELETE ON '{TableName}' BEGIN DELETE FROM Full_Table WHERE OLD.Model = Model AND User = 'Yes';END;";
                     command.CommandType = System.Data.CommandType.Text;
                     command.ExecuteNonQuery();
-                    var Trigger = $@"CREATE TRIGGER Insert_to_Full_from_{TableName}
+                    var Trigger = $@"CREATE TRIGGER IF NOT EXISTS Insert_to_Full_from_{TableName}
             AFTER INSERT
             ON '{TableName}'
             BEGIN
@@ -1245,7 +1246,7 @@ namespace ZenvaVan
                     command.ExecuteNonQuery();
                     // Unlike the trigger made in Button_Tables_Add_Click, this one also requires
                     // Full_Table's User to equal the old User.
-                    var Trigger_Update = $@"CREATE TRIGGER Update_Full_Because_{TableName}
+                    var Trigger_Update = $@"CREATE TRIGGER IF NOT EXISTS Update_Full_Because_{TableName}
             AFTER UPDATE
             ON '{TableName}'
         BEGIN
@@ -1289,11 +1290,14 @@ namespace ZenvaVan
             using (var conn = new SqliteConnection(connectionString))
             {
                 conn.Open();
-                System.Data.DataTable dt = conn.GetSchema("Tables");
+                // The provider has no schema collections, so the names come from sqlite_master.
+                using var cmd = conn.CreateCommand();
+                cmd.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
                 List<string> list = new List<string>();
-                foreach (System.Data.DataRow row in dt.Rows)
+                using (var reader = cmd.ExecuteReader())
                 {
-                    list.Add(row[2].ToString());
+                    while (reader.Read())
+                        list.Add(reader.GetString(0));
                 }
                 return list;
             }
@@ -1349,13 +1353,7 @@ namespace ZenvaVan
                         using (var cmd = con.CreateCommand())
                         {
                             var list = new List<string>();
-                            System.Data.DataTable dt = con.GetSchema("Tables");
-
-                            var li = new List<string>();
-                            foreach (System.Data.DataRow row in dt.Rows)
-                            {
-                                li.Add(row[2].ToString());
-                            }
+                            var li = GetTables(con.ConnectionString);
 
                             list = li;
                             // Every table except sqlite_sequence gets Manufacturer set to the file
@@ -1391,6 +1389,10 @@ namespace ZenvaVan
         {
             string filter = TextBox_Find_Device.Text;
             var list = new List<string>();
+            // A library or table that is gone, after a folder change or a removal, is reported
+            // and leaves the list empty.
+            try
+            {
             using (var connection = new SqliteConnection($@"Data Source={_addressOfBases}/{Database}.xml"))
             {
                 connection.Open();
@@ -1410,6 +1412,11 @@ namespace ZenvaVan
                         }
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
             }
 
             Listbox_Devices.ItemsSource = list;
@@ -1456,8 +1463,8 @@ namespace ZenvaVan
 
         /// <summary>
         /// Replaces the shared Parameters.sqlite3 with the local one. Any failure, such as a
-        /// missing local file, is swallowed with no message. If the copy fails after the delete,
-        /// the shared folder has no parameter file.
+        /// missing local file, is shown to the user; if the copy fails after the delete, the
+        /// shared folder has no parameter file.
         /// </summary>
         private void Button_Base_Import_Click(object? sender, RoutedEventArgs e)
         {
@@ -1480,6 +1487,7 @@ namespace ZenvaVan
             }
             catch (Exception exception)
             {
+                MessageBox.Show("Error during synchronization: " + exception.Message, "Information", MessageBox.MessageBoxButton.OK);
             }
         }
 
