@@ -106,8 +106,9 @@ public class AnalogsKitsTests : UiTest
         kits.Show();
         CreateKit(kits, "Studio", "1");
         CreateKit(kits, "Studio", "1", "This kit already exists");
+        CreateKit(kits, "Studio 2", "x");
         var grid = kits.Get<DataGrid>("KitsDataGrid");
-        grid.SelectedItem = grid.ItemsSource.Cast<Kit>().Single();
+        grid.SelectedItem = grid.ItemsSource.Cast<Kit>().First(k => k.KitTitle == "Studio");
         Menu(grid, "Edit");
         var items = Ui.WaitFor<KitItems>();
         Ui.Click(items.Get<Button>("AddKitDevice"));
@@ -144,16 +145,16 @@ public class AnalogsKitsTests : UiTest
         Menu(grid, "Clone");
         Ui.Settle();
         var clone = Ui.WaitFor<CreateKit>();
-        clone.Get<TextBox>("KitVersionTextBox").Text = "2";
+        clone.Get<TextBox>("KitVersionTextBox").Text = "2 x";
         Ui.Click(clone.Get<Button>("CreateKitBTN"));
         Ui.Settle();
-        Assert.Equal("4", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM KitsDevices"));
+        Assert.Equal("2", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM KitsDevices WHERE kit_id = (SELECT id FROM Kits WHERE kit_version = '2 x')"));
         Assert.Equal("2", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM KitsAdditional"));
-        grid.SelectedItem = grid.ItemsSource.Cast<Kit>().First(k => k.KitVersion == "2");
+        grid.SelectedItem = grid.ItemsSource.Cast<Kit>().First(k => k.KitVersion == "2 x");
         Menu(grid, "Delete");
         Ui.Answer("", "Yes");
         Ui.Settle();
-        Assert.Equal("1", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM Kits"));
+        Assert.Equal("2", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM Kits"));
         Assert.Equal("2", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM KitsDevices"));
     }
 }

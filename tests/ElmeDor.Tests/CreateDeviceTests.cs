@@ -48,6 +48,10 @@ public class CreateDeviceTests : UiTest
         cd.Get<TextBox>("TextBox_Power").Text = "25";
         Ui.Click(cd.Get<Button>("BTN_Test_Block"));
         Assert.NotEmpty(cd.Get<Canvas>("Block_Canvas_Create").Children);
+        cd.Get<TextBox>("TextBox_Depth").Text = "1..2";
+        Save(cd, "must be numbers");
+        Assert.Equal("0", Dm.Scalar(Dm.Db("Acme"), "SELECT count(*) FROM Switchers"));
+        cd.Get<TextBox>("TextBox_Depth").Text = "0";
         Save(cd);
         Assert.True(cd.Get<Button>("AddHard_BTN").IsEnabled);
         cd.Close();

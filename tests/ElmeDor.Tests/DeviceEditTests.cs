@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using ElmeDor.GUI;
 using Xunit;
 using ZenvaVan;
@@ -125,7 +126,7 @@ public class DeviceEditTests : UiTest
         mw.Press("Edit selected device");
         var cd = Ui.WaitFor<CreateDevice>();
         Assert.Equal("SW 8", cd.Get<TextBox>("TextBox_ShortModel").Text);
-        cd.Get<TextBox>("Comment_TextBox").Text = "Eight inputs";
+        cd.Get<TextBox>("Comment_TextBox").Text = "Eight inputs?";
         Ui.Click(cd.Get<Button>("BTN_Add_To_Base"));
         Ui.Answer("already in the Database");
         Ui.Answer("really want to modify", "Yes");
@@ -133,7 +134,36 @@ public class DeviceEditTests : UiTest
         cd.Close();
         Ui.Settle();
         mw.Select("Listbox_Devices", "SW 8");
-        Assert.Equal("Eight inputs", mw.Get<TextBox>("Textbox_Description").Text);
+        Assert.Equal("Eight inputs?", mw.Get<TextBox>("Textbox_Description").Text);
+        mw.Press("Edit selected device");
+        cd = Ui.WaitFor<CreateDevice>();
+        Assert.Equal("Eight inputs?", cd.Get<TextBox>("Comment_TextBox").Text);
+        Assert.Equal("0", cd.Get<TextBox>("TextBox_Width").Text);
+    }
+
+    [AvaloniaFact]
+    public void DrawsInputsWhoseDescriptionsHoldNoOrNoNumber()
+    {
+        Dm.Reset();
+        var mw = Dm.OpenDeviceEdit();
+        mw.AddDatabase("Acme");
+        mw.AddTable("Mixers");
+        mw.AddDevice("MX 1", new[] { "Nordic", "Analog audio input left channel" }, new[] { "HDMI" });
+        mw.Select("Listbox_Devices", "MX 1");
+        var texts = mw.Get<Canvas>("Block_Canvas").GetLogicalDescendants().OfType<TextBlock>().Select(t => t.Text).ToList();
+        Assert.Contains(texts, t => t.Contains("Nordic port"));
+    }
+
+    [AvaloniaFact]
+    public void ButtonsNeedingADatabaseDoNothingWithNoneSelected()
+    {
+        Dm.Reset();
+        var mw = Dm.OpenDeviceEdit();
+        mw.Press("Remove selected database");
+        mw.Press("Delete selected table");
+        Ui.Click(mw.Get<Button>("Button_Devices_Add"));
+        Ui.Settle();
+        Assert.Equal(new[] { mw }, Ui.Windows);
     }
 
     [AvaloniaFact]
@@ -204,6 +234,10 @@ public class DeviceEditTests : UiTest
         mw.Press("Synchronize the selected database");
         Ui.Answer("Synchronization of Acme was successful");
         Assert.True(File.Exists(Path.Combine(Dm.Shared, "Acme.xml")));
+        mw.AddDevice("SW 4", new[] { "HDMI" }, new[] { "HDMI" });
+        mw.Press("Synchronize the selected database");
+        Ui.Answer("Synchronization of Acme was successful");
+        Assert.Equal("2", Dm.Scalar(Path.Combine(Dm.Shared, "Acme.xml"), "SELECT count(*) FROM Switchers"));
         Assert.True(File.Exists(Dm.Db("Acme")));
         mw.Press("Synchronize parameters and kits");
         Ui.Answer("parameter synchronization has been successfully completed");
@@ -230,6 +264,9 @@ public class DeviceEditTests : UiTest
         mw.Press("Import a database");
         Ui.Answer("Databases were imported");
         Assert.Equal(new[] { "Acme", "Beta" }, mw.Items("Listbox_Base").OrderBy(x => x));
+        Picker.Choose(Path.Combine(other, "Gone.xml"));
+        mw.Press("Import a database");
+        Ui.Answer("Could not find file");
         Picker.Choose(acme2);
         mw.Press("Merge Databases");
         Ui.Answer("Merging was done");

@@ -62,6 +62,20 @@ public class EquipmentListTests : UiTest
         var w = Open();
         Assert.Equal("Acme SW 8 x1;Acme SW 4 x2;Beta B8 x1;Acme SW 4 x5", Text(Devices(w)));
         Assert.Equal("Studio 1", Kits(w).Single().Kit);
+
+        string noKits = Path.Combine(TestApp.Home, "nokits.xlsx");
+        using (var sl = new SLDocument())
+        {
+            sl.RenameWorksheet(SLDocument.DefaultFirstSheetName, "Equipment List");
+            sl.SetCellValue(2, 1, "Acme");
+            sl.SetCellValue(2, 2, "SW 8");
+            sl.SetCellValue(2, 3, "1");
+            sl.SaveAs(noKits);
+        }
+        Picker.Choose(noKits);
+        Ui.Click(w.Get<Button>("OpenBTN"));
+        Ui.Settle();
+        Assert.Empty(Kits(w));
     }
 
     [AvaloniaFact]

@@ -64,14 +64,14 @@ public class ModesTests : UiTest
         string file = Path.Combine(TestApp.Home, "assignments.xlsx");
         using (var sl = new SLDocument())
         {
-            string[][] rows = { new[] { "Family", "Description", "Quantity" }, new[] { "Audio", "Mixer", "2" }, new[] { "Video", "Camera", "3" } };
+            string[][] rows = { new[] { "Family", "Description", "Quantity" }, new[] { "Audio", "Mixer", "2" }, new[] { "Video", "Camera", "3" }, new[] { "Video", "Mixer", "2" } };
             for (int r = 0; r < rows.Length; r++) for (int c = 0; c < 3; c++) sl.SetCellValue(r + 1, c + 1, rows[r][c]);
             sl.SaveAs(file);
         }
         Picker.Choose(file);
         w.Press("Import from Excel");
         Ui.Answer("Import completed successfully.");
-        Assert.Equal("2", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM EquipmentAssignments"));
+        Assert.Equal("3", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM EquipmentAssignments"));
 
         string export = Path.Combine(TestApp.Home, "exported.xlsx");
         File.Delete(export);
@@ -79,8 +79,12 @@ public class ModesTests : UiTest
         w.Press("Export to Excel");
         Ui.Answer("Export completed successfully.");
         using (var sl = new SLDocument(export))
-            Assert.Equal(3, sl.GetWorksheetStatistics().EndRowIndex);
+            Assert.Equal(4, sl.GetWorksheetStatistics().EndRowIndex);
 
+        Directory.Delete(Dm.Shared, true);
+        w.Press("Synchronize assignments");
+        Ui.Answer("Error during synchronization");
+        Directory.CreateDirectory(Dm.Shared);
         w.Press("Synchronize assignments");
         Ui.Answer("synchronization has been completed");
         Assert.True(File.Exists(Path.Combine(Dm.Shared, "Parameters.sqlite3")));
@@ -90,7 +94,8 @@ public class ModesTests : UiTest
         Menu(grid, "Delete");
         Ui.Answer("delete selected items", "Yes");
         Ui.Settle();
-        Assert.Equal("1", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM EquipmentAssignments"));
+        Assert.Equal("2", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM EquipmentAssignments"));
+        Assert.Equal("1", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM EquipmentAssignments WHERE Family='Video' AND Description='Mixer'"));
     }
 
     [AvaloniaFact]
@@ -169,6 +174,10 @@ public class ModesTests : UiTest
         var edit = Ui.WaitFor<AddEditManufacturerAlias>();
         edit.Get<TextBox>("ManufacturerTextBox").Text = "ACME Corp";
         Ui.Click(edit.Get<Button>("SubmitBTN"));
+        Ui.Answer("This entry already exists", "No");
+        Ui.Settle();
+        Assert.Contains(edit, Ui.Windows);
+        Ui.Click(edit.Get<Button>("SubmitBTN"));
         Ui.Answer("This entry already exists", "Yes");
         Ui.Settle();
         Assert.Equal("0", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM ManufacturerAliases WHERE Name2='Acme Inc'"));
@@ -202,6 +211,19 @@ public class ModesTests : UiTest
         Ui.Answer("overwrite all existing files", "Yes");
         Ui.Answer("Restore completed successfully!");
         Assert.True(File.Exists(Dm.Db("Acme")));
+
+        string outside = Path.Combine(Path.GetDirectoryName(Dm.Folder), "outside.txt");
+        File.Delete(outside);
+        string escaping = Path.Combine(TestApp.Home, "escaping.zip");
+        File.Delete(escaping);
+        using (var archive = ZipFile.Open(escaping, ZipArchiveMode.Create))
+        using (var writer = new StreamWriter(archive.CreateEntry("../outside.txt").Open()))
+            writer.Write("x");
+        Picker.Choose(escaping);
+        Ui.Click(w.Get<Button>("RestoreBtn"));
+        Ui.Answer("overwrite all existing files", "Yes");
+        Ui.Answer("outside the database folder");
+        Assert.False(File.Exists(outside));
     }
 
     [AvaloniaFact]

@@ -14,6 +14,12 @@ namespace ElmeDor.Tests;
 public class Picker : DispatchProxy, IStorageProviderFactory
 {
     private static readonly Queue<string> Paths = new();
+
+    /// <summary>
+    /// When set, a picker answers a moment later, as the system's picker does, so that its answer
+    /// reaches the waiting code through the dispatcher.
+    /// </summary>
+    public static bool Later;
     private static readonly Assembly Base = typeof(IStorageFile).Assembly;
 
     /// <summary>
@@ -48,8 +54,10 @@ public class Picker : DispatchProxy, IStorageProviderFactory
             "get_CanOpen" or "get_CanSave" or "get_CanPickFolder" => true,
             "OpenFilePickerAsync" => Task.FromResult<IReadOnlyList<IStorageFile>>(next == null ? Array.Empty<IStorageFile>() : new[] { (IStorageFile)File(next) }),
             "SaveFilePickerAsync" => Task.FromResult(next == null ? null : (IStorageFile)File(next)),
-            "OpenFolderPickerAsync" => Task.FromResult<IReadOnlyList<IStorageFolder>>(next == null ? Array.Empty<IStorageFolder>() : new[] { (IStorageFolder)Folder(next) }),
+            "OpenFolderPickerAsync" => Answer<IReadOnlyList<IStorageFolder>>(next == null ? Array.Empty<IStorageFolder>() : new[] { (IStorageFolder)Folder(next) }),
             _ => Task.FromResult<IStorageFolder>(null),
         };
     }
+
+    private static Task<T> Answer<T>(T result) => Later ? Task.Delay(20).ContinueWith(_ => result) : Task.FromResult(result);
 }

@@ -50,6 +50,41 @@ public class SelectUserTests : UiTest
         Assert.DoesNotContain(picker, Ui.Windows);
     }
 
+    [AvaloniaTheory]
+    [InlineData("Kits")]
+    [InlineData("Assignments")]
+    [InlineData("Device Assignments")]
+    [InlineData("Manufacturer Aliases")]
+    [InlineData("Analogs")]
+    public void AMissingFolderIsAskedForWithoutHangingAndCancelStaysInThePicker(string mode)
+    {
+        Dm.Reset();
+        string home = Dm.Folder;
+        var picker = new SelectUser();
+        picker.Show();
+        picker.FindControl<ComboBox>("AccessComboBox").SelectedItem = mode;
+        Picker.Later = true;
+        try
+        {
+            ApplicationSettingsManager.Current.SetCurrentDatabasePath(Path.Combine(TestApp.Home, "gone"));
+            Ui.Click(picker.FindControl<Button>("SubmitBTN"));
+            Assert.Contains(picker, Ui.Windows);
+            Assert.Single(Ui.Windows);
+
+            Picker.Choose(home);
+            ApplicationSettingsManager.Current.SetCurrentDatabasePath(Path.Combine(TestApp.Home, "gone"));
+            Ui.Click(picker.FindControl<Button>("SubmitBTN"));
+            Assert.DoesNotContain(picker, Ui.Windows);
+            Assert.Equal(home, ApplicationSettingsManager.Current.GetCurrentDatabasePath());
+        }
+        finally
+        {
+            Picker.Later = false;
+            ApplicationSettingsManager.Current.SetCurrentDatabasePath(home);
+            ApplicationSettingsManager.Save();
+        }
+    }
+
     [AvaloniaFact]
     public void CheckForUpdatesEndsInItsErrorWithNoServer()
     {
