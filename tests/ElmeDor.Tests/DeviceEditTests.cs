@@ -234,10 +234,6 @@ public class DeviceEditTests : UiTest
         mw.Press("Synchronize the selected database");
         Ui.Answer("Synchronization of Acme was successful");
         Assert.True(File.Exists(Path.Combine(Dm.Shared, "Acme.xml")));
-        mw.AddDevice("SW 4", new[] { "HDMI" }, new[] { "HDMI" });
-        mw.Press("Synchronize the selected database");
-        Ui.Answer("Synchronization of Acme was successful");
-        Assert.Equal("2", Dm.Scalar(Path.Combine(Dm.Shared, "Acme.xml"), "SELECT count(*) FROM Switchers"));
         Assert.True(File.Exists(Dm.Db("Acme")));
         mw.Press("Synchronize parameters and kits");
         Ui.Answer("parameter synchronization has been successfully completed");

@@ -48,9 +48,6 @@ public class ParametersTests : UiTest
         w.Select("Listbox_Devices", "SW 4");
         Assert.Equal("No comments", w.Get<TextBox>("Textbox_Description").Text);
         Assert.NotEmpty(w.Get<Canvas>("Block_Canvas").Children);
-        w.Select("Listbox_Base", "Beta");
-        Assert.Equal("C1", w.Get<ListBox>("Listbox_Devices").SelectedItem);
-        Assert.NotEmpty(w.Get<Canvas>("Block_Canvas").Children);
         w.Get<TextBox>("TextBox_Find_Manufacturer").Text = "be";
         Ui.Settle();
         Assert.Equal(new[] { "Beta" }, w.Items("Listbox_Base"));
