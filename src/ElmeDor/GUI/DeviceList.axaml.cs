@@ -102,8 +102,9 @@ public partial class DeviceList : Window
             {
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
 
@@ -119,8 +120,9 @@ public partial class DeviceList : Window
             {
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            await MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
 

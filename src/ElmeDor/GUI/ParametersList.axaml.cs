@@ -37,9 +37,9 @@ public partial class ParametersList : Window
             await cep.ShowDialog(this);
             ParametersListBox.ItemsSource = getParameters();
         }
-        catch
+        catch (Exception ex)
         {
-            
+            await MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
     private async void EditParameterBTN_Click(object sender, RoutedEventArgs e)
@@ -53,9 +53,9 @@ public partial class ParametersList : Window
             await cep.ShowDialog(this);
             ParametersListBox.ItemsSource = getParameters();
         }
-        catch
+        catch (Exception ex)
         {
-            
+            await MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
     private async void DeleteParameterBTN_Click(object sender, RoutedEventArgs e)
@@ -88,9 +88,9 @@ public partial class ParametersList : Window
 
             ParametersListBox.ItemsSource = getParameters();
         }
-        catch
+        catch (Exception ex)
         {
-            
+            await MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
         }
     }
 
@@ -112,7 +112,7 @@ public partial class ParametersList : Window
             }
             catch (Exception ex)
             {
-                
+                MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
             }
         }
 
