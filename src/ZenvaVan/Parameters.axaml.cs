@@ -1285,23 +1285,7 @@ namespace ZenvaVan
         }
 
 
-        public static List<string> GetTables(string connectionString)
-        {
-            using (var conn = new SqliteConnection(connectionString))
-            {
-                conn.Open();
-                // The provider has no schema collections, so the names come from sqlite_master.
-                using var cmd = conn.CreateCommand();
-                cmd.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table'";
-                List<string> list = new List<string>();
-                using (var reader = cmd.ExecuteReader())
-                {
-                    while (reader.Read())
-                        list.Add(reader.GetString(0));
-                }
-                return list;
-            }
-        }
+        public static List<string> GetTables(string connectionString) => MainWindow.GetTables(connectionString);
 
         private void BTN_ManageShared_Click(object? sender, RoutedEventArgs e)
         {

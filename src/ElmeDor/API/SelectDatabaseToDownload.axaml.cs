@@ -62,8 +62,8 @@ namespace ElmeDor.API
                 await MessageBox.Show(ex.Message, "Error", MessageBox.MessageBoxButton.OK);
             }
             // Any failure above is shown to the user, and the list, empty or partial, is still
-            // sorted and shown. The grid lists names alphabetically, so the returned selection follows that
-            // order too.
+            // sorted and shown. The grid lists names alphabetically, so the returned selection
+            // follows that order too.
             databases = databases.OrderBy(x => x.DatabaseName).ToList();
             DatabasesListBox.ItemsSource = databases;
         }

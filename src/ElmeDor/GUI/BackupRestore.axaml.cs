@@ -99,14 +99,15 @@ public partial class BackupRestore : Window
                     {
                         SqliteConnection.ClearAllPools();
 
+                        // An entry whose path leads out of the database folder is refused, so a
+                        // restore writes nothing outside it.
+                        string folderPrefix = Path.TrimEndingDirectorySeparator(Path.GetFullPath(databaseFolder)) + Path.DirectorySeparatorChar;
                         using (ZipArchive archive = ZipFile.OpenRead(openDialog.SelectedPath!))
                         {
                             foreach (ZipArchiveEntry entry in archive.Entries)
                             {
                                 string destinationPath = Path.GetFullPath(Path.Combine(databaseFolder, entry.FullName));
-                                // An entry whose path leads out of the database folder is refused,
-                                // so a restore writes nothing outside it.
-                                if (!destinationPath.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(databaseFolder)) + Path.DirectorySeparatorChar))
+                                if (!destinationPath.StartsWith(folderPrefix))
                                 {
                                     throw new IOException($"The entry {entry.FullName} lies outside the database folder.");
                                 }
