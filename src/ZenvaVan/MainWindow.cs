@@ -1,641 +1,449 @@
 using Avalonia.Controls;
-using Avalonia.Interactivity;
-using Avalonia.Controls.Primitives;
 using Microsoft.Data.Sqlite;
-using System.IO;
-using System.Collections.Generic;
 using System;
-using Avalonia.Data.Converters;
-using System.Data;
-using DocumentFormat.OpenXml;
-using DocumentFormat.OpenXml.Packaging;
-using ElmeDor;
-using ElmeDor.SQLite;
-using ElmeDor.Additional;
-using ElmeDor.UserControls;
-using ElmeDor.Classes;
+using System.Collections.Generic;
 using System.Linq;
-using DocumentFormat.OpenXml.Bibliography;
-using System.Text.Json;
+using System.Text;
+using Avalonia.Interactivity;
 using Avalonia.Media;
+using System.IO;
+using Avalonia.Input;
+using ElmeDor.Additional;
+using ElmeDor;
+using System.Collections.ObjectModel;
 
 namespace ZenvaVan;
 
-
 public partial class MainWindow : Window
 {
-	/// <summary>
-	/// Shows a device's description, block drawing, option flags and parameters. Two paths are
-	/// taken: the plain table list, and the search-everywhere results when that box is checked and
-	/// the search text is not empty. ParametersLoad runs at the end on both paths, even after an
-	/// exception.
-	/// </summary>
-	private void Listbox_Devices_SelectionChanged(object sender, Avalonia.Controls.SelectionChangedEventArgs e)
-	{
-		try
-		{
-			if (SearchEverywhereCheckBox.IsChecked == false || TextBox_Find_Device.Text == "")
-			{
-				if (Listbox_Devices.Items.Count != 0)
-				{
-					if (Listbox_Devices.SelectedValue != null)
-					{
-						//Get the name of the device
-						Device = Listbox_Devices.SelectedValue.ToString();
-						// Get description of the device
-						Description_Of_Device = GetDescriptionOfDevice(Database, Table, Device);
-						//Show descritption of the device
-						Textbox_Description.Text = Description_Of_Device;
-					}					
+    static string Database;
+    static string Table;
+    static string Device;
+    static string Description_Of_Device;
+    static string ShortName;
+    static string ShortModel;
+    static string Sysname;
+    static string INs;
+    static string OUTs;
+    static string Power;
+    static string Options;
+    static string Hard_Options;
+    static string Block_Form;
+    static string Fullname;
+    static string _addressOfBases;
+    ElmeDor.GUI.ProgressBarWindow? pbw = null;
+    private ObservableCollection<Item> _searchEverywhere = new ObservableCollection<Item>();
+    List<string> models = new List<string>();
+    bool updateListboxes = true;
 
-					//Get the name of the base
-					string BaseName = getBaseName();
-					//Get the name of the table
-					Table = getTableName();
-					//Get the name of the device
-					string DeviceName = getDeviceName();
-					//If device name is not null
-					if (!String.IsNullOrEmpty(DeviceName))
-					{
-						// Create connection string
-						string connectionString = $"Data Source={Path.Combine(_addressOfBases, Database + ".xml")};";
-						// Get data about device from the base
-						Device dv = SQLiteMethods.GetDeviceInfo(BaseName, "Full_Table", DeviceName, DeviceName, connectionString);
-						// Get the connectors of the device
-						List<Connector> Inputs = BlockCalculations.GetConnectors(dv.INs, new List<string>());
-						// Each call gets a fresh empty list, so nothing is shared between the
-						// inputs, the outputs and the drawing call.
-						List<Connector> Outputs = BlockCalculations.GetConnectors(dv.OUTs, new List<string>());
-						// Draw the block of the device and connectors with their names
-						CanvasClass.CanvasDraw(dv, Inputs, Outputs, Block_Canvas, new List<string>());
-						//Get Options of hard and software redundancy
-						string HO = GetHOOfDevice(Database, Table, Device);
-						// These lookups use the Database, Table and Device fields, so Table must
-						// already be updated by getTableName above.
-						string SO = GetSOOfDevice(Database, Table, Device);
-						//Load Options
-						if (HO == "Yes")
-							Rbtn_HO_yes.IsChecked = true;
-						else
-						{
-							// Any value other than exactly "Yes" is shown as No, including null
-							// and "yes".
-							Rbtn_HO_no.IsChecked = true;
-						}
-						if (SO == "Yes")
-							Rbtn_SO_yes.IsChecked = true;
-						else
-						{
-							Rbtn_SO_no.IsChecked = true;
-						}
-					}
+    public MainWindow()
+    {
+        this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        // The shared database folder is created on every start if missing, independent of the
+        // personal database path below.
+        if (!Directory.Exists(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath())) Directory.CreateDirectory(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath());
 
+        // Defaults are copied only when the stored path is this exact literal and the default
+        // folder does not exist yet. After that the saved path no longer matches, so the copy runs
+        // at most once per profile.
+        if (ApplicationSettingsManager.Current.GetCurrentDatabasePath() == @"C:\\")
+        {
+            string defaultPath = System.IO.Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                "AVCAD",
+                "Databases"
+            );
 
-				}
-			}
-			else
-			{
-				// updateListboxes stays false while the table selection below is changed, and it
-				// is set back to true on every exit from this branch, including the early returns
-				// and the catch.
-				updateListboxes = false;
-				//Get device got from search everywhere method
-				string Device_Name_from_SE = Listbox_Devices.SelectedValue?.ToString();
-				//Get inex of the device
-				int index_Device = Listbox_Devices.SelectedIndex;
-				// If index of device is != -1
-				if (index_Device != -1)
-				{
-					// Get Device
-					Item selectedItem = _searchEverywhere[index_Device];
-					//If found name of the device is null
-					if (Device_Name_from_SE == null)
-					{
-						updateListboxes = true;
-						return;
-					}
-					// Set name of the device
-					string Device_Name = Device_Name_from_SE;
-					// Set name of the manufacturer
-					string BaseName = selectedItem.Manufacturer;
-					//Set name of the device
-					Device = selectedItem.Model;
-					//Find table of the device 
-					foreach (string item2 in Listbox_Tables.Items)
-					{
-						//If table was found
-						if (item2 == selectedItem.Table)
-						{
-							//Set table is Listbox_tables
-							Listbox_Tables.SelectedItem = item2;
-							// Table names are compared exactly here, so the first entry whose case
-							// also matches is selected.
-							break;
-						}
-					}
-
-					//Create connection string
-					string connectionString = $"Data Source={Path.Combine(_addressOfBases, Database + ".xml")};";
-					//Get data about device
-					Device dv = SQLiteMethods.GetDeviceInfo(BaseName, selectedItem.Table, BaseName, Device_Name, connectionString);
-					//Show description of the device
-					Textbox_Description.Text = dv.Comment;
-					//Get the connectors of device
-					List<Connector> Inputs = BlockCalculations.GetConnectors(dv.INs, new List<string>());
-					// The connectors are built the same way as on the list path, from the INs and
-					// OUTs text stored for the device.
-					List<Connector> Outputs = BlockCalculations.GetConnectors(dv.OUTs, new List<string>());
-					//Draw the block of device
-					CanvasClass.CanvasDraw(dv, Inputs, Outputs, Block_Canvas, new List<string>());
-					//Get Options of hard and software redundancy
-					string HO = GetHOOfDevice(Database, selectedItem.Table, Device);
-					// Database, not the manufacturer of the search item, decides which base file
-					// is read here.
-					string SO = GetSOOfDevice(Database, selectedItem.Table, Device);
-					//Load Options
-					if (HO == "Yes")
-						Rbtn_HO_yes.IsChecked = true;
-					else
-					{
-						Rbtn_HO_no.IsChecked = true;
-					}
-					if (SO == "Yes")
-						Rbtn_SO_yes.IsChecked = true;
-					else
-					{
-						Rbtn_SO_no.IsChecked = true;
-					}
-				}
-				else
-				{
-					updateListboxes = true;
-					return;
-				}
-				updateListboxes = true;
-			}
-		}
-		catch (Exception)
-		{
-			// Any failure still turns list updates back on, so the selection handler is not left
-			// blocked.
-			updateListboxes = true;
-		}
-		ParametersLoad();
-    }
-
-	/// <summary>
-	/// Rebuilds the parameter rows for the current Database and Device, with one row for every row
-	/// in Parameters. Any error is swallowed and the canvas may stay partly filled.
-	/// </summary>
-	private void ParametersLoad()
-	{
-		try 
-		{
-            //Clear canvas
-            MainCanvas.Children.Clear();
-            MainCanvas.Height = 0;
-            // The Devices table is created on demand, so a new Parameters.sqlite3 file does not
-            // fail the SELECT below.
-            SoftDatabase.RunQuery($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")};",
-                "CREATE TABLE IF NOT EXISTS Devices ( id INTEGER PRIMARY KEY AUTOINCREMENT, manufacturer STRING, model STRING, value STRING, parameter INTEGER, FOREIGN KEY(parameter) REFERENCES Parameters(id))");
-            //Get parameters of device
-            List<Parameter> parameters = SoftDatabase.ReturnParameters($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")};", $"SELECT * FROM Devices WHERE manufacturer='{Database?.Replace("'", "''")}' AND model='{Device?.Replace("'", "''")}'");
-            //Get list of parameters from the specific table
-            List<string> AddParameters = SoftDatabase.ReturnList($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")};", "SELECT * FROM Parameters", "parameter");
-            //Counter
-            int i = 0;
-            foreach (string item in AddParameters)
+            if (!Directory.Exists(defaultPath))
             {
-                //Add hight to canvas
-                MainCanvas.Height += 30;
+                Directory.CreateDirectory(defaultPath);
 
-                // A parameter with no stored value for this device is shown as "0" by FindValue.
-                ParameterValueSmall parameter = new ParameterValueSmall(item, FindValue(item, parameters));
-                MainCanvas.Children.Add(parameter);
+                // The new path is saved before any file is copied. If a copy below fails, that is
+                // reported and the window opens on the new folder; the copy is not retried on a
+                // later start.
+                ApplicationSettingsManager.Current.SetCurrentDatabasePath(defaultPath);
+                ApplicationSettingsManager.Save();
 
-                Canvas.SetLeft(parameter, 20);
-                // Each row is 30 units high and placed in list order; for example, the fourth item
-                // is at top 90.
-                Canvas.SetTop(parameter, i * 30);
-
-                i++;
+                // The source paths are relative, so they resolve against the process working
+                // directory, not the executable folder. Overwrite is false, but the folder was
+                // just created, so no target exists yet.
+                try
+                {
+                    File.Copy(@"..\..\Database\Databases Resources\AJA.xml", Path.Combine(defaultPath, "AJA.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Biamp.xml", Path.Combine(defaultPath, "Biamp.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\BlackmagicDesign.xml", Path.Combine(defaultPath, "BlackmagicDesign.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Bosch.xml", Path.Combine(defaultPath, "Bosch.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Crestron.xml", Path.Combine(defaultPath, "Crestron.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Extron.xml", Path.Combine(defaultPath, "Extron.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Gefen.xml", Path.Combine(defaultPath, "Gefen.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\GrassValley.xml", Path.Combine(defaultPath, "GrassValley.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Kramer.xml", Path.Combine(defaultPath, "Kramer.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Qlogic.xml", Path.Combine(defaultPath, "Qlogic.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\QSC.xml", Path.Combine(defaultPath, "QSC.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Samsung.xml", Path.Combine(defaultPath, "Samsung.xml"), false);
+                    File.Copy(@"..\..\Database\Databases Resources\Sennheiser.xml", Path.Combine(defaultPath, "Sennheiser.xml"), false);
+                }
+                catch (IOException ex)
+                {
+                    MessageBox.Show("The default databases could not be copied: " + ex.Message, "Information", MessageBox.MessageBoxButton.OK);
+                }
             }
-            // The canvas gets one extra row of padding and a height of at least 642. With 3
-            // parameters it is 120, which is raised to 642; with 25 it is 780.
-            MainCanvas.Height += 30;
-            if (MainCanvas.Height < 642)
-            {
-                MainCanvas.Height = 642;
-            }
-            MainCanvas.UpdateLayout();
         }
-		catch(Exception) { };
-    }
 
-	/// <summary>
-	/// Does the same as ParametersLoad(), but takes the manufacturer and model from dv instead of
-	/// the Database and Device fields.
-	/// </summary>
-	private void ParametersLoad(Device dv)
-	{
-		try
-		{
-            //Clear canvas
-            MainCanvas.Children.Clear();
-            MainCanvas.Height = 0;
-            SoftDatabase.RunQuery($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")};",
-                "CREATE TABLE IF NOT EXISTS Devices ( id INTEGER PRIMARY KEY AUTOINCREMENT, manufacturer STRING, model STRING, value STRING, parameter INTEGER, FOREIGN KEY(parameter) REFERENCES Parameters(id))");
-            //Get parameters of device
-            List<Parameter> parameters = SoftDatabase.ReturnParameters($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")};", $"SELECT * FROM Devices WHERE manufacturer='{dv.Manufacturer?.Replace("'", "''")}' AND model='{dv.Model?.Replace("'", "''")}'");
-            //Get list of parameters from the specific table
-            List<string> AddParameters = SoftDatabase.ReturnList($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")};", "SELECT * FROM Parameters", "parameter");
-            //Counter
-            int i = 0;
-            foreach (string item in AddParameters)
-            {
-                //Add hight to canvas
-                MainCanvas.Height += 30;
+        var address = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
 
-                ParameterValueSmall parameter = new ParameterValueSmall(item, FindValue(item, parameters));
-                MainCanvas.Children.Add(parameter);
+        _addressOfBases = address;
+        CheckFolderExist(_addressOfBases);
+        CheckFolderForFalseStart(_addressOfBases);
 
-                Canvas.SetLeft(parameter, 20);
-                Canvas.SetTop(parameter, i * 30);
+        InitializeComponent();
 
-                i++;
-            }
-            MainCanvas.Height += 30;
-            if(MainCanvas.Height < 642)
-            {
-                MainCanvas.Height = 642;
-            }
-            MainCanvas.UpdateLayout();
+        Button_Tables_Add.IsEnabled = false;
+        Button_Devices_Add.IsEnabled = false;
+
+        MW.Title = StaticProperties.Version + address + "                    Mode: Device edit";
+
+        List<string> list = new List<string>();
+
+        // Only *.xml files directly in the folder are listed, without the extension. The names are
+        // sorted with the default culture-aware string comparison.
+        string[] xmls = Directory.GetFiles(_addressOfBases, "*.xml");
+
+        list = xmls.ToList().OrderBy(x => x).ToList();
+
+        foreach (string xml in list) Listbox_Base.Items.Add(Path.GetFileNameWithoutExtension(xml));
+
+        // Each level selects its first entry when nothing is selected, so at start-up the first
+        // database, first category and first device are shown.
+        if (Listbox_Base.Items.Count != 0)
+        {
+            if (Listbox_Base.SelectedIndex == -1) Listbox_Base.SelectedIndex = 0;
+            Database = Listbox_Base.SelectedValue.ToString();
+            FillDataComboBases(Database, Listbox_Tables);
         }
-		catch(Exception) { };
 
-    }
-
-	/// <summary>
-	/// Returns the value of the first row whose ParameterForeign equals the name. It returns "0"
-	/// only when parameters is empty; otherwise an unmatched name gets the Value of a new
-	/// Parameter.
-	/// </summary>
-	private string FindValue(string parameter, List<Parameter> parameters)
-	{
-		string result = "0";
-		Parameter parameter_Find = null;
-		//Check if cout of parameters is more than 0
-		if (parameters.Count > 0)
-		{
-			//Find Parameters with specific foreign key(should be only one)
-			List<Parameter> parameter_Find1 = parameters.Where(x => x.ParameterForeign == parameter).ToList();
-			//If count ol parameters with the specific foreign key more than 0
-			if (parameter_Find1.Count > 0)
-			{
-				//Get the first one
-				parameter_Find = parameter_Find1.First();
-			}
-            
+        if (Listbox_Tables.Items.Count != 0)
+        {
+            if (Listbox_Tables.SelectedIndex == -1) Listbox_Tables.SelectedIndex = 0;
+            // SelectedValue can still be null after setting the index, for example if the list was
+            // filled through ItemsSource, so it is checked before ToString.
+            if (Listbox_Tables.SelectedValue != null)
+            {
+                Table = Listbox_Tables.SelectedValue.ToString();
+                FillDataComboTables(Database, Table, Listbox_Devices);
+            }
         }
-        // parameter_Find stays null when the device has no value for this parameter.
-        if (parameter_Find != null)
-			result = parameter_Find.Value;
-		return result;
+
+        if (Listbox_Devices.Items.Count != 0)
+        {
+            if (Listbox_Devices.SelectedIndex == -1) Listbox_Devices.SelectedIndex = 0;
+            if (Listbox_Devices.SelectedValue != null)
+            {
+                Device = Listbox_Devices.SelectedValue.ToString();
+                Description_Of_Device = GetDescriptionOfDevice(Database, Table, Device);
+                Textbox_Description.Text = Description_Of_Device;
+            }
+        }
+        // Tab header colours are set only for the "Dark" and "Light" values. Any other theme name
+        // keeps the control defaults.
+        this.RequestedThemeVariant = ApplicationSettingsManager.GetCurrentTheme();
+        if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
+        {
+            TabItem_MainInfo.Foreground = new SolidColorBrush(Color.Parse("Snow"));
+            TabItem_Parameters.Foreground = new SolidColorBrush(Color.Parse("Snow"));
+        }
+        if (ApplicationSettingsManager.Current.ApplicationTheme == "Light")
+        {
+            TabItem_MainInfo.Foreground = new SolidColorBrush(Color.Parse("#202020"));
+            TabItem_Parameters.Foreground = new SolidColorBrush(Color.Parse("#202020"));
+        }
+
     }
 
-	/// <summary>
-	/// The nine columns are joined with '?' and split back apart in order, so a '?' inside any
-	/// stored value moves every later field. A missing row makes ToString throw, and the error is
-	/// shown in a message box.
-	/// </summary>
-	private void Get_All_Info_About_Device(string Database, string Table, string Device)
-	{
-		try
-		{
-			using (SqliteConnection connection = new SqliteConnection($"Data Source={Path.Combine(_addressOfBases, Database + ".xml")};"))
-			{
-				connection.Open();
-				using (SqliteCommand fmd = connection.CreateCommand())
-				{
-					// A table name cannot be bound as a parameter, so it is quoted by doubling any
-					// single quotes.
-					fmd.CommandText = "SELECT Manuf || '?' || Mod || '?' || Sysname || '?' || INs || '?' || OUTs || '?' || Power || '?' || Options || '?' || Type || '?' || Options_Hard FROM '" + Table?.Replace("'", "''") + "' WHERE Manufacturer = @manufacturer AND Model = @model";
-					fmd.Parameters.AddWithValue("@manufacturer", Database ?? "");
-					fmd.Parameters.AddWithValue("@model", Device ?? "");
-					fmd.CommandType = CommandType.Text;
-					string result = fmd.ExecuteScalar().ToString();
-					fmd.ExecuteNonQuery();
-					string[] sQueryResult = result.Split('?');
-					ShortName = sQueryResult[0];
-					ShortModel = sQueryResult[1];
-					Sysname = sQueryResult[2];
-					INs = sQueryResult[3];
-					OUTs = sQueryResult[4];
-					Power = sQueryResult[5];
-					Options = sQueryResult[6];
-					Block_Form = sQueryResult[7];
-					Hard_Options = sQueryResult[8];
-					Fullname = Database + Device + "_1";
-				}
-				connection.Close();
-			}
-		}
-		catch (Exception ex)
-		{
-			MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
-		}
-	}
 
-	/// <summary>
-	/// Counts list entries equal to the name, ignoring case; a null Database throws.
-	/// </summary>
-	private int CheckIfBaseExists(string Database, Avalonia.Controls.ListBox LB)
-	{
-		int countDatabaases = 0;
-		for (int i = 0; i < LB.Items.Count; i++)
-		{
-			if (Database.Equals(LB.Items[i].ToString(), StringComparison.InvariantCultureIgnoreCase))
-				countDatabaases++;
-		}
-		return countDatabaases;
-	}
-
-	/// <summary>
-	/// Creates an empty file first; SQLite accepts a zero-length file as a new database and builds
-	/// the three tables in it. A case-insensitive match with an existing name stops the add.
-	/// </summary>
-	private async void Button_Bases_Add_Click(object sender, RoutedEventArgs e)
-	{
-		try
-		{
-			EnterTheName dialog = new EnterTheName("Enter the database name");
-			var result = await dialog.ShowDialog<bool?>(this);
-			if (result != true)
-			{
-				return;
-			}
-			else
-			{
-				string BaseName = dialog.ReturnValue();
-				int count_bases = CheckIfBaseExists(BaseName, Listbox_Base);
-				if (count_bases > 0)
-				{
-					await MessageBox.Show("Base " + BaseName + " is already in list of bases", "Information", MessageBox.MessageBoxButton.OK);
-					return;
-				}
-				else count_bases = 0;
-				using (File.Create(Path.Combine(_addressOfBases, BaseName + ".xml"))) { };
-				// Create tables
-				using (SqliteConnection conn = new SqliteConnection($"Data Source={Path.Combine(_addressOfBases, BaseName + ".xml")};"))
-				{
-					conn.Open();
-					using (SqliteCommand fmd = conn.CreateCommand())
-					{
-						// The Options columns default to No, which the display shows as the No
-						// choice because it is not "Yes".
-						fmd.CommandText = "create table IF NOT EXISTS [Full_Table] ([Manufacturer] STRING, [Model] STRING, [Comment] STRING, [Manuf] STRING, [Mod] STRING, [Sysname] STRING, [INs] STRING, [OUTs] STRING, [Width] DOUBLE, [Height] DOUBLE, [Depth] DOUBLE, [Power] DOUBLE, [Options] STRING DEFAULT No,[Options_Hard] STRING DEFAULT No, [Type] STRING DEFAULT Square, [User] STRING Default Yes)";
-						fmd.CommandType = CommandType.Text;
-						fmd.ExecuteNonQuery();
-						fmd.CommandText = "create table IF NOT EXISTS [Options] ([ID] INTEGER PRIMARY KEY AUTOINCREMENT, [Manufacturer] STRING, [Model] STRING, [OptName] STRING, [Comment] STRING, [Counter_Options] STRING)";
-						fmd.CommandType = CommandType.Text;
-						fmd.ExecuteNonQuery();
-						fmd.CommandText = "create table IF NOT EXISTS [Options_Hard] ([ID] INTEGER PRIMARY KEY AUTOINCREMENT, [Manufacturer] STRING, [Model] STRING, [Manuf] STRING DEFAULT No, [Mod] STRING DEFAULT No, [OptName] STRING, [INs] STRING, [OUTs] STRING, [Comment] STRING, [Width] DOUBLE DEFAULT 0,[Heigth] DOUBLE DEFAULT 0,[Depth] DOUBLE DEFAULT 0,[Power] DOUBLE DEFAULT 0,[Counter_Options] STRING Default No)";
-						fmd.CommandType = CommandType.Text;
-						fmd.ExecuteNonQuery();
-					}
-					conn.Close();
-				}
-				Listbox_Base.Items.Add(BaseName);
-			}
-		}
-		catch (Exception ex)
-		{
-			await MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
-			return;
-		}
-	}
 
     /// <summary>
-    /// If no base is selected, nothing happens.
+    /// Loads the category names of one database into the list box. Errors are shown in a message
+    /// box, and the list keeps its previous contents.
     /// </summary>
-    private async void Button_Bases_Remove_Click(object sender, RoutedEventArgs e)
+    private void FillDataComboBases(string database, ListBox LB)
     {
-        if (Listbox_Base.SelectedItem == null) return;
-        string BaseName = Listbox_Base.SelectedItem.ToString();
-        // Create warning
-        MessageBox.MessageBoxResult result = await MessageBox.Show("Do you really want to delete " + BaseName + " base?", "Information", MessageBox.MessageBoxButton.YesNo);
-        if (result == MessageBox.MessageBoxResult.No) return;
         try
         {
-            if (result == MessageBox.MessageBoxResult.No)
+            List<string> comboSource = new List<string>();
+
+            string dbPath = Path.Combine(_addressOfBases, database + ".xml");
+
+            // Files with the .xml extension are opened as SQLite databases, not parsed as XML.
+            using (var connection = new SqliteConnection($"Data Source={dbPath}"))
             {
-                return;
-            }
-            else
-            {
-                // Close connection and free it
-                SqliteConnection.ClearAllPools();
-                // Delete database and remove from list
-                File.Delete(Path.Combine(_addressOfBases, BaseName + ".xml"));
-                Listbox_Base.Items.Remove(BaseName);
-                // When no base is left, the table and device lists are emptied so they do not show
-                // data from the deleted file.
-                if (Listbox_Base.Items.Count == 0)
+                connection.Open();
+
+                using (var command = connection.CreateCommand())
                 {
-                    Listbox_Tables.ItemsSource = null;
-                    Listbox_Devices.ItemsSource = null;
+                    // Every user table except these four names is listed as a device category. The
+                    // results are sorted by name.
+                    command.CommandText =
+                    @"
+                    SELECT name 
+                    FROM sqlite_master 
+                    WHERE type='table' 
+                      AND name NOT IN ('sqlite_sequence', 'Options', 'Options_Hard', 'Full_Table')
+                    ORDER BY name";
+
+                    using (var reader = command.ExecuteReader())
+                    {
+                        while (reader.Read())
+                        {
+                            comboSource.Add(reader.GetString(0));
+                        }
+                    }
                 }
-                BaseName = "";
             }
+
+            LB.ItemsSource = comboSource;
         }
-        catch (Exception exception)
+        catch (Exception ex)
         {
-            await MessageBox.Show(exception.Message, "Information", MessageBox.MessageBoxButton.OK);
+            ElmeDor.MessageBox.Show(ex.Message, "Information", ElmeDor.MessageBox.MessageBoxButton.OK);
         }
     }
 
+
     /// <summary>
-    /// Returns how many tables have this name, ignoring case, in the base file named by Database.
+    /// Switching database drops any active search and reloads the categories. The add-category
+    /// button is enabled only when at least one database is listed.
     /// </summary>
-    private int CheckIfTableExists(string Database, string Table)
-	{
-		int count;
-		using (SqliteConnection conn = new SqliteConnection($"Data Source={Path.Combine(_addressOfBases, Database + ".xml")};"))
-		{
-			conn.Open();
-			using (SqliteCommand rt = conn.CreateCommand())
-			{
-				rt.CommandText = "SELECT count(*) FROM sqlite_master WHERE type='table' AND name = @name COLLATE NOCASE";
-				rt.Parameters.AddWithValue("@name", Table ?? "");
-				rt.CommandType = CommandType.Text;
-				count = Convert.ToInt32(rt.ExecuteScalar());
-				rt.ExecuteNonQuery();
-			}
-			conn.Close();
-		}
-		return count;
-	}
+    private void Listbox_Base_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        // All selection handling is skipped while this flag is false, so selection changes made in
+        // code do not cascade into reloads.
+        if (updateListboxes == true)
+        {
+            if (SearchEverywhereCheckBox.IsChecked == true)
+            {
+                SearchEverywhereCheckBox.IsChecked = false;
+                TextBox_Find_Device.Text = string.Empty;
+            }
 
-	/// <summary>
-	/// The duplicate check uses Database, while CreateTable and CreateTrigger also open Database
-	/// rather than BaseName, so all of them work on the same file.
-	/// </summary>
-	private async void Button_Tables_Add_Click(object sender, RoutedEventArgs e)
-	{
+            try
+            {
 
-		try
-		{
-			string BaseName = Listbox_Base.SelectedItem.ToString();
-			EnterTheName dialog = new EnterTheName("Enter the table name");
+                if (Listbox_Base.Items.Count != 0)
+                {
+                    // If the selection was cleared, the first database is reselected, which raises
+                    // this handler again.
+                    if (Listbox_Base.SelectedIndex == -1) Listbox_Base.SelectedIndex = 0;
 
-			var result = await dialog.ShowDialog<bool?>(this);
-			if (result != true)
-			{
-				return;
-			}
+                    if (Listbox_Base.SelectedValue != null)
+                    {
+                        Database = Listbox_Base.SelectedValue.ToString();
+                        FillDataComboBases(Database, Listbox_Tables);
 
-			string TableName_S = dialog.ReturnValue();
-			int count = CheckIfTableExists(Database, TableName_S);
+                        // The first category is selected whenever none is selected, so the device
+                        // list follows the new database.
+                        if (Listbox_Tables.SelectedIndex == -1) Listbox_Tables.SelectedIndex = 0;
+                    }
+                }
+                if (Listbox_Base.Items.Count == -1 || Listbox_Base.Items.Count == 0)
+                {
+                    Button_Tables_Add.IsEnabled = false;
+                }
+                else
+                {
+                    Button_Tables_Add.IsEnabled = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                ElmeDor.MessageBox.Show(ex.Message, "Information", ElmeDor.MessageBox.MessageBoxButton.OK);
+            }
+        }
+    }
 
-			if (count > 0)
-			{
-				await MessageBox.Show("Table '" + TableName_S + "' is already in list of tables", "Information", MessageBox.MessageBoxButton.OK);
-				return;
-			}
-			count = 0;
-			// Create table
-			CreateTable(BaseName, TableName_S, "([ID] INTEGER PRIMARY KEY AUTOINCREMENT,[Manufacturer] STRING, [Model] STRING, [Comment] STRING, [Manuf] STRING, [Mod] STRING, [Sysname] STRING, [INs] STRING, [OUTs] STRING, [Width] DOUBLE, [Height] DOUBLE, [Depth] DOUBLE, [Power] DOUBLE, [Options] STRING DEFAULT No,[Options_Hard] STRING DEFAULT No, [Type] STRING DEFAULT Square, [User] STRING DEFAULT Yes)");
-			// Delete trigger
-			CreateTrigger(BaseName, "CREATE TRIGGER " + QuoteIdentifier("Delete_From_Full_Because_" + TableName_S.Replace(' ', '_')) + " AFTER DELETE ON " + QuoteIdentifier(TableName_S) + " BEGIN     DELETE FROM Full_Table WHERE OLD.Model = Model AND User = 'Yes';END;");
-			// Create trigger
-			string Trigger = "CREATE TRIGGER " + QuoteIdentifier("Insert_to_Full_from_" + TableName_S.Replace(' ', '_')) + @"
-            AFTER INSERT
-            ON " + QuoteIdentifier(TableName_S) + @"
-            BEGIN
-                            INSERT INTO Full_Table (
-                               Manufacturer,
-                               Model,
-                               Comment,
-                               Manuf,
-                               Mod,
-                               Sysname,
-                               INs,
-                               OUTs,
-                               Width,
-                               Height,
-                               Depth,
-                               Power,
-                               Options,
-                               Options_Hard,
-                               Type,
-                               User
-                           )
-                           VALUES (
-                               NEW.Manufacturer,
-                               NEW.Model,
-                               NEW.Comment,
-                               NEW.Manuf,
-                               NEW.Mod,
-                               NEW.Sysname,
-                               NEW.INs,
-                               NEW.OUTs,
-                               NEW.Width,
-                               NEW.Height,
-                               NEW.Depth,
-                               NEW.Power,
-                               NEW.Options,
-                               NEW.Options_Hard,
-                               NEW.Type,
-                               NEW.User
-                           );
-            END;";
-			CreateTrigger(BaseName, Trigger);
-			//Create second trigger for update
-			string Trigger_Update = @"CREATE TRIGGER " + QuoteIdentifier("Update_Full_Because_" + TableName_S.Replace(' ', '_')) + @"
-            AFTER UPDATE
-            ON " + QuoteIdentifier(TableName_S) + @"
-        BEGIN
-            UPDATE Full_Table
-            SET Manufacturer = NEW.Manufacturer,
-            Model = NEW.Model,
-            Comment = NEW.Comment,
-            Manuf = NEW.Manuf,
-            Mod = NEW.Mod,
-            Sysname = NEW.Sysname,
-            INs = NEW.INs,
-            OUTs = NEW.OUTs,
-            Width = NEW.Width,
-            Height = NEW.Height,
-            Depth = NEW.Depth,
-            Power = NEW.Power,
-            Options = NEW.Options,
-            Options_Hard = NEW.Options_Hard,
-            Type = NEW.Type,
-            User = NEW.User
-             WHERE OLD.Model = Model;
-        END;";
-			CreateTrigger(BaseName, Trigger_Update);
-			// Add this table to Listbox
-			FillDataComboBases(BaseName, Listbox_Tables);
-		}
-		catch (Exception ex)
-		{
-			await MessageBox.Show(ex.Message, "Information", MessageBox.MessageBoxButton.OK);
-			return;
-		}
-	}
-	private void CreateTable(string BaseName, string TableName, string Command)
-	{
-		using (SqliteConnection conn = new SqliteConnection($"Data Source={Path.Combine(_addressOfBases, Database + ".xml")};"))
-		{
-			conn.Open();
-			using (SqliteCommand fmd = conn.CreateCommand())
-			{
-				// Closing brackets are doubled so the table name stays one bracketed identifier.
-				fmd.CommandText = "create table IF NOT EXISTS [" + TableName?.Replace("]", "]]") + "]" + Command;
-				fmd.CommandType = CommandType.Text;
-				fmd.ExecuteNonQuery();
-			}
-			conn.Close();
-		}
-	}
-	/// <summary>
-	/// Wraps a name in double quotes and doubles any inner quotes; null becomes "".
-	/// </summary>
-	private static string QuoteIdentifier(string name)
-	{
-		return "\"" + (name ?? "").Replace("\"", "\"\"") + "\"";
-	}
-	private void CreateTrigger(string BaseName, string Command)
-	{
-		using (SqliteConnection conn = new SqliteConnection($"Data Source={Path.Combine(_addressOfBases, Database + ".xml")};"))
-		{
-			conn.Open();
-			using (SqliteCommand fmd = conn.CreateCommand())
-			{
-				fmd.CommandText = Command;
-				fmd.CommandType = CommandType.Text;
-				fmd.ExecuteNonQuery();
-			}
-			conn.Close();
-		}
-	}
+    private void FillDataComboTables(string database, string table, ListBox LB)
+    {
+        List<string> comboSource = new List<string>();
+        string dbPath = Path.Combine(_addressOfBases, database + ".xml");
 
-	/// <summary>
-	/// If no base or no table is selected, nothing happens.
-	/// </summary>
-	private async void Button_Tables_Remove_Click(object sender, RoutedEventArgs e)
-	{
-		if (Listbox_Base.SelectedItem == null) return;
-		string BaseName = Listbox_Base.SelectedItem.ToString();
-		if (Listbox_Tables.SelectedValue != null)
-		{
-			string TableName = Listbox_Tables.SelectedValue.ToString();
-			MessageBox.MessageBoxResult result = await MessageBox.Show("Do  you really want to delete '" + TableName + "' table?", "Information", MessageBox.MessageBoxButton.YesNo);
-			if (result == MessageBox.MessageBoxResult.No) return;
-			DropTable(BaseName, TableName);
-			// Fill databases
-			FillDataComboBases(BaseName, Listbox_Tables);
-		}
-	}
+        using (var connection = new SqliteConnection($"Data Source={dbPath}"))
+        {
+            connection.Open();
+
+            using (var command = connection.CreateCommand())
+            {
+                // The category name is quoted as an identifier with embedded double quotes
+                // doubled. GetString throws on a NULL Model, and that exception reaches the
+                // caller.
+                command.CommandText = $"SELECT Model FROM \"{table?.Replace("\"", "\"\"")}\" ORDER BY Model";
+
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        comboSource.Add(reader.GetString(0));
+                    }
+                }
+            }
+        }
+
+        LB.ItemsSource = comboSource;
+    }
+
+    private void FillDataComboTables(ListBox LB)
+    {
+        // An empty string is an empty sequence of chars, so the device list ends up with no items.
+        LB.ItemsSource = "";
+    }
+
+    private void Listbox_Tables_SelectionChanged(object sender, SelectionChangedEventArgs e)
+    {
+        if (updateListboxes == true)
+        {
+            if (SearchEverywhereCheckBox.IsChecked == true)
+            {
+                SearchEverywhereCheckBox.IsChecked = false;
+                // The selected category is saved and put back, so clearing the search text leaves
+                // the chosen category selected.
+                var item = Listbox_Tables.SelectedItem;
+                TextBox_Find_Device.Text = string.Empty;
+                Listbox_Tables.SelectedItem = item;
+            }
+
+            try
+            {
+
+                if (Listbox_Tables.Items.Count != 0)
+                {
+                    if (Listbox_Tables.SelectedIndex == -1) Listbox_Tables.SelectedIndex = 0;
+
+                    if (Listbox_Tables.SelectedValue != null)
+                    {
+                        Table = Listbox_Tables.SelectedValue.ToString();
+                        FillDataComboTables(Database, Table, Listbox_Devices);
+                    }
+                }
+                else
+                {
+                    // With no categories, the device list, drawing canvas and description are all
+                    // emptied.
+                    FillDataComboTables(Listbox_Devices);
+                    Block_Canvas.Children.Clear();
+                    Textbox_Description.Text = "";
+                }
+                if (Listbox_Tables.Items.Count == -1 || Listbox_Tables.Items.Count == 0)
+                {
+                    Button_Devices_Add.IsEnabled = false;
+                }
+                else
+                {
+                    Button_Devices_Add.IsEnabled = true;
+                }
+                // The canvas and description are cleared on every category change. Selecting the
+                // first device below repopulates them through the device selection handler.
+                Block_Canvas.Children.Clear();
+                Textbox_Description.Text = string.Empty;
+                if (Listbox_Devices.Items.Count > 0)
+                {
+                    // The first device is auto-selected only after a category name has been read.
+                    if (!String.IsNullOrEmpty(Table))
+                    {
+                        Listbox_Devices.SelectedItem = Listbox_Devices.Items[0];
+                    }
+                }
+
+            }
+            catch (Exception ex)
+            {
+                ElmeDor.MessageBox.Show(ex.Message, "Information", ElmeDor.MessageBox.MessageBoxButton.OK);
+            }
+        }
+    }
+
+    private String GetHOOfDevice(string Database, string Table, string Device)
+    {
+        try
+        {
+            using (SqliteConnection con = new SqliteConnection("Data Source=" + Path.Combine(_addressOfBases, Database + ".xml") + ";"))
+            {
+                con.Open();
+                using (var cmd = con.CreateCommand())
+                {
+
+                    // The table name is wrapped in single quotes with embedded quotes doubled, and
+                    // SQLite resolves it as an identifier. The manufacturer must equal the
+                    // database file name without its extension. If no row matches, ExecuteScalar
+                    // returns null, ToString throws, and the catch returns "No". A NULL column
+                    // comes back as DBNull, which gives an empty string.
+                    cmd.CommandText = "select Options_Hard  from '" + Table?.Replace("'", "''") + "' WHERE Manufacturer = $manufacturer AND Model = $model";
+                    cmd.CommandType = System.Data.CommandType.Text;
+                    cmd.Parameters.AddWithValue("$manufacturer", (object?)Database ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("$model", (object?)Device ?? DBNull.Value);
+
+                    string Hard_Option = cmd.ExecuteScalar().ToString();
+                    return Hard_Option;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            return "No";
+        }
+    }
+
+    private String GetSOOfDevice(string Database, string Table, string Device)
+    {
+        try
+        {
+            using (SqliteConnection con = new SqliteConnection("Data Source=" + Path.Combine(_addressOfBases, Database + ".xml") + ";"))
+            {
+                con.Open();
+                using (var cmd = con.CreateCommand())
+                {
+
+                    // Same lookup as GetHOOfDevice, but it reads the Options column and returns
+                    // "No" on any failure or missing row.
+                    cmd.CommandText = "select Options  from '" + Table?.Replace("'", "''") + "' WHERE Manufacturer = $manufacturer AND Model = $model";
+                    cmd.CommandType = System.Data.CommandType.Text;
+                    cmd.Parameters.AddWithValue("$manufacturer", (object?)Database ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("$model", (object?)Device ?? DBNull.Value);
+
+                    string Hard_Option = cmd.ExecuteScalar().ToString();
+                    return Hard_Option;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            return "No";
+        }
+    }
+
+    private String GetDescriptionOfDevice(string Database, string Table, string Device)
+    {
+        try
+        {
+            using (SqliteConnection con = new SqliteConnection("Data Source=" + Path.Combine(_addressOfBases, Database + ".xml") + ";"))
+            {
+                con.Open();
+                using (var cmd = con.CreateCommand())
+                {
+
+                    // Same lookup, reading Comment. Any failure or missing row yields an empty
+                    // description rather than "No".
+                    cmd.CommandText = "select Comment  from '" + Table?.Replace("'", "''") + "' WHERE Manufacturer = $manufacturer AND Model = $model";
+                    cmd.CommandType = System.Data.CommandType.Text;
+                    cmd.Parameters.AddWithValue("$manufacturer", (object?)Database ?? DBNull.Value);
+                    cmd.Parameters.AddWithValue("$model", (object?)Device ?? DBNull.Value);
+
+                    string Hard_Option = cmd.ExecuteScalar().ToString();
+                    return Hard_Option;
+                }
+            }
+        }
+        catch (Exception ex)
+        {
+            return "";
+        }
+    }
 }
