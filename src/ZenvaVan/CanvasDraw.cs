@@ -18,8 +18,6 @@ namespace ZenvaVan
         static List<string> LIST_OUTs_Descr = new List<string> { }; //List of all present Outputs Description
 
         static int Between_Lines = 15; //Distance between lines of Inputs/Outputs
-        static int temp_ints = 0;
-        static int temps = 0;
         static string Layer_INs; //Temporary variable for storing the number of control levels
         static string Layer_OUTs; //Temporary variable for storing the number of control levels
         static int Number; //Temporary variable for storing the value of the number before "_"

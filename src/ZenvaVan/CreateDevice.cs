@@ -363,7 +363,7 @@ namespace ZenvaVan
         {
         }
 
-        private void Foo(object sender, RoutedEventArgs e)
+        private void MarkHandled(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
         }
@@ -382,25 +382,25 @@ namespace ZenvaVan
 
             // Rewriting Text moves the caret, so it is saved and restored. Each replacement keeps
             // the length the same, which keeps the saved index in range.
-            int c = TextBox_ShortName.CaretIndex;
+            int caret = TextBox_ShortName.CaretIndex;
             // Question marks, double quotes, single quotes and pipes are replaced with
             // underscores, so these characters never reach a saved name.
             TextBox_ShortName.Text = TextBox_ShortName.Text.Replace("?", "_");
             TextBox_ShortName.Text = TextBox_ShortName.Text.Replace("\"", "_");
             TextBox_ShortName.Text = TextBox_ShortName.Text.Replace("'", "_");
             TextBox_ShortName.Text = TextBox_ShortName.Text.Replace("|", "_");
-            TextBox_ShortName.CaretIndex = c;
+            TextBox_ShortName.CaretIndex = caret;
         }
 
         private void TextBox_ShortModel_TextChanged(object sender, TextChangedEventArgs e)
         {
             SetButton();
-            int z = TextBox_ShortModel.CaretIndex;
+            int caret = TextBox_ShortModel.CaretIndex;
             TextBox_ShortModel.Text = TextBox_ShortModel.Text.Replace("?", "_");
             TextBox_ShortModel.Text = TextBox_ShortModel.Text.Replace("\"", "_");
             TextBox_ShortModel.Text = TextBox_ShortModel.Text.Replace("'", "_");
             TextBox_ShortModel.Text = TextBox_ShortModel.Text.Replace("|", "_");
-            TextBox_ShortModel.CaretIndex = z;
+            TextBox_ShortModel.CaretIndex = caret;
             // Model changes redraw the block and reload parameters; name changes do neither.
             RefreshBlock();
             ParametersLoad();
@@ -409,12 +409,12 @@ namespace ZenvaVan
         private void TextBox_Sysname_TextChanged(object sender, TextChangedEventArgs e)
         {
             SetButton();
-            int a = TextBox_Sysname.CaretIndex;
+            int caret = TextBox_Sysname.CaretIndex;
             TextBox_Sysname.Text = TextBox_Sysname.Text.Replace("?", "_");
             TextBox_Sysname.Text = TextBox_Sysname.Text.Replace("\"", "_");
             TextBox_Sysname.Text = TextBox_Sysname.Text.Replace("'", "_");
             TextBox_Sysname.Text = TextBox_Sysname.Text.Replace("|", "_");
-            TextBox_Sysname.CaretIndex = a;
+            TextBox_Sysname.CaretIndex = caret;
             RefreshBlock();
         }
 
@@ -506,12 +506,12 @@ namespace ZenvaVan
             else
                 ((_tb.Parent as Border)).ClearValue(Border.BackgroundProperty);
         }
-        public event EventHandler CreateDeviceRefeshListBox; /// <summary>
+        public event EventHandler CreateDeviceRefreshListBox; /// <summary>
         /// метод для обновления ListBox
         /// </summary>
         private void deleteProfile_SubmitClicked(object sender, EventArgs e)
         {
-            CreateDeviceRefeshListBox?.Invoke((object)this, new EventArgs());
+            CreateDeviceRefreshListBox?.Invoke(this, new EventArgs());
             this.Close();
         }
 

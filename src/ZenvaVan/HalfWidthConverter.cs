@@ -7,18 +7,17 @@ namespace ZenvaVan
 {
     public class HalfWidthConverter : IValueConverter
     {
-        public object Convert(object value, Type Selector, object parameter, CultureInfo culture)
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is double)
+            if (value is double width)
             {
-             double width = (double)value;
              return width / 2;  
             }
             else {
                 return 100;
             }
         }
-        public object ConvertBack(object value, Type Selector, object parameter, CultureInfo culture)
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }

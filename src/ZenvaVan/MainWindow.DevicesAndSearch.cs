@@ -796,7 +796,7 @@ namespace ZenvaVan
         /// Rebuilds Options and Options_Hard in the shared copy of the current database, which
         /// empties both tables.
         /// </summary>
-        private void FixBug1()
+        private void RecreateSharedOptionsTables()
         {
             //taking connection string
             using (SqliteConnection conn = new SqliteConnection("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml") + ";"))

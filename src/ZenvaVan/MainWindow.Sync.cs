@@ -167,9 +167,8 @@ namespace ZenvaVan //BELDAVIO-Manager
         /// </summary>
         private void CheckFolderForFalseStart(string Path)
         {
-            string dir = Path;
             string searchPattern = "._*.xml";
-            string[] files = System.IO.Directory.GetFiles(dir, searchPattern);
+            string[] files = System.IO.Directory.GetFiles(Path, searchPattern);
             foreach (string file in files)            
                 System.IO.File.Delete(file);            
         }
@@ -262,7 +261,7 @@ namespace ZenvaVan //BELDAVIO-Manager
         {
             List<string> TablesInSource = GetTables("Data Source=" + Path.Combine(_addressOfBases, Database + ".xml" + ";"));
             List<string> TablesInBELDAVIO = GetTables("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"));
-            List<string> TablesInBELDAVIO1 = GetTables("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"));
+            List<string> TablesLeftInBELDAVIO = GetTables("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"));
             // Options, Options_Hard, Full_Table and sqlite_sequence are shared bookkeeping tables,
             // so they are left out of the per-device table lists.
             TablesInSource.Remove("Options");
@@ -273,30 +272,30 @@ namespace ZenvaVan //BELDAVIO-Manager
             TablesInBELDAVIO.Remove("Options_Hard");
             TablesInBELDAVIO.Remove("Full_Table");
             TablesInBELDAVIO.Remove("sqlite_sequence");
-            TablesInBELDAVIO1.Remove("Options");
-            TablesInBELDAVIO1.Remove("Options_Hard");
-            TablesInBELDAVIO1.Remove("Full_Table");
-            TablesInBELDAVIO1.Remove("sqlite_sequence");
+            TablesLeftInBELDAVIO.Remove("Options");
+            TablesLeftInBELDAVIO.Remove("Options_Hard");
+            TablesLeftInBELDAVIO.Remove("Full_Table");
+            TablesLeftInBELDAVIO.Remove("sqlite_sequence");
 
 
-            // TablesInBELDAVIO1 loses every table dropped here; after the loop it holds no device
+            // TablesLeftInBELDAVIO loses every table dropped here; after the loop it holds no device
             // tables, so the next loop recreates every local table.
             for (int i = 0; i < TablesInBELDAVIO.Count(); i++)
             {
                 DropTableFromDest(Database, TablesInBELDAVIO[i]);
-                TablesInBELDAVIO1.Remove(TablesInBELDAVIO[i]);
+                TablesLeftInBELDAVIO.Remove(TablesInBELDAVIO[i]);
             }
 
             for (int i = 0; i < TablesInSource.Count(); i++)
             {
-                if (!TablesInBELDAVIO1.Contains(TablesInSource[i]))
+                if (!TablesLeftInBELDAVIO.Contains(TablesInSource[i]))
                 {
                     CreateTableFromAnotherDatabase("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"), Database, TablesInSource[i]);
                 }
             }
-            // RemovePK turns Options into a table without the primary key, so a later SELECT *
+            // RemoveOptionsPK turns Options into a table without the primary key, so a later SELECT *
             // with the same columns can be inserted into it.
-            RemovePK();
+            RemoveOptionsPK();
 
             List<string> results = SoftDatabase.ReturnList("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"), "SELECT name  FROM sqlite_master WHERE type='table'", "name");
 
@@ -305,7 +304,7 @@ namespace ZenvaVan //BELDAVIO-Manager
             if (!results.Contains("Options_Backup"))
             {
                 SoftDatabase.RunQuery("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"), "create table IF NOT EXISTS [Options_Backup] ([ID] INTEGER, [Manufacturer] STRING, [Model] STRING, [OptName] STRING, [Comment] STRING, [Counter_Options] STRING)");                
-                RemovePK();
+                RemoveOptionsPK();
                 SoftDatabase.RunQuery("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"), "INSERT INTO Options_Backup  SELECT * FROM Options;");
             }
             results.Clear();
@@ -331,9 +330,9 @@ namespace ZenvaVan //BELDAVIO-Manager
                     command.CommandText = @"create table IF NOT EXISTS[Options]([ID] INTEGER PRIMARY KEY AUTOINCREMENT, [Manufacturer] STRING, [Model] STRING, [OptName] STRING, [Comment] STRING, [Counter_Options] STRING)";
                     command.CommandType = CommandType.Text;
                     command.ExecuteNonQuery();
-                    // RemovePK opens its own connection while this one is still open; it rebuilds
+                    // RemoveOptionsPK opens its own connection while this one is still open; it rebuilds
                     // Options without a key before the SELECT * inserts.
-                    RemovePK();
+                    RemoveOptionsPK();
 
                     // Backup rows go in first and local rows after them. Since ID is no longer a
                     // key, rows with the same ID from both sources are all kept.
@@ -347,16 +346,16 @@ namespace ZenvaVan //BELDAVIO-Manager
                 connection.Close();
             }
 
-            // Options_Hard is rebuilt through RemovePK1 before the backup check, the same way
+            // Options_Hard is rebuilt through RemoveHardOptionsPK before the backup check, the same way
             // Options was.
-            RemovePK1();
+            RemoveHardOptionsPK();
             results = SoftDatabase.ReturnList("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"), "SELECT name  FROM sqlite_master WHERE type='table'", "name");
 
             // Like Options_Backup, OptionsHard_Backup is filled only when it is first created.
             if (!results.Contains("OptionsHard_Backup"))
             {
                 SoftDatabase.RunQuery("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"), "create table IF NOT EXISTS [OptionsHard_Backup] ([ID] INTEGER, [Manufacturer] STRING, [Model] STRING, [Manuf] STRING, [Mod] STRING, [OptName] STRING, [INs] STRING, [OUTs] STRING,[Comment] STRING, [Width] STRING, [Heigth] STRING,[Depth] STRING, [Power] STRING, [Counter_Options] STRING)");
-                RemovePK1();
+                RemoveHardOptionsPK();
                 SoftDatabase.RunQuery("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";"), "INSERT INTO OptionsHard_Backup  SELECT * FROM Options_Hard;");
             }
             results.Clear();
@@ -380,7 +379,7 @@ namespace ZenvaVan //BELDAVIO-Manager
                     command.CommandText = @"create table IF NOT EXISTS [Options_Hard] ([ID] INTEGER, [Manufacturer] STRING, [Model] STRING, [Manuf] STRING, [Mod] STRING, [OptName] STRING, [INs] STRING, [OUTs] STRING,[Comment] STRING, [Width] STRING, [Heigth] STRING,[Depth] STRING, [Power] STRING, [Counter_Options] STRING)";
                     command.CommandType = CommandType.Text;
                     command.ExecuteNonQuery();
-                    RemovePK1();
+                    RemoveHardOptionsPK();
                     // As for Options, backup rows are added first and rows from the local
                     // catalogue after them.
                     command.CommandText = "INSERT INTO Options_Hard SELECT * FROM OptionsHard_Backup";
@@ -397,7 +396,7 @@ namespace ZenvaVan //BELDAVIO-Manager
 
             TablesInSource.Clear();
             TablesInBELDAVIO.Clear();
-            TablesInBELDAVIO1.Clear();
+            TablesLeftInBELDAVIO.Clear();
         }
 
         /// <summary>
@@ -405,7 +404,7 @@ namespace ZenvaVan //BELDAVIO-Manager
         /// creating it again with plain columns and copying the rows back. The six columns must
         /// match Options_Backup and the local Options for the SELECT * inserts elsewhere.
         /// </summary>
-        private void RemovePK()
+        private void RemoveOptionsPK()
         {
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";")))
             {
@@ -477,7 +476,7 @@ namespace ZenvaVan //BELDAVIO-Manager
         /// Does the same for Options_Hard, which has fourteen columns. Here the rows are copied
         /// back with SELECT *, so the column order of the temp table must match the new table.
         /// </summary>
-        private void RemovePK1()
+        private void RemoveHardOptionsPK()
         {
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath(), Database + ".xml" + ";")))
             {

@@ -111,13 +111,13 @@ public partial class ManageShared : Window
         }
         else
         {
-            var c = ListBox_BELDAVIO_Bases.ItemsSource;
+            var bases = ListBox_BELDAVIO_Bases.ItemsSource;
             ListBox_BELDAVIO_Bases.ItemsSource = null;
-            ListBox_BELDAVIO_Bases.ItemsSource = c;
+            ListBox_BELDAVIO_Bases.ItemsSource = bases;
         }
-        var b = ListBox_BELDAVIO_Tables.ItemsSource;
+        var tables = ListBox_BELDAVIO_Tables.ItemsSource;
         ListBox_BELDAVIO_Tables.ItemsSource = null;
-        ListBox_BELDAVIO_Tables.ItemsSource = b;
+        ListBox_BELDAVIO_Tables.ItemsSource = tables;
 
     }
 
@@ -132,9 +132,9 @@ public partial class ManageShared : Window
         
         // Reloads the list from the file, so the dropped table no longer appears.
         FillDataComboBases(BaseName,ListBox_BELDAVIO_Tables);
-        var b = ListBox_BELDAVIO_Tables.ItemsSource;
+        var tables = ListBox_BELDAVIO_Tables.ItemsSource;
         ListBox_BELDAVIO_Tables.ItemsSource = null;
-        ListBox_BELDAVIO_Tables.ItemsSource = b;
+        ListBox_BELDAVIO_Tables.ItemsSource = tables;
     }
     private static string QuoteIdentifier(string name)
     {

@@ -837,9 +837,8 @@ namespace ZenvaVan
         /// </summary>
         private void CheckFolderForFalseStart(string Path)
         {
-            var myworkdir = Path;
-            var curfilter = "._*.xml";
-            var files = System.IO.Directory.GetFiles(myworkdir, curfilter);
+            var searchPattern = "._*.xml";
+            var files = System.IO.Directory.GetFiles(Path, searchPattern);
             foreach (var file in files)
             {
                 System.IO.File.Delete(file);
@@ -849,49 +848,49 @@ namespace ZenvaVan
 
         /// <summary>
         /// Rebuilds the shared copy of a library from the local one. User tables are dropped and
-        /// recreated, then Options and Options_Hard are merged. RemovePK and RemovePK1 act on the
+        /// recreated, then Options and Options_Hard are merged. RemoveOptionsPK and RemoveHardOptionsPK act on the
         /// static Database field, not on this parameter, so both must name the same library.
         /// </summary>
         private void SyncDatabases(string Source, string Destination, string Database)
         {
-            List<string> ListOfTables1 = GetTables($@"Data Source={_addressOfBases}/{Database}.xml");
-            List<string> ListOfTables2 = GetTables($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml");
-            List<string> ListOfTables3 = GetTables($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml");
+            List<string> TablesInSource = GetTables($@"Data Source={_addressOfBases}/{Database}.xml");
+            List<string> TablesInBELDAVIO = GetTables($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml");
+            List<string> TablesLeftInBELDAVIO = GetTables($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml");
 
-            ListOfTables1.Remove("Options");
-            ListOfTables1.Remove("Options_Hard");
-            ListOfTables1.Remove("Full_Table");
-            ListOfTables1.Remove("sqlite_sequence");
-            ListOfTables2.Remove("Options");
-            ListOfTables2.Remove("Options_Hard");
-            ListOfTables2.Remove("Full_Table");
-            ListOfTables2.Remove("sqlite_sequence");
-            ListOfTables3.Remove("Options");
-            ListOfTables3.Remove("Options_Hard");
-            ListOfTables3.Remove("Full_Table");
-            ListOfTables3.Remove("sqlite_sequence");
+            TablesInSource.Remove("Options");
+            TablesInSource.Remove("Options_Hard");
+            TablesInSource.Remove("Full_Table");
+            TablesInSource.Remove("sqlite_sequence");
+            TablesInBELDAVIO.Remove("Options");
+            TablesInBELDAVIO.Remove("Options_Hard");
+            TablesInBELDAVIO.Remove("Full_Table");
+            TablesInBELDAVIO.Remove("sqlite_sequence");
+            TablesLeftInBELDAVIO.Remove("Options");
+            TablesLeftInBELDAVIO.Remove("Options_Hard");
+            TablesLeftInBELDAVIO.Remove("Full_Table");
+            TablesLeftInBELDAVIO.Remove("sqlite_sequence");
             // DropTableFromDest empties a table before dropping it, so its delete trigger removes
             // the matching User = 'Yes' rows from the shared Full_Table. The copies made next add
             // them back through the insert trigger.
-            for (int i = 0; i < ListOfTables2.Count(); i++)
+            for (int i = 0; i < TablesInBELDAVIO.Count(); i++)
             {
-                DropTableFromDest(Database, ListOfTables2[i]);
-                // ListOfTables3 starts equal to ListOfTables2, so after this loop it holds none of
+                DropTableFromDest(Database, TablesInBELDAVIO[i]);
+                // TablesLeftInBELDAVIO starts equal to TablesInBELDAVIO, so after this loop it holds none of
                 // the shared tables and every local table is copied below.
-                ListOfTables3.Remove(ListOfTables2[i]);
+                TablesLeftInBELDAVIO.Remove(TablesInBELDAVIO[i]);
             }
 
-            for (int i = 0; i < ListOfTables1.Count(); i++)
+            for (int i = 0; i < TablesInSource.Count(); i++)
             {
-                if (ListOfTables3.Contains(ListOfTables1[i]))
+                if (TablesLeftInBELDAVIO.Contains(TablesInSource[i]))
                     continue;
                 else
-                    CreateTableFromAnotherDatabase($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml", Database, ListOfTables1[i]);
+                    CreateTableFromAnotherDatabase($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml", Database, TablesInSource[i]);
             }
 
             // Options loses its primary key so that backup rows and local rows, which may repeat
             // IDs, can both be inserted.
-            RemovePK();
+            RemoveOptionsPK();
             //Если нет таблицы, создаем и заполняем ее, потом меняем
             List<string> TableName = SoftDatabase.ReturnList($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml", $@"SELECT name  FROM sqlite_master WHERE type='table'",
                 "name");
@@ -901,7 +900,7 @@ namespace ZenvaVan
             {
                 SoftDatabase.RunQuery($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml",
                         $@"create table IF NOT EXISTS [Options_Backup] ([ID] INTEGER, [Manufacturer] STRING, [Model] STRING, [OptName] STRING, [Comment] STRING, [Counter_Options] STRING)");
-                RemovePK();
+                RemoveOptionsPK();
                 SoftDatabase.RunQuery($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml",
                     $@"INSERT INTO Options_Backup  SELECT * FROM Options;");
             }
@@ -913,7 +912,7 @@ namespace ZenvaVan
                 con.Open();
                 using (var command = con.CreateCommand())
                 {
-                    // The table is dropped and recreated with AUTOINCREMENT, then RemovePK strips
+                    // The table is dropped and recreated with AUTOINCREMENT, then RemoveOptionsPK strips
                     // the key again on its own connection before any rows go in.
                     command.CommandText = $@"DROP TABLE Options";
                     command.CommandType = System.Data.CommandType.Text;
@@ -929,7 +928,7 @@ namespace ZenvaVan
                     command.CommandType = System.Data.CommandType.Text;
                     command.ExecuteNonQuery();
 
-                    RemovePK();
+                    RemoveOptionsPK();
 
                     // Saved backup rows go in first, then every row from the local Options, so the
                     // shared table ends up holding both.
@@ -946,7 +945,7 @@ namespace ZenvaVan
 
 
             // The same steps for Options_Hard, using its own backup table OptionsHard_Backup.
-            RemovePK1();
+            RemoveHardOptionsPK();
             //Если нет таблицы, создаем и заполняем ее, потом меняем
             TableName = SoftDatabase.ReturnList($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml", $@"SELECT name  FROM sqlite_master WHERE type='table'",
                 "name");
@@ -954,7 +953,7 @@ namespace ZenvaVan
             {
                 SoftDatabase.RunQuery($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml",
                     $@"create table IF NOT EXISTS [OptionsHard_Backup] ([ID] INTEGER, [Manufacturer] STRING, [Model] STRING, [Manuf] STRING, [Mod] STRING, [OptName] STRING, [INs] STRING, [OUTs] STRING,[Comment] STRING, [Width] STRING, [Heigth] STRING,[Depth] STRING, [Power] STRING, [Counter_Options] STRING)");
-                RemovePK1();
+                RemoveHardOptionsPK();
                 SoftDatabase.RunQuery($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml",
                     $@"INSERT INTO OptionsHard_Backup  SELECT * FROM Options_Hard;");
             }
@@ -977,7 +976,7 @@ namespace ZenvaVan
                     command.CommandType = System.Data.CommandType.Text;
                     command.ExecuteNonQuery();
 
-                    RemovePK1();
+                    RemoveHardOptionsPK();
 
                     command.CommandText =
                             $@"INSERT INTO Options_Hard SELECT * FROM OptionsHard_Backup";
@@ -992,9 +991,9 @@ namespace ZenvaVan
             }
 
 
-            ListOfTables1.Clear();
-            ListOfTables2.Clear();
-            ListOfTables3.Clear();
+            TablesInSource.Clear();
+            TablesInBELDAVIO.Clear();
+            TablesLeftInBELDAVIO.Clear();
         }
 
         /// <summary>
@@ -1002,7 +1001,7 @@ namespace ZenvaVan
         /// with a plain INTEGER ID and refilled. Foreign keys are switched off during the swap. A
         /// sqlitestudio_temp_table left over from an interrupted run makes the first CREATE fail.
         /// </summary>
-        private void RemovePK()
+        private void RemoveOptionsPK()
         {
             using (var con = new
                        SqliteConnection($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml" + ";"))
@@ -1060,7 +1059,7 @@ namespace ZenvaVan
         /// The same rebuild for Options_Hard. INSERT ... SELECT * copies by position, so the old
         /// and new tables must both have these 14 columns in this order.
         /// </summary>
-        private void RemovePK1()
+        private void RemoveHardOptionsPK()
         {
             using (var con = new
                        SqliteConnection($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml" + ";"))
@@ -1479,7 +1478,7 @@ namespace ZenvaVan
         /// Recreates empty Options and Options_Hard in the shared copy of the selected library, so
         /// their rows are lost.
         /// </summary>
-        private void FixBug1()
+        private void RecreateSharedOptionsTables()
         {
             using (var con = new
                        SqliteConnection($@"Data Source={ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml" + ";"))
