@@ -16,7 +16,7 @@ namespace ElmeDor.GUI
 		/// Only an explicit false disables; null and non-bool values count as true, and an empty
 		/// list yields true.
 		/// </summary>
-		public object Convert(object[] values, Type Selector, object parameter, CultureInfo culture)
+		public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
 		{
 			foreach (var value in values)
 			{
@@ -40,7 +40,7 @@ namespace ElmeDor.GUI
 		/// <summary>
 		/// Only one-way bindings can use this converter.
 		/// </summary>
-		public object[] ConvertBack(object value, Type[] Selectors, object parameter, CultureInfo culture)
+		public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
 		{
 			throw new NotSupportedException();
 		}
