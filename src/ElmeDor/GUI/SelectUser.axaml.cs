@@ -70,8 +70,6 @@ public partial class SelectUser : Window
         // Saves right away so that windows opened later, and the next start, use the chosen theme.
         ApplicationSettingsManager.Save();
     }
-    
-     private List<string> access = new List<string>();
 
     private void SubmitBTN_Click(object? sender, RoutedEventArgs e)
     {
@@ -155,8 +153,8 @@ public partial class SelectUser : Window
         {
             try
             {
-                LayersGUI.LayersGUI pr = new ElmeDor.LayersGUI.LayersGUI();
-                pr.Show();
+                LayersGUI.LayersGUI layers = new ElmeDor.LayersGUI.LayersGUI();
+                layers.Show();
                 Close();
             }
             catch (Exception ex)
@@ -181,8 +179,8 @@ public partial class SelectUser : Window
         {
             try
             {
-                EquipmentAssignments settings = new EquipmentAssignments();
-                settings.Show();
+                EquipmentAssignments assignments = new EquipmentAssignments();
+                assignments.Show();
                 Close();
             }
             catch (Exception ex)
@@ -218,8 +216,8 @@ public partial class SelectUser : Window
         {
             try
             {
-                ManufacturerAliases da = new ManufacturerAliases();
-                da.Show();
+                ManufacturerAliases aliases = new ManufacturerAliases();
+                aliases.Show();
                 Close();
             }
             catch (Exception ex)

@@ -161,10 +161,10 @@ public partial class AnalogUC : UserControl
             Model2 = model2
         };
 
-        AddAnalog aa = new AddAnalog(an);
+        AddAnalog addAnalog = new AddAnalog(an);
         // The owner window is found by walking exactly five Parent levels up, so this row must sit
         // that deep inside a Window or the cast fails.
-        await aa.ShowDialog(((Window)Parent!.Parent!.Parent!.Parent!.Parent!));
+        await addAnalog.ShowDialog((Window)Parent!.Parent!.Parent!.Parent!.Parent!);
 
 
         // Reloads once the dialog closes, whether or not anything was saved, so the list always
