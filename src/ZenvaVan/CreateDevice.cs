@@ -650,13 +650,13 @@ namespace ZenvaVan
                 {
                     // "3U" splits on "U" to give 3. Metric height is 44 per unit, so 3U gives 132;
                     // in inches it is 1.75 per unit, so 3U gives 5.25.
-                    double a = Convert.ToDouble(((Height_ComboBox.SelectedItem).ToString().Split(new string[] { "U" }, StringSplitOptions.None)).ElementAt(0));
-                    TextBox_Height.Text = (44 * a).ToString();
+                    double units = Convert.ToDouble(((Height_ComboBox.SelectedItem).ToString().Split(new string[] { "U" }, StringSplitOptions.None)).ElementAt(0));
+                    TextBox_Height.Text = (44 * units).ToString();
                 }
                 else
                 {
-                    double b = Convert.ToDouble(((Height_ComboBox.SelectedItem).ToString().Split(new string[] { "U" }, StringSplitOptions.None)).ElementAt(0));
-                    TextBox_Height.Text = (b * 1.75).ToString();
+                    double units = Convert.ToDouble(((Height_ComboBox.SelectedItem).ToString().Split(new string[] { "U" }, StringSplitOptions.None)).ElementAt(0));
+                    TextBox_Height.Text = (units * 1.75).ToString();
 
                 }
 
@@ -679,13 +679,13 @@ namespace ZenvaVan
                 {
                     // "19\"" splits on the quote to give 19. Metric width rounds 25.4 × 19 = 482.6
                     // to 483, the same value getWidth uses for 19 inches.
-                    double a = Convert.ToDouble(((Width_ComboBox.SelectedItem).ToString().Split(new string[] { "\"" }, StringSplitOptions.None)).ElementAt(0));
-                    TextBox_Width.Text = Math.Round((25.4 * a)).ToString();
+                    double inches = Convert.ToDouble(((Width_ComboBox.SelectedItem).ToString().Split(new string[] { "\"" }, StringSplitOptions.None)).ElementAt(0));
+                    TextBox_Width.Text = Math.Round(inchValue * inches).ToString();
                 }
                 else
                 {
-                    double b = Convert.ToDouble(((Width_ComboBox.SelectedItem).ToString().Split(new string[] { "\"" }, StringSplitOptions.None)).ElementAt(0));
-                    TextBox_Width.Text = b.ToString();
+                    double inches = Convert.ToDouble(((Width_ComboBox.SelectedItem).ToString().Split(new string[] { "\"" }, StringSplitOptions.None)).ElementAt(0));
+                    TextBox_Width.Text = inches.ToString();
 
                 }
 
