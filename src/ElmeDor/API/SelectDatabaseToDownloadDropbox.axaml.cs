@@ -19,7 +19,6 @@ namespace ElmeDor.API;
 
 public partial class SelectDatabaseToDownloadDropbox : Window
 {
-    private int limit = 20;
     public SelectDatabaseToDownloadDropbox()
     {
         InitializeComponent();
@@ -39,7 +38,6 @@ public partial class SelectDatabaseToDownloadDropbox : Window
     private async void GetFiles(string Token, string fromFolder)
     {
         List<Database> databases = new List<Database>();
-        string oauth = Token;
 
         using (var dbx = new DropboxClient(StaticProperties.RefreshToken, StaticProperties.Appkey, StaticProperties.Appsecret))
         {
@@ -67,8 +65,8 @@ public partial class SelectDatabaseToDownloadDropbox : Window
             }
         }
         // Sorting by name keeps the list order the same whatever order Dropbox returns.
-        ObservableCollection<Database> databases1 = new ObservableCollection<Database>(databases.OrderBy(x => x.DatabaseName));
-        DatabasesListBox.ItemsSource = databases1;
+        ObservableCollection<Database> sortedDatabases = new ObservableCollection<Database>(databases.OrderBy(x => x.DatabaseName));
+        DatabasesListBox.ItemsSource = sortedDatabases;
 
         // Every file starts ticked; Select None is how the user opts out.
         try

@@ -17,7 +17,6 @@ namespace ElmeDor.API;
 
 public partial class SelectDatabaseToDownloadNextcloud : Window
 {
-    int limit = 20;
     internal static string username = "<USERNAME>";
     static string password = "<PASSWORD>";
     public SelectDatabaseToDownloadNextcloud()
@@ -65,9 +64,9 @@ public partial class SelectDatabaseToDownloadNextcloud : Window
 
         var tempFileName = Path.GetTempFileName();
 
-        var databases2 = new System.Collections.ObjectModel.ObservableCollection<Database>(databases.OrderBy(x => x.DatabaseName));
+        var sortedDatabases = new System.Collections.ObjectModel.ObservableCollection<Database>(databases.OrderBy(x => x.DatabaseName));
 
-        DatabasesListBox.ItemsSource = databases2;
+        DatabasesListBox.ItemsSource = sortedDatabases;
 
         try
         {
