@@ -155,11 +155,11 @@ public partial class CreateKitDevice : Window
             try
             {
                 string conString = "Data Source=" + Path.Combine(_addressOfBases, "Parameters.sqlite3") + ";";
-                string hui = "INSERT INTO KitsDevices(manufacturer,model,quantity,kit_id) VALUES('{0}','{1}','{2}','{3}');";
+                string query = "INSERT INTO KitsDevices(manufacturer,model,quantity,kit_id) VALUES('{0}','{1}','{2}','{3}');";
                 // Every value, including quantity and kit_id, is written as quoted text. Any
                 // exception, such as an unselected combo box, keeps the dialog open after the
                 // message.
-                SoftDatabase.RunQuery(conString, string.Format(hui, EscapeSql(ManufacturerCombobox.SelectedItem.ToString()), EscapeSql(ModelCombobox.SelectedItem.ToString()), EscapeSql(QuantityTextBox.Text), EscapeSql(_kit.ID?.ToString())));
+                SoftDatabase.RunQuery(conString, string.Format(query, EscapeSql(ManufacturerCombobox.SelectedItem.ToString()), EscapeSql(ModelCombobox.SelectedItem.ToString()), EscapeSql(QuantityTextBox.Text), EscapeSql(_kit.ID?.ToString())));
             }
             catch (Exception ex)
             {
@@ -176,8 +176,8 @@ public partial class CreateKitDevice : Window
                 string conString = "Data Source=" + Path.Combine(_addressOfBases, "Parameters.sqlite3") + ";";
                // Only manufacturer, model and quantity change. The row is found by the device's
                // own id, and its kit_id stays as it was.
-               string hui = "UPDATE KitsDevices SET manufacturer = '{0}', model = '{1}',quantity = '{2}' WHERE id = '{3}'";
-                SoftDatabase.RunQuery(conString, string.Format(hui, EscapeSql(ManufacturerCombobox.SelectedItem.ToString()), EscapeSql(ModelCombobox.SelectedItem.ToString()), EscapeSql(QuantityTextBox.Text), EscapeSql(_kd.ID?.ToString())));
+               string query = "UPDATE KitsDevices SET manufacturer = '{0}', model = '{1}',quantity = '{2}' WHERE id = '{3}'";
+                SoftDatabase.RunQuery(conString, string.Format(query, EscapeSql(ManufacturerCombobox.SelectedItem.ToString()), EscapeSql(ModelCombobox.SelectedItem.ToString()), EscapeSql(QuantityTextBox.Text), EscapeSql(_kd.ID?.ToString())));
             }
             catch (Exception ex)
             {
@@ -214,8 +214,8 @@ public partial class CreateKitDevice : Window
         try
         {
             string conString = "Data Source=" + Path.Combine(_addressOfBases, "Parameters.sqlite3") + ";";
-            string hui = "INSERT INTO KitsDevices(manufacturer,model,quantity,kit_id) VALUES('{0}','{1}','{2}','{3}');";
-            SoftDatabase.RunQuery(conString, string.Format(hui, EscapeSql(ManufacturerCombobox.SelectedItem.ToString()), EscapeSql(ModelCombobox.SelectedItem.ToString()), EscapeSql(QuantityTextBox.Text), EscapeSql(_kit.ID?.ToString())));
+            string query = "INSERT INTO KitsDevices(manufacturer,model,quantity,kit_id) VALUES('{0}','{1}','{2}','{3}');";
+            SoftDatabase.RunQuery(conString, string.Format(query, EscapeSql(ManufacturerCombobox.SelectedItem.ToString()), EscapeSql(ModelCombobox.SelectedItem.ToString()), EscapeSql(QuantityTextBox.Text), EscapeSql(_kit.ID?.ToString())));
         }
         catch (Exception ex)
         {

@@ -263,11 +263,11 @@ public partial class KitItems : Avalonia.Controls.Window
             KitAdditional SelectedKitAdditionals = this.AdditionalDataGrid.SelectedItem as KitAdditional;
 
 
-            CreateKitAdditional ckd = new CreateKitAdditional(SelectedKitAdditionals);
+            CreateKitAdditional cka = new CreateKitAdditional(SelectedKitAdditionals);
 
 
 
-            bool? result = await ckd.ShowDialog<bool?>(this);
+            bool? result = await cka.ShowDialog<bool?>(this);
 
             if (result == true)
             {
@@ -305,29 +305,29 @@ public partial class KitItems : Avalonia.Controls.Window
     private async void AddKitAdditional_Click(object sender, RoutedEventArgs e)
     {
 
-        CreateKitAdditional ckd = new CreateKitAdditional(_kit);
+        CreateKitAdditional cka = new CreateKitAdditional(_kit);
 
         bool? result;
         bool again;
 
         do
         {
-            result = await ckd.ShowDialog<bool?>(this);
+            result = await cka.ShowDialog<bool?>(this);
 
-            again = result == true && ckd.GetShowAgain();
+            again = result == true && cka.GetShowAgain();
             if (again)
             {
                 List<KitAdditional> kitsAdditional = SoftDatabase.ReturnKitsAdditional($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")}", $"SELECT * FROM KitsAdditional WHERE kit_id='{_kit.ID}'");
                 this.AdditionalDataGrid.ItemsSource = kitsAdditional;
 
                 // создаём новый диалог для следующего добавления
-                ckd = new CreateKitAdditional(_kit);
+                cka = new CreateKitAdditional(_kit);
             }
 
         } while (again);
 
         // если пользователь закрыл окно крестиком — обновляем таблицу
-        if (result != true || ckd.GetShowAgain() == false)
+        if (result != true || cka.GetShowAgain() == false)
         {
             List<KitAdditional> kitsAdditional = SoftDatabase.ReturnKitsAdditional($"Data Source={Path.Combine(_addressOfBases, "Parameters.sqlite3")}", $"SELECT * FROM KitsAdditional WHERE kit_id='{_kit.ID}'");
             this.AdditionalDataGrid.ItemsSource = kitsAdditional;

@@ -50,11 +50,11 @@ internal class KitsVM : INotifyPropertyChanged
     public static ObservableCollection<Kit> GetKits()
     {
         var kits = new ObservableCollection<Kit>();
-        var cdp = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
+        var databasePath = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
 
-        var itms = SoftDatabase.ReturnKits($"Data Source={Path.Combine(cdp, "Parameters.sqlite3")}", "SELECT * FROM Kits");
+        var storedKits = SoftDatabase.ReturnKits($"Data Source={Path.Combine(databasePath, "Parameters.sqlite3")}", "SELECT * FROM Kits");
 
-        foreach (var item in itms)
+        foreach (var item in storedKits)
         {
             var kit = new Kit();
             kit.ID = item.ID;
@@ -69,16 +69,16 @@ internal class KitsVM : INotifyPropertyChanged
     public static ObservableCollection<Kit> GetKits(string pattern)
     {
         var kits = new ObservableCollection<Kit>();
-        var cdp = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
+        var databasePath = ApplicationSettingsManager.Current.GetCurrentDatabasePath();
         // Doubling single quotes keeps the pattern inside the SQL string literal, e.g. O'Neil
         // becomes O''Neil. A null pattern interpolates as empty, giving LIKE '%%', which matches
         // every non-null title or version.
         var safePattern = pattern?.Replace("'", "''");
 
-        var itms = SoftDatabase.ReturnKits($"Data Source={Path.Combine(cdp, "Parameters.sqlite3")}",
+        var storedKits = SoftDatabase.ReturnKits($"Data Source={Path.Combine(databasePath, "Parameters.sqlite3")}",
             $"SELECT * FROM Kits WHERE kit_title LIKE '%{safePattern}%' OR kit_version LIKE '%{safePattern}%'");
 
-        foreach (var item in itms)
+        foreach (var item in storedKits)
         {
             var kit = new Kit();
             kit.ID = item.ID;
