@@ -15,7 +15,8 @@ using Avalonia.Styling;
 namespace CompiledAvaloniaXaml
 {
     /// <summary>
-    /// The pieces that the XAML compiler would generate beside a compiled style file such as hz.
+    /// The pieces that the XAML compiler would generate beside a compiled style file such as
+    /// SharedStyles.
     /// </summary>
     public static class XamlIlContext
     {
@@ -88,31 +89,32 @@ namespace CompiledAvaloniaXaml
             setter => ((Setter)setter).Value, (setter, value) => ((Setter)setter).Value = value, typeof(object));
 
         /// <summary>
-        /// The property information of Setter.Value, the target of the dynamic resources in hz.
+        /// The property information of Setter.Value, the target of the dynamic resources in
+        /// SharedStyles.
         /// </summary>
-        public static IPropertyInfo ctg() => SetterValue;
+        public static IPropertyInfo SetterValueProperty() => SetterValue;
     }
 
-    public partial class hz
+    public partial class SharedStyles
     {
         /// <summary>
         /// The XML namespaces of the style file; it declares none beyond the defaults.
         /// </summary>
-        public class kg : IAvaloniaXamlIlXmlNamespaceInfoProvider
+        public class XmlNamespaceInfo : IAvaloniaXamlIlXmlNamespaceInfoProvider
         {
-            public static readonly kg Singleton = new kg();
+            public static readonly XmlNamespaceInfo Singleton = new XmlNamespaceInfo();
 
             public IReadOnlyDictionary<string, IReadOnlyList<AvaloniaXamlIlXmlNamespaceInfo>> XmlNamespaces { get; } =
                 new Dictionary<string, IReadOnlyList<AvaloniaXamlIlXmlNamespaceInfo>>();
         }
 
-        public class XamlClosure_6
+        public class EmptyTextBoxTemplate
         {
             /// <summary>
             /// The template of an empty GalririoTextBox: its border, and the scroll viewer and
             /// text presenter that a TextBox looks for, so that typed text is taken and shown.
             /// </summary>
-            public static object Build_1(IServiceProvider serviceProvider)
+            public static object Build(IServiceProvider serviceProvider)
             {
                 var nameScope = (INameScope)serviceProvider.GetService(typeof(INameScope));
                 var presenter = new TextPresenter

@@ -19,7 +19,7 @@ public partial class App : Application
     {
         AvaloniaXamlLoader.Load(this);
         // The shared control styles come after the Fluent theme, so that they win.
-        CompiledAvaloniaXaml.hz.ctj(Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), Styles);
+        CompiledAvaloniaXaml.SharedStyles.Populate(Avalonia.Markup.Xaml.XamlIl.Runtime.XamlIlRuntimeHelpers.CreateRootServiceProviderV3(null), Styles);
 
 
     }

@@ -9,18 +9,18 @@ using Avalonia.Media.Immutable;
 using Avalonia.Styling;
 
 namespace CompiledAvaloniaXaml {
-    public partial class hz {
+    public partial class SharedStyles {
         /// <summary>
-        /// Fills c with the shared control styles in a fixed order. Among equally ranked selectors,
+        /// Fills styles with the shared control styles in a fixed order. Among equally ranked selectors,
         /// a later style wins, so the order of the calls below matters.
         /// </summary>
-        public static unsafe void ctj(IServiceProvider a, Styles c) {
-            // The URI is the base used to resolve relative references, and the kg singleton is
-            // passed in as the context's only static provider.
-            XamlIlContext.Context<Styles> context = new XamlIlContext.Context<Styles>(a, new object[] { hz.kg.Singleton }, @"avares://ElmeDor/ResourceDictionary/Styles.axaml");
-            context.RootObject = c;
-            context.IntermediateRoot = c;
-            context.PushParent(c);
+        public static unsafe void Populate(IServiceProvider serviceProvider, Styles styles) {
+            // The URI is the base used to resolve relative references, and the XmlNamespaceInfo
+            // singleton is passed in as the context's only static provider.
+            XamlIlContext.Context<Styles> context = new XamlIlContext.Context<Styles>(serviceProvider, new object[] { SharedStyles.XmlNamespaceInfo.Singleton }, @"avares://ElmeDor/ResourceDictionary/Styles.axaml");
+            context.RootObject = styles;
+            context.IntermediateRoot = styles;
+            context.PushParent(styles);
 
             Style button1 = BeginStyle(context, ClassOf(typeof(Button), "GalririoButton1"));
             AddResource(context, button1, TemplatedControl.BackgroundProperty, "GalririoAccent");
@@ -28,23 +28,23 @@ namespace CompiledAvaloniaXaml {
             // 4278190080 has alpha 255 and zero colour bytes: an opaque black border that does not
             // follow the theme.
             AddColor(button1, TemplatedControl.BorderBrushProperty, 4278190080U);
-            EndStyle(context, c, button1);
+            EndStyle(context, styles, button1);
 
             // Hover styles are added after their base styles and have a higher-ranked selector, so
             // their setters win over the base ones only while the pointer is over the button.
             Style button1Hover = BeginStyle(context, WithPseudoClass(typeof(Button), "GalririoButton1", ":pointerover"));
             AddColor(button1Hover, TemplatedControl.BackgroundProperty, 4281834953U);
-            EndStyle(context, c, button1Hover);
+            EndStyle(context, styles, button1Hover);
 
             Style button2 = BeginStyle(context, ClassOf(typeof(Button), "GalririoButton2"));
             AddResource(context, button2, TemplatedControl.BackgroundProperty, "GalririoBackground");
             AddResource(context, button2, TemplatedControl.ForegroundProperty, "GalririoForeground");
             AddResource(context, button2, TemplatedControl.BorderBrushProperty, "GalririoBorder");
-            EndStyle(context, c, button2);
+            EndStyle(context, styles, button2);
 
             Style button2Hover = BeginStyle(context, WithPseudoClass(typeof(Button), "GalririoButton2", ":pointerover"));
             AddColor(button2Hover, TemplatedControl.BackgroundProperty, 4292927712U);
-            EndStyle(context, c, button2Hover);
+            EndStyle(context, styles, button2Hover);
 
             Style button3 = BeginStyle(context, ClassOf(typeof(Button), "GalririoButton3"));
             // A uint colour is read as ARGB. 16777215 has a zero alpha byte, so this brush is
@@ -52,29 +52,29 @@ namespace CompiledAvaloniaXaml {
             AddColor(button3, TemplatedControl.BackgroundProperty, 16777215U);
             AddResource(context, button3, TemplatedControl.ForegroundProperty, "GalririoAccent");
             AddColor(button3, TemplatedControl.BorderBrushProperty, 16777215U);
-            EndStyle(context, c, button3);
+            EndStyle(context, styles, button3);
 
             Style button3Hover = BeginStyle(context, WithPseudoClass(typeof(Button), "GalririoButton3", ":pointerover"));
             AddColor(button3Hover, TemplatedControl.ForegroundProperty, 4281834953U);
-            EndStyle(context, c, button3Hover);
+            EndStyle(context, styles, button3Hover);
 
             Style labelPrimary = BeginStyle(context, ClassOf(typeof(Label), "GalririoLabelPrimary"));
             AddResource(context, labelPrimary, TemplatedControl.ForegroundProperty, "GalririoTextPrimary");
-            EndStyle(context, c, labelPrimary);
+            EndStyle(context, styles, labelPrimary);
 
             Style labelSecondary = BeginStyle(context, ClassOf(typeof(Label), "GalririoLabelSecondary"));
             AddResource(context, labelSecondary, TemplatedControl.ForegroundProperty, "GalririoTextSecondary");
-            EndStyle(context, c, labelSecondary);
+            EndStyle(context, styles, labelSecondary);
 
             Style labelAccent = BeginStyle(context, ClassOf(typeof(Label), "GalririoLabelAccent"));
             AddResource(context, labelAccent, TemplatedControl.ForegroundProperty, "GalririoAccent");
-            EndStyle(context, c, labelAccent);
+            EndStyle(context, styles, labelAccent);
 
             Style textBox = BeginStyle(context, ClassOf(typeof(TextBox), "GalririoTextBox"));
             AddResource(context, textBox, TemplatedControl.BorderBrushProperty, "GalririoBorder");
             AddResource(context, textBox, TemplatedControl.ForegroundProperty, "GalririoForeground");
             AddResource(context, textBox, TemplatedControl.BackgroundProperty, "GalririoBackground");
-            EndStyle(context, c, textBox);
+            EndStyle(context, styles, textBox);
 
             // This needs both the GalririoTextBox class and :empty, so it ranks above the plain
             // class style and wins while the box has no text. It repeats the same three brushes so
@@ -84,68 +84,68 @@ namespace CompiledAvaloniaXaml {
             AddResource(context, emptyTextBox, TemplatedControl.ForegroundProperty, "GalririoForeground");
             AddResource(context, emptyTextBox, TemplatedControl.BackgroundProperty, "GalririoBackground");
             ControlTemplate emptyTemplate = new ControlTemplate();
-            // The template body is built lazily by Build_1 each time a template is applied. It
-            // captures this context, which therefore stays live after ctj returns.
-            emptyTemplate.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)(&hz.XamlClosure_6.Build_1), context);
+            // The template body is built lazily by Build each time a template is applied. It
+            // captures this context, which therefore stays live after Populate returns.
+            emptyTemplate.Content = XamlIlRuntimeHelpers.DeferredTransformationFactoryV3<Control>((nint)(delegate*<IServiceProvider, object>)(&SharedStyles.EmptyTextBoxTemplate.Build), context);
             // This swaps out the whole control template while the box is empty, not just its
             // colours. Once text is typed, :empty no longer matches and the default template comes
             // back.
             emptyTextBox.Add(new Setter { Property = TemplatedControl.TemplateProperty, Value = emptyTemplate });
-            EndStyle(context, c, emptyTextBox);
+            EndStyle(context, styles, emptyTextBox);
 
             Style textBoxSubtle = BeginStyle(context, ClassOf(typeof(TextBox), "GalririoTextBoxSubtle"));
             AddColor(textBoxSubtle, TemplatedControl.BorderBrushProperty, 16777215U);
             AddResource(context, textBoxSubtle, TemplatedControl.ForegroundProperty, "GalririoTextSecondary");
             AddColor(textBoxSubtle, TemplatedControl.BackgroundProperty, 16777215U);
-            EndStyle(context, c, textBoxSubtle);
+            EndStyle(context, styles, textBoxSubtle);
 
             Style textBoxAccent = BeginStyle(context, ClassOf(typeof(TextBox), "GalririoTextBoxAccent"));
             AddResource(context, textBoxAccent, TemplatedControl.BorderBrushProperty, "GalririoAccent");
             AddResource(context, textBoxAccent, TemplatedControl.ForegroundProperty, "GalririoForeground");
             AddColor(textBoxAccent, TemplatedControl.BackgroundProperty, 4293325562U);
-            EndStyle(context, c, textBoxAccent);
+            EndStyle(context, styles, textBoxAccent);
 
             Style listBoxPrimary = BeginStyle(context, ClassOf(typeof(ListBox), "GalririoListBoxPrimary"));
             AddResource(context, listBoxPrimary, TemplatedControl.BackgroundProperty, "GalririoBackground");
             AddResource(context, listBoxPrimary, TemplatedControl.ForegroundProperty, "GalririoForeground");
             AddResource(context, listBoxPrimary, TemplatedControl.BorderBrushProperty, "GalririoBorder");
-            EndStyle(context, c, listBoxPrimary);
+            EndStyle(context, styles, listBoxPrimary);
 
             Style listBoxSecondary = BeginStyle(context, ClassOf(typeof(ListBox), "GalririoListBoxSecondary"));
             AddColor(listBoxSecondary, TemplatedControl.BackgroundProperty, 4292072403U);
             AddResource(context, listBoxSecondary, TemplatedControl.ForegroundProperty, "GalririoForeground");
             AddColor(listBoxSecondary, TemplatedControl.BorderBrushProperty, 4278190080U);
-            EndStyle(context, c, listBoxSecondary);
+            EndStyle(context, styles, listBoxSecondary);
 
             Style listBoxAccent = BeginStyle(context, ClassOf(typeof(ListBox), "GalririoListBoxAccent"));
             AddColor(listBoxAccent, TemplatedControl.BackgroundProperty, 4291618806U);
             AddResource(context, listBoxAccent, TemplatedControl.ForegroundProperty, "GalririoAccent");
             AddResource(context, listBoxAccent, TemplatedControl.BorderBrushProperty, "GalririoAccent");
-            EndStyle(context, c, listBoxAccent);
+            EndStyle(context, styles, listBoxAccent);
 
             Style dataGridPrimary = BeginStyle(context, ClassOf(typeof(DataGrid), "GalririoDatagridPrimary"));
             AddResource(context, dataGridPrimary, TemplatedControl.BackgroundProperty, "GalririoDataGridBackground");
             AddResource(context, dataGridPrimary, TemplatedControl.BorderBrushProperty, "GalririoBorder");
             AddResource(context, dataGridPrimary, TemplatedControl.ForegroundProperty, "GalririoForeground");
-            EndStyle(context, c, dataGridPrimary);
+            EndStyle(context, styles, dataGridPrimary);
 
             Style dataGridAlt = BeginStyle(context, ClassOf(typeof(DataGrid), "GalririoDatagridAlt"));
             AddColor(dataGridAlt, TemplatedControl.BackgroundProperty, 4294506744U);
             AddColor(dataGridAlt, TemplatedControl.BorderBrushProperty, 4286611584U);
             AddResource(context, dataGridAlt, TemplatedControl.ForegroundProperty, "GalririoTextPrimary");
-            EndStyle(context, c, dataGridAlt);
+            EndStyle(context, styles, dataGridAlt);
 
             Style dataGridAccent = BeginStyle(context, ClassOf(typeof(DataGrid), "GalririoDatagridAccent"));
             AddColor(dataGridAccent, TemplatedControl.BackgroundProperty, 4293325562U);
             AddResource(context, dataGridAccent, TemplatedControl.BorderBrushProperty, "GalririoAccent");
             AddResource(context, dataGridAccent, TemplatedControl.ForegroundProperty, "GalririoAccent");
-            EndStyle(context, c, dataGridAccent);
+            EndStyle(context, styles, dataGridAccent);
 
             Style checkBoxPrimary = BeginStyle(context, ClassOf(typeof(CheckBox), "GalririoCheckboxPrimary"));
             AddResource(context, checkBoxPrimary, TemplatedControl.ForegroundProperty, "GalririoTextPrimary");
             AddResource(context, checkBoxPrimary, TemplatedControl.BackgroundProperty, "GalririoBackground");
             AddResource(context, checkBoxPrimary, TemplatedControl.BorderBrushProperty, "GalririoBorder");
-            EndStyle(context, c, checkBoxPrimary);
+            EndStyle(context, styles, checkBoxPrimary);
 
             // Checked states swap in themed accent and selection brushes. These follow theme
             // changes, since every AddResource setter is dynamic.
@@ -153,25 +153,25 @@ namespace CompiledAvaloniaXaml {
             AddResource(context, checkBoxPrimaryChecked, TemplatedControl.ForegroundProperty, "GalririoAccent");
             AddResource(context, checkBoxPrimaryChecked, TemplatedControl.BackgroundProperty, "GalririoDataGridRowSelected");
             AddResource(context, checkBoxPrimaryChecked, TemplatedControl.BorderBrushProperty, "GalririoAccent");
-            EndStyle(context, c, checkBoxPrimaryChecked);
+            EndStyle(context, styles, checkBoxPrimaryChecked);
 
             Style checkBoxSecondary = BeginStyle(context, ClassOf(typeof(CheckBox), "GalririoCheckboxSecondary"));
             AddResource(context, checkBoxSecondary, TemplatedControl.ForegroundProperty, "GalririoTextSecondary");
             AddResource(context, checkBoxSecondary, TemplatedControl.BackgroundProperty, "GalririoRadioBackground");
             AddResource(context, checkBoxSecondary, TemplatedControl.BorderBrushProperty, "GalririoBorder");
-            EndStyle(context, c, checkBoxSecondary);
+            EndStyle(context, styles, checkBoxSecondary);
 
             Style checkBoxSecondaryChecked = BeginStyle(context, WithPseudoClass(typeof(CheckBox), "GalririoCheckboxSecondary", ":checked"));
             AddResource(context, checkBoxSecondaryChecked, TemplatedControl.ForegroundProperty, "GalririoForeground");
             AddColor(checkBoxSecondaryChecked, TemplatedControl.BackgroundProperty, 4289769648U);
             AddResource(context, checkBoxSecondaryChecked, TemplatedControl.BorderBrushProperty, "GalririoBorder");
-            EndStyle(context, c, checkBoxSecondaryChecked);
+            EndStyle(context, styles, checkBoxSecondaryChecked);
 
             Style checkBoxAccent = BeginStyle(context, ClassOf(typeof(CheckBox), "GalririoCheckboxAccent"));
             AddResource(context, checkBoxAccent, TemplatedControl.ForegroundProperty, "GalririoAccent");
             AddColor(checkBoxAccent, TemplatedControl.BackgroundProperty, 16777215U);
             AddResource(context, checkBoxAccent, TemplatedControl.BorderBrushProperty, "GalririoAccent");
-            EndStyle(context, c, checkBoxAccent);
+            EndStyle(context, styles, checkBoxAccent);
 
             Style checkBoxAccentChecked = BeginStyle(context, WithPseudoClass(typeof(CheckBox), "GalririoCheckboxAccent", ":checked"));
             // 4294967295 has every byte at 255: opaque white text on the accent background while
@@ -179,14 +179,14 @@ namespace CompiledAvaloniaXaml {
             AddColor(checkBoxAccentChecked, TemplatedControl.ForegroundProperty, 4294967295U);
             AddResource(context, checkBoxAccentChecked, TemplatedControl.BackgroundProperty, "GalririoAccent");
             AddResource(context, checkBoxAccentChecked, TemplatedControl.BorderBrushProperty, "GalririoAccent");
-            EndStyle(context, c, checkBoxAccentChecked);
+            EndStyle(context, styles, checkBoxAccentChecked);
 
             // This pops the root pushed at the start. Every BeginStyle push has a matching
             // EndStyle pop before this point, so the parent stack is balanced.
             context.PopParent();
             // The name scope is attached only when the root is a StyledElement. Complete is then
             // called so no more names can be registered.
-            if ((object)c is StyledElement element) NameScope.SetNameScope(element, context.AvaloniaNameScope);
+            if ((object)styles is StyledElement element) NameScope.SetNameScope(element, context.AvaloniaNameScope);
             context.AvaloniaNameScope.Complete();
         }
 
@@ -241,7 +241,7 @@ namespace CompiledAvaloniaXaml {
             // ProvideValue reads the target property from the context, so it must be set just
             // before the call and cleared right after, or the next setter would see a stale
             // target.
-            context.ProvideTargetProperty = XamlIlHelpers.ctg();
+            context.ProvideTargetProperty = XamlIlHelpers.SetterValueProperty();
             setter.Value = resource.ProvideValue(context);
             context.ProvideTargetProperty = null;
             context.PopParent();
