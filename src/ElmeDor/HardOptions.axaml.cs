@@ -167,10 +167,10 @@ namespace ElmeDor
             string HardQueryString = string.Format("Data Source={0};",
                     System.IO.Path.Combine(_addressOfBases_From_Outer, Database + ".xml"));
 
-            Additional.HardOption HO_1 = SQLiteMethods.GetHardOption(HardQueryString, Database, optionName);
+            Additional.HardOption hardOption = SQLiteMethods.GetHardOption(HardQueryString, Database, optionName);
 
-            List<Additional.Connector> listIns = GetConnectors(HO_1.INs, new List<string>());
-            List<Additional.Connector> listOuts = GetConnectors(HO_1.OUTs, new List<string>());
+            List<Additional.Connector> listIns = GetConnectors(hardOption.INs, new List<string>());
+            List<Additional.Connector> listOuts = GetConnectors(hardOption.OUTs, new List<string>());
 
             // Both canvases get the same row count, which is twice the longer connector list. For
             // example, 3 inputs and 5 outputs give 10.
@@ -194,9 +194,9 @@ namespace ElmeDor
 
             Layers = CreateLayers(Layers).Keys.ToList();
 
-            TextBox_OptName.Text = HO_1.OptName;
-            TextBox_Power.Text = HO_1.Power;
-            Comment_TextBox.Text = HO_1.Comment;
+            TextBox_OptName.Text = hardOption.OptName;
+            TextBox_Power.Text = hardOption.Power;
+            Comment_TextBox.Text = hardOption.Comment;
 
             CanvasAddConnector(listIns, Canvas_IN);
             CanvasAddConnector(listOuts, Canvas_OUT);

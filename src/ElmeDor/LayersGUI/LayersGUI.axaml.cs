@@ -224,20 +224,20 @@ namespace ElmeDor.LayersGUI
                     }
 
                     //Lines from the selected file
-                    List<string> l1 = File.ReadAllLines(betterFolderBrowser.SelectedPath).ToList();
+                    List<string> chosenLines = File.ReadAllLines(betterFolderBrowser.SelectedPath).ToList();
 
                     //Lines from the current file
-                    List<string> l2 = File.ReadAllLines(_layersPath).ToList();
+                    List<string> currentLines = File.ReadAllLines(_layersPath).ToList();
 
                     //Lines missing from the current file
-                    List<string> ls = l1.Except(l2).ToList();
+                    List<string> missingLines = chosenLines.Except(currentLines).ToList();
 
                     //Connect 2 collections
-                    l2.AddRange(ls);
+                    currentLines.AddRange(missingLines);
                     // Current lines keep their order and any duplicates; only lines from the
                     // chosen file not already present are appended, each once, because Except
                     // yields distinct values.
-                    File.WriteAllLines(_layersPath, l2);
+                    File.WriteAllLines(_layersPath, currentLines);
 
                     //Load new Layers.txt
                     string[] rows = File.ReadAllLines(_layersPath);

@@ -24,12 +24,12 @@ public class MergeDatabases
     /// </summary>
     public MergeDatabases(string fullPath, string fileName, string addressOfBases)
     {
-        var listDB = Directory.GetFiles(addressOfBases).ToList();
-        var listDB1 = listDB.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
+        var databaseFiles = Directory.GetFiles(addressOfBases).ToList();
+        var databaseNames = databaseFiles.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
 
         // Matching ignores extensions, so any file with this base name counts as present, whatever
         // its extension.
-        if (!listDB1.Contains(fileName)) //Если такого файла на стороне нет - копируем весь
+        if (!databaseNames.Contains(fileName)) //Если такого файла на стороне нет - копируем весь
         {
             File.Copy(fullPath, Path.Combine(addressOfBases, $"{fileName}.xml"));
             MessageBox.Show($"There was not a database {fileName}, so the file was just imported",
@@ -45,9 +45,9 @@ public class MergeDatabases
 
             // Every table except Full_Table, Parameters, Options and Options_Hard is treated as a
             // type table holding devices of one type.
-            var query1 = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';";
-            var listMainTypes = SQLiteMethods.ReturnList(fullPath, query1, "name", true);
-            var listAddTypes = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query1, "name", true);
+            var typeTablesQuery = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';";
+            var listMainTypes = SQLiteMethods.ReturnList(fullPath, typeTablesQuery, "name", true);
+            var listAddTypes = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), typeTablesQuery, "name", true);
             
             foreach (var db in listMain)
             {
@@ -101,7 +101,7 @@ public class MergeDatabases
                         // The insert trigger mirrors every row into Full_Table. The device must
                         // therefore be inserted only into its type table, or Full_Table gets a
                         // duplicate.
-                        var trigger1 = $@"CREATE TRIGGER {QuoteIdentifier("Insert_to_Full_from_" + sType)}
+                        var insertTrigger = $@"CREATE TRIGGER {QuoteIdentifier("Insert_to_Full_from_" + sType)}
         AFTER INSERT
         ON {typeName}
         BEGIN
@@ -142,10 +142,10 @@ public class MergeDatabases
                             NEW.User
                         );
         END;";
-                        SoftDatabase.RunQuery(@$"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")}", trigger1);
+                        SoftDatabase.RunQuery(@$"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")}", insertTrigger);
                         // The update trigger matches Full_Table by the old model name, so renaming
                         // a model carries over to Full_Table.
-                        var trigger2 = $@"CREATE TRIGGER {QuoteIdentifier("Update_Full_Because_" + sType)}
+                        var updateTrigger = $@"CREATE TRIGGER {QuoteIdentifier("Update_Full_Because_" + sType)}
         AFTER UPDATE
         ON {typeName}
     BEGIN
@@ -168,7 +168,7 @@ public class MergeDatabases
         User = NEW.User
             WHERE OLD.Model = Model;
     END;";
-                        SoftDatabase.RunQuery(@$"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")}", trigger2);
+                        SoftDatabase.RunQuery(@$"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")}", updateTrigger);
                         // Records the new type so later devices of the same type skip table
                         // creation.
                         listAddTypes.Add(sType);
@@ -192,8 +192,8 @@ public class MergeDatabases
     public MergeDatabases(string fullPath, string fileName, string addressOfBases, bool check)
     {
         copied = new List<CopiedDevice>();
-        var listDB = Directory.GetFiles(addressOfBases).ToList();
-        var listDB1 = listDB.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
+        var databaseFiles = Directory.GetFiles(addressOfBases).ToList();
+        var databaseNames = databaseFiles.Select(x => Path.GetFileNameWithoutExtension(x)).ToList();
 
         
         // The host lists stay empty when the folder has no catalogue of that name yet, so that no
@@ -207,11 +207,11 @@ public class MergeDatabases
         var mainListSoft = SQLiteMethods.GetSoftOptions(mainConStr, sSoftMain);
         
         var sHardHost = $@"select * from Options_Hard";
-        var hostListHard = listDB1.Contains(fileName) ? SQLiteMethods.GetHardOptions(hostConStr, sHardHost) : new List<HardOption>();
+        var hostListHard = databaseNames.Contains(fileName) ? SQLiteMethods.GetHardOptions(hostConStr, sHardHost) : new List<HardOption>();
         var sSoftHost = $@"select * from Options";
-        var hostListSoft = listDB1.Contains(fileName) ? SQLiteMethods.GetSoftOptions(hostConStr, sSoftHost) : new List<SoftOption>();
+        var hostListSoft = databaseNames.Contains(fileName) ? SQLiteMethods.GetSoftOptions(hostConStr, sSoftHost) : new List<SoftOption>();
         
-        if (!listDB1.Contains(fileName)) //Если такого файла на стороне нет - копируем весь
+        if (!databaseNames.Contains(fileName)) //Если такого файла на стороне нет - копируем весь
         {
             File.Copy(fullPath, Path.Combine(addressOfBases, $"{fileName}.xml"));
             MessageBox.Show($"There was not a database {fileName}, so the file was just imported",
@@ -226,11 +226,11 @@ public class MergeDatabases
                 var listMain = SQLiteMethods.ReturnList(fullPath, query, "Model", true);
                 var listAdd = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query, "Model", true);
 
-                var query1 =
+                var typeTablesQuery =
                     "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';";
-                var listMainTypes = SQLiteMethods.ReturnList(fullPath, query1, "name", true);
+                var listMainTypes = SQLiteMethods.ReturnList(fullPath, typeTablesQuery, "name", true);
                 var listAddTypes =
-                    SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), query1, "name", true);
+                    SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), typeTablesQuery, "name", true);
 
                 // An option counts as present when both Model and OptName match. Only those
                 // missing from the shared file are created and listed.
@@ -306,7 +306,7 @@ public class MergeDatabases
                             var trigger = $"CREATE TRIGGER {QuoteIdentifier("Delete_From_Full_Because_" + sType)} AFTER DELETE ON {typeName} BEGIN DELETE FROM Full_Table WHERE OLD.Model = Model AND User = 'Yes';END;";
                             SoftDatabase.RunQuery(@$"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")}",
                                 trigger);
-                            var trigger1 = $@"CREATE TRIGGER {QuoteIdentifier("Insert_to_Full_from_" + sType)}
+                            var insertTrigger = $@"CREATE TRIGGER {QuoteIdentifier("Insert_to_Full_from_" + sType)}
         AFTER INSERT
         ON {typeName}
         BEGIN
@@ -348,8 +348,8 @@ public class MergeDatabases
                         );
         END;";
                             SoftDatabase.RunQuery(@$"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")}",
-                                trigger1);
-                            var trigger2 = $@"CREATE TRIGGER {QuoteIdentifier("Update_Full_Because_" + sType)}
+                                insertTrigger);
+                            var updateTrigger = $@"CREATE TRIGGER {QuoteIdentifier("Update_Full_Because_" + sType)}
         AFTER UPDATE
         ON {typeName}
     BEGIN
@@ -373,7 +373,7 @@ public class MergeDatabases
             WHERE OLD.Model = Model;
     END;";
                             SoftDatabase.RunQuery(@$"Data Source={Path.Combine(addressOfBases, $"{fileName}.xml")}",
-                                trigger2);
+                                updateTrigger);
                             listAddTypes.Add(sType);
                         }
                         var device = SQLiteMethods.GetDeviceInfo(fileName, sType, fileName, db, mainConStr);
@@ -386,10 +386,10 @@ public class MergeDatabases
             // The flag pass runs after a plain import too, but not when fullPath is the shared
             // file itself.
             var listDev = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), $"SELECT Model from Full_Table", "Model", true);
-            var listType1 = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), $"SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';", "name", true);
+            var typeTables = SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), $"SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%' AND name NOT LIKE 'Full_Table' and name NOT LIKE 'Parameters' and name NOT LIKE 'Options' and name NOT LIKE 'Options_Hard';", "name", true);
             // Maps each type table to its models, so one query per type replaces one per device.
             Dictionary<string, List<string>> dicModel = new Dictionary<string, List<string>>();
-            foreach (var ty in listType1)
+            foreach (var ty in typeTables)
             {
                 string sQu = $@"SELECT Model from {QuoteIdentifier(ty)}";
                 dicModel.Add(ty, SQLiteMethods.ReturnList(Path.Combine(addressOfBases, $"{fileName}.xml"), sQu, "Model", true));

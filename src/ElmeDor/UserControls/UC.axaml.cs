@@ -24,7 +24,6 @@ namespace ElmeDor.UserControls
         private Point clickPositionEnd;
         private double deltaY;
         private string quantityRegex = @"(\d+)(-)?(\d+)?";
-        double sdf2;
         public UC()
         {
             InitializeComponent();
@@ -49,7 +48,7 @@ namespace ElmeDor.UserControls
         {
             // Every replacement swaps one character for one, so the length is unchanged and the
             // saved caret index still points to the same place.
-            int a = QuantityTextBox.CaretIndex;
+            int caret = QuantityTextBox.CaretIndex;
             // Получаем текущий текст из TextBox
             string text = QuantityTextBox.Text ?? string.Empty;
 
@@ -74,14 +73,14 @@ namespace ElmeDor.UserControls
             // Обновляем текст в TextBox
             QuantityTextBox.Text = text;
             // Перемещаем каретку в исходную позицию
-            QuantityTextBox.CaretIndex = a;
+            QuantityTextBox.CaretIndex = caret;
             CreateDevice.NormalizeQuantityText(QuantityTextBox);
             // Text changes made during a bulk canvas rebuild do not refresh the block.
             if (!StaticProperties.GlobalCanvasChange) UpdateBlock(this);
         }
         private void ConnTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            int a = ConnTextBox.CaretIndex;
+            int caret = ConnTextBox.CaretIndex;
             string text = ConnTextBox.Text ?? string.Empty;
             // Text longer than 8 characters is marked with a yellow background but is still kept.
             if (text.Length > 8)
@@ -98,7 +97,7 @@ namespace ElmeDor.UserControls
             text = text.Replace("\"", "_");
             text = text.Replace("'", "_");
             ConnTextBox.Text = text;
-            ConnTextBox.CaretIndex = a;
+            ConnTextBox.CaretIndex = caret;
             if (!StaticProperties.GlobalCanvasChange) UpdateBlock(this);
         }
         /// <summary>
@@ -144,14 +143,14 @@ namespace ElmeDor.UserControls
             e.Handled = Regex.IsMatch(e.Text, "[^0-9-]+"); // Запрещаем все символы кроме цифр и дефиса
         }
 
-        private void Foo(object sender, RoutedEventArgs e)
+        private void MarkHandled(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
         }
 
         private void DescrTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            int a = DescrTextBox.CaretIndex;
+            int caret = DescrTextBox.CaretIndex;
             string text = DescrTextBox.Text ?? string.Empty;
             text = text.Replace("_", " ");
             text = text.Replace("(", " ");
@@ -161,7 +160,7 @@ namespace ElmeDor.UserControls
             text = text.Replace("\"", "_");
             text = text.Replace("'", "_");
             DescrTextBox.Text = text;
-            DescrTextBox.CaretIndex = a;
+            DescrTextBox.CaretIndex = caret;
             if (!StaticProperties.GlobalCanvasChange) UpdateBlock(this);
         }
         private void RemoveBTN_Checked(object sender, RoutedEventArgs e)
@@ -206,20 +205,20 @@ namespace ElmeDor.UserControls
             {
                 this.Cursor = new Cursor(StandardCursorType.Arrow);
             }
-            var g = (ScrollViewer)canvas.Parent;
-            var gg = (Grid)g.Parent;
-            var ggg = (Grid)gg.Parent;
+            var sv = (ScrollViewer)canvas.Parent;
+            var g = (Grid)sv.Parent;
+            var parentGrid = (Grid)g.Parent;
 
             try
             {
                 // The owner is tried as CreateDevice first; a failed cast falls back to
                 // HardOptions.
-                CreateDevice createDevice = (CreateDevice)ggg.Parent;
+                CreateDevice createDevice = (CreateDevice)parentGrid.Parent;
                 createDevice.RefreshBlock();
             }
             catch (InvalidCastException e1)
             {
-                HardOptions ho = (HardOptions)ggg.Parent;
+                HardOptions ho = (HardOptions)parentGrid.Parent;
                 ho.RefreshBlock();
             }
         }
@@ -472,18 +471,18 @@ namespace ElmeDor.UserControls
             {
                 this.Cursor = new Cursor(StandardCursorType.Arrow);
             }
-            var g = (ScrollViewer)canvas.Parent;
-            var gg = (Grid)g.Parent;
-            var ggg = (Grid)gg.Parent;
+            var sv = (ScrollViewer)canvas.Parent;
+            var g = (Grid)sv.Parent;
+            var parentGrid = (Grid)g.Parent;
 
             try
             {
-                CreateDevice createDevice = (CreateDevice)ggg.Parent;
+                CreateDevice createDevice = (CreateDevice)parentGrid.Parent;
                 createDevice.RefreshBlock();
             }
             catch (InvalidCastException e1)
             {
-                HardOptions ho = (HardOptions)ggg.Parent;
+                HardOptions ho = (HardOptions)parentGrid.Parent;
                 ho.RefreshBlock();
             }
         }
