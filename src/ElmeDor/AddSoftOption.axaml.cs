@@ -14,7 +14,7 @@ namespace ElmeDor
         private static bool _result = false;
         private static string _optName;
         private static string _optDescr;
-        private static List<string> curr = new List<string>();
+        private static List<string> _currentOptions = new List<string>();
 
         public AddSoftOption()
         {
@@ -35,7 +35,7 @@ namespace ElmeDor
             _result = false;
             // This keeps a reference to the caller's list without copying it, so the duplicate
             // check sees the list as it is when Save is clicked.
-            curr = currentList;
+            _currentOptions = currentList;
             if (ApplicationSettingsManager.Current.ApplicationTheme == "Dark")
             {
                 OptName_TextBox.Background = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#000000"));
@@ -47,7 +47,7 @@ namespace ElmeDor
         {
             // The match is exact and case-sensitive, so "Opt" and "opt " are both accepted when
             // the list already has "opt".
-            if (curr.Contains(OptName_TextBox.Text))
+            if (_currentOptions.Contains(OptName_TextBox.Text))
             {
                 await MessageBox.Show("Option already exists", "Information", MessageBox.MessageBoxButton.OK);
                 return;

@@ -67,7 +67,7 @@ namespace ElmeDor.Additional
             return d;
         }
 
-        static string regex5_12 = @"(.+)( )(\d+)(.*)";
+        static string numberedDescriptionRegex = @"(.+)( )(\d+)(.*)";
         static string quantityRegex = @"(\d+)(-)?(\d+)?";
 
         /// <summary>
@@ -180,33 +180,33 @@ namespace ElmeDor.Additional
                 string bottom = "";
                 string top = "";
 
-                // regex5_12 takes the last space followed by digits: group 1 is the prefix, group
-                // 3 is the number and group 4 is any text after it.
-                if (Regex.IsMatch(startIns.Description, regex5_12) && startIns.Quantity == "1")
+                // numberedDescriptionRegex takes the last space followed by digits: group 1 is the
+                // prefix, group 3 is the number and group 4 is any text after it.
+                if (Regex.IsMatch(startIns.Description, numberedDescriptionRegex) && startIns.Quantity == "1")
                 {
-                    var startStep = Convert.ToInt16(Regex.Match(startIns.Description, regex5_12).Groups[3].Value);
+                    var startStep = Convert.ToInt16(Regex.Match(startIns.Description, numberedDescriptionRegex).Groups[3].Value);
                     bottom = startStep.ToString();
                     int i = 1;
                     for (int j2 = j + 1; j2 < ls.Count; j2++)
                     {
                         var next = ls[j2];
-                        if (Regex.IsMatch(next.Description, regex5_12))
+                        if (Regex.IsMatch(next.Description, numberedDescriptionRegex))
                         {
-                            var c = Regex.Match(startIns.Description, regex5_12).Groups;
+                            var c = Regex.Match(startIns.Description, numberedDescriptionRegex).Groups;
                             // A start description that has text after the number never merges.
                             if (!string.IsNullOrEmpty(c[4].Value.ToString()))
                             {
                                 break;
                             }
 
-                            var nextValue = Convert.ToInt16(Regex.Match(next.Description, regex5_12).Groups[3].Value);
+                            var nextValue = Convert.ToInt16(Regex.Match(next.Description, numberedDescriptionRegex).Groups[3].Value);
                             // The run ends at the first item that does not follow on: a gap in the
                             // numbering, another type, layer, prefix or suffix, or several connectors.
                             if (nextValue == startStep + i && next.Quantity == "1" &&
                                 startIns.ConnectorInfo == next.ConnectorInfo &&
                                 startIns.Layer == next.Layer &&
-                                Regex.Match(startIns.Description, regex5_12).Groups[1].Value == Regex.Match(next.Description, regex5_12).Groups[1].Value &&
-                                Regex.Match(startIns.Description, regex5_12).Groups[4].Value == Regex.Match(next.Description, regex5_12).Groups[4].Value)
+                                Regex.Match(startIns.Description, numberedDescriptionRegex).Groups[1].Value == Regex.Match(next.Description, numberedDescriptionRegex).Groups[1].Value &&
+                                Regex.Match(startIns.Description, numberedDescriptionRegex).Groups[4].Value == Regex.Match(next.Description, numberedDescriptionRegex).Groups[4].Value)
                             {
 
                                 top = nextValue.ToString();
@@ -227,7 +227,7 @@ namespace ElmeDor.Additional
                         Connector newCon = new Connector();
                         newCon.Quantity = bottom + "-" + top;
                         newCon.Visible = startIns.Visible;
-                        newCon.Description = Regex.Match(startIns.Description, regex5_12).Groups[1].Value;
+                        newCon.Description = Regex.Match(startIns.Description, numberedDescriptionRegex).Groups[1].Value;
                         newCon.ConnectorInfo = startIns.ConnectorInfo;
                         newCon.ConnectorY = startIns.ConnectorY;
                         newCon.Index = startIns.Index;

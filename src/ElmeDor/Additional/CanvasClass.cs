@@ -23,57 +23,56 @@ namespace ElmeDor.Additional
         /// </summary>
         public static void DrawConnectionsLines(List<Connector> list, string configuration, Canvas canvas)
         {
-            int num1 = 0;
-            double x1 = 0.0;
-            double x2 = 0.0;
-            double x3 = 0.0;
-            double x4 = 0.0;
-            string Alignment1 = string.Empty;
-            string Alignment2 = string.Empty;
+            int row = 0;
+            double lineStartX = 0.0;
+            double lineEndX = 0.0;
+            double infoX = 0.0;
+            double descriptionX = 0.0;
+            string infoAlignment = string.Empty;
+            string descriptionAlignment = string.Empty;
             switch (configuration)
             {
                 case "IN":
-                    x1 = leftPoint - 15;
-                    x2 = leftPoint;
-                    x3 = leftPoint - 175;
-                    x4 = leftPoint + 5;
-                    Alignment1 = "Right";
-                    Alignment2 = "Left";
+                    lineStartX = leftPoint - 15;
+                    lineEndX = leftPoint;
+                    infoX = leftPoint - 175;
+                    descriptionX = leftPoint + 5;
+                    infoAlignment = "Right";
+                    descriptionAlignment = "Left";
                     break;
                 case "OUT":
-                    x1 = leftPoint + Width;
-                    x2 = leftPoint + Width + 15;
-                    x3 = leftPoint + 185;
-                    x4 = leftPoint + 5;
-                    Alignment1 = "Left";
-                    Alignment2 = "Right";
+                    lineStartX = leftPoint + Width;
+                    lineEndX = leftPoint + Width + 15;
+                    infoX = leftPoint + 185;
+                    descriptionX = leftPoint + 5;
+                    infoAlignment = "Left";
+                    descriptionAlignment = "Right";
                     break;
             }
-            for (int index1 = 0; index1 < list.Count; ++index1)
+            for (int connectorIndex = 0; connectorIndex < list.Count; ++connectorIndex)
             {
-                if (list.ElementAt(index1).Visible)
+                if (list.ElementAt(connectorIndex).Visible)
                 {
                     int startNumber;
-                    int connectorsQuantity = BlockCalculations.GetConnectorsQuantity(list.ElementAt(index1).Quantity, out startNumber);
-                    for (int index2 = startNumber; index2 < startNumber + connectorsQuantity; ++index2)
+                    int connectorsQuantity = BlockCalculations.GetConnectorsQuantity(list.ElementAt(connectorIndex).Quantity, out startNumber);
+                    for (int number = startNumber; number < startNumber + connectorsQuantity; ++number)
                     {
-                        // Blank slots still advance num1, so the gap they leave keeps the rows on
+                        // Blank slots still advance row, so the gap they leave keeps the rows on
                         // both sides lined up.
-                        if (!list.ElementAt(index1).IsEmpty)
+                        if (!list.ElementAt(connectorIndex).IsEmpty)
                         {
                             Line line = new Line();
                             line.Stroke = Brushes.DarkGray;
-                            line.StartPoint = new Point(x1, 47 + num1 * _betweenLines);
-                            line.EndPoint = new Point(x2, 47 + num1 * _betweenLines);
+                            line.StartPoint = new Point(lineStartX, 47 + row * _betweenLines);
+                            line.EndPoint = new Point(lineEndX, 47 + row * _betweenLines);
                             line.StrokeThickness = 1.0;
-                            Line element = line;
-                            canvas.Children.Add(element);
-                            Text(x3, 33 + num1 * _betweenLines, list.ElementAt(index1).ConnectorInfo, canvas, Alignment1);
+                            canvas.Children.Add(line);
+                            Text(infoX, 33 + row * _betweenLines, list.ElementAt(connectorIndex).ConnectorInfo, canvas, infoAlignment);
                             // Ranges add a two-digit number to the description, matching the
                             // numbers written by GetConnectorsStringFromList.
-                            Text(x4, 39 + num1 * _betweenLines, connectorsQuantity > 1 ? list.ElementAt(index1).Description + " " + index2.ToString("D2") : list.ElementAt(index1).Description, canvas, Alignment2);
+                            Text(descriptionX, 39 + row * _betweenLines, connectorsQuantity > 1 ? list.ElementAt(connectorIndex).Description + " " + number.ToString("D2") : list.ElementAt(connectorIndex).Description, canvas, descriptionAlignment);
                         }
-                        ++num1;
+                        ++row;
                     }
                 }
             }
@@ -83,37 +82,37 @@ namespace ElmeDor.Additional
         /// </summary>
         public static void DrawConnectionsTexts(List<Connector> list, string configuration, Canvas canvas)
         {
-            int num1 = 0;
-            double x1 = 0.0;
-            double x2 = 0.0;
-            string Alignment1 = string.Empty;
-            string Alignment2 = string.Empty;
+            int row = 0;
+            double infoX = 0.0;
+            double descriptionX = 0.0;
+            string infoAlignment = string.Empty;
+            string descriptionAlignment = string.Empty;
             switch (configuration)
             {
                 case "IN":
-                    x1 = -25.0;
-                    x2 = 105.0;
-                    Alignment1 = "Right";
-                    Alignment2 = "Left";
+                    infoX = -25.0;
+                    descriptionX = 105.0;
+                    infoAlignment = "Right";
+                    descriptionAlignment = "Left";
                     break;
                 case "OUT":
-                    x1 = 235.0;
-                    x2 = 105.0;
-                    Alignment1 = "Left";
-                    Alignment2 = "Right";
+                    infoX = 235.0;
+                    descriptionX = 105.0;
+                    infoAlignment = "Left";
+                    descriptionAlignment = "Right";
                     break;
             }
-            for (int index1 = 0; index1 < list.Count; ++index1)
+            for (int connectorIndex = 0; connectorIndex < list.Count; ++connectorIndex)
             {
-                if (list.ElementAt(index1).Visible)
+                if (list.ElementAt(connectorIndex).Visible)
                 {
                     int startNumber;
-                    int connectorsQuantity = BlockCalculations.GetConnectorsQuantity(list.ElementAt(index1).Quantity, out startNumber);
-                    for (int index2 = startNumber; index2 < startNumber + connectorsQuantity; ++index2)
+                    int connectorsQuantity = BlockCalculations.GetConnectorsQuantity(list.ElementAt(connectorIndex).Quantity, out startNumber);
+                    for (int number = startNumber; number < startNumber + connectorsQuantity; ++number)
                     {
-                        Text(x1, 30 + num1 * _betweenLines, list.ElementAt(index1).ConnectorInfo, canvas, Alignment1);
-                        Text(x2, 36 + num1 * _betweenLines, connectorsQuantity > 1 ? list.ElementAt(index1).Description + " " + index2.ToString("D2") : list.ElementAt(index1).Description, canvas, Alignment2);
-                        ++num1;
+                        Text(infoX, 30 + row * _betweenLines, list.ElementAt(connectorIndex).ConnectorInfo, canvas, infoAlignment);
+                        Text(descriptionX, 36 + row * _betweenLines, connectorsQuantity > 1 ? list.ElementAt(connectorIndex).Description + " " + number.ToString("D2") : list.ElementAt(connectorIndex).Description, canvas, descriptionAlignment);
+                        ++row;
                     }
                 }
             }
@@ -125,16 +124,16 @@ namespace ElmeDor.Additional
         public static void CanvasDraw(Device dv, List<Connector> listIns, List<Connector> listOuts, Canvas BlockCanvas, List<string> typesOfSignal)
         {
             BlockCanvas.Children.Clear();
-            double num1 = BlockCalculations.BlockHeight(listIns, listOuts, true);
+            double rows = BlockCalculations.BlockHeight(listIns, listOuts, true);
             // The height uses visible rows, so blank slots and hidden connectors must agree with
             // the drawing loops.
-            BlockCanvas.Height = num1 * _betweenLines + 3.0 * _betweenLines + 20.0;
+            BlockCanvas.Height = rows * _betweenLines + 3.0 * _betweenLines + 20.0;
             Rectangle element = new Rectangle();
             element.Stroke = ApplicationSettingsManager.Current.ApplicationTheme == "Light" ? Brushes.Black : Brushes.White;
             element.StrokeThickness = 1.0;
             element.Fill = ApplicationSettingsManager.Current.ApplicationTheme == "Light" ? Brushes.White : Brushes.Black;
             element.Width = Width;
-            element.Height = num1 * _betweenLines + 2.0 * _betweenLines + 6.0;
+            element.Height = rows * _betweenLines + 2.0 * _betweenLines + 6.0;
             BlockCanvas.Children.Add(element);
             Canvas.SetLeft(element, leftPoint);
             Canvas.SetTop(element, 20.0);
@@ -145,7 +144,7 @@ namespace ElmeDor.Additional
             Text(leftPoint, 29.0, dv.Model, BlockCanvas, "Center");
             // A comma decimal separator is replaced with a dot, so the power shows the same way
             // under any culture.
-            Text(leftPoint, num1 * _betweenLines + 2.0 * _betweenLines + 11.0, dv.Power.ToString().Replace(",", ".") + " W", BlockCanvas, "Center");
+            Text(leftPoint, rows * _betweenLines + 2.0 * _betweenLines + 11.0, dv.Power.ToString().Replace(",", ".") + " W", BlockCanvas, "Center");
         }
         /// <summary>
         /// Text blocks are Width - 10 wide. For "Right" the text ends near x plus that width, and

@@ -116,15 +116,15 @@ namespace ElmeDor.Layers
             if (temp.Equals("Intercom"))
                 return 13;
             string[] layersFile = File.ReadAllLines(_layersPath);
-            List<string> unicLayers = layersFile.Distinct().ToList();
+            List<string> uniqueLayers = layersFile.Distinct().ToList();
             // Custom layers are numbered from 14 by their position among the distinct file lines,
             // so reordering or deleting lines renumbers them. For example, lines "Foo", "", "Bar",
             // "Foo" give Foo=14 and Bar=16, because the blank line still takes slot 15.
-            for (int i = 14; i < unicLayers.Count() + 14; i++)
+            for (int i = 14; i < uniqueLayers.Count() + 14; i++)
             {
                 try
                 {
-                    if (temp.Equals(unicLayers[i - 14]))
+                    if (temp.Equals(uniqueLayers[i - 14]))
                     {
                         return i;
                     }
