@@ -103,18 +103,18 @@ public partial class CreateDevice : Window
                 "Data Source=" + Path.Combine(_addressOfBases, "Parameters.sqlite3") + ";",
                 "SELECT * FROM Parameters",
                 "parameter");
-            Int32 c = 0;
-            foreach (string a in ParameterNamesList)
+            Int32 row = 0;
+            foreach (string parameterName in ParameterNamesList)
             {
                 // Each parameter row takes 30 px. For example, five parameters give 150 px plus 30
                 // px below, which is 180 px, and the minimum then raises it to 420.
                 MainCanvas.Height += 30;
-                var tempOutlineWidthBox = new ElmeDor.UserControls.ParameterValueSmall(a,
-                    FindValue(a, myDeviceParameters));
-                (MainCanvas.Children as AvaloniaList<Control>)!.Add(tempOutlineWidthBox);
-                Canvas.SetLeft(tempOutlineWidthBox, 20);
-                Canvas.SetTop(tempOutlineWidthBox, c * 30);
-                c++;
+                var parameter = new ElmeDor.UserControls.ParameterValueSmall(parameterName,
+                    FindValue(parameterName, myDeviceParameters));
+                (MainCanvas.Children as AvaloniaList<Control>)!.Add(parameter);
+                Canvas.SetLeft(parameter, 20);
+                Canvas.SetTop(parameter, row * 30);
+                row++;
             }
 
             MainCanvas.Height += 30;
@@ -233,8 +233,7 @@ public partial class CreateDevice : Window
             // Pooled SQLite connections can keep the database files open. Clearing the pools first
             // lets the shared file be deleted and overwritten below.
             SqliteConnection.ClearAllPools();
-            string tempNameOfSoft = "";
-            tempNameOfSoft = TextBox_ShortName.Text;
+            string tempNameOfSoft = TextBox_ShortName.Text;
 
             // A first copy only places the file. Only the overwrite branch below stamps the maker
             // name into the tables.

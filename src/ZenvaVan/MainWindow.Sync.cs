@@ -126,10 +126,9 @@ namespace ZenvaVan //BELDAVIO-Manager
         }
         public string getBaseName()
         {
-            string Database = "";
             // This throws when no catalogue is selected, because SelectedValue is null. The table
             // and device getters return an empty string instead.
-            Database = Listbox_Base.SelectedValue.ToString();
+            string Database = Listbox_Base.SelectedValue.ToString();
             return Database;
         }
 
@@ -196,19 +195,19 @@ namespace ZenvaVan //BELDAVIO-Manager
                     string FileDbName = "";
 
                     var list_of_files = System.IO.Directory.GetFiles(ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath());
-                    List<string> list_of_devices = new List<string>();
+                    List<string> list_of_databases = new List<string>();
                     for (int i = 0; i < list_of_files.Length; i++)
                     {
-                        list_of_devices.Add(Path.GetFileNameWithoutExtension(list_of_files[i]));
+                        list_of_databases.Add(Path.GetFileNameWithoutExtension(list_of_files[i]));
                     }
                     // Finds a shared file name that matches the catalogue name ignoring case. If
                     // several match, the last one listed wins. If none matches, FileDbName stays
                     // empty and the connection targets ".xml".
-                    foreach (var Devices in list_of_devices)
+                    foreach (var sharedDatabase in list_of_databases)
                     {
-                        if (BaseName.ToUpper().Equals(Devices.ToUpper()))
+                        if (BaseName.ToUpper().Equals(sharedDatabase.ToUpper()))
                         {
-                            FileDbName = Devices;
+                            FileDbName = sharedDatabase;
                         }
                     }
 

@@ -797,8 +797,7 @@ namespace ZenvaVan
 
         public string getBaseName()
         {
-            string BaseName = "";
-            BaseName = Listbox_Base.SelectedValue.ToString();
+            string BaseName = Listbox_Base.SelectedValue.ToString();
             return BaseName;
         }
 
@@ -1302,8 +1301,7 @@ namespace ZenvaVan
             //Копируем все что есть в базах на сетевой диск
             for (int i = 0; i < Listbox_Base.Items.Count; i++)
             {
-                string Database = "";
-                Database = Listbox_Base.Items.GetAt(i).ToString();
+                string Database = Listbox_Base.Items.GetAt(i).ToString();
                 if (!File.Exists($@"{ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml"))
                 {
                     File.Copy($@"{_addressOfBases}/{Database}.xml", $@"{ApplicationSettingsManager.Current.GetCurrentSharedDatabasePath()}/{Database}.xml");
