@@ -276,9 +276,8 @@ public partial class MainWindow : Window
     }
 
 	/// <summary>
-	/// Returns the value of the first row whose ParameterForeign equals the name. It returns "0"
-	/// only when parameters is empty; otherwise an unmatched name gets the Value of a new
-	/// Parameter.
+	/// Returns the value of the first row whose ParameterForeign equals the name, or "0" when no
+	/// row matches.
 	/// </summary>
 	private string FindValue(string parameter, List<Parameter> parameters)
 	{
@@ -288,12 +287,12 @@ public partial class MainWindow : Window
 		if (parameters.Count > 0)
 		{
 			//Find Parameters with specific foreign key(should be only one)
-			List<Parameter> parameter_Find1 = parameters.Where(x => x.ParameterForeign == parameter).ToList();
+			List<Parameter> matchingParameters = parameters.Where(x => x.ParameterForeign == parameter).ToList();
 			//If count ol parameters with the specific foreign key more than 0
-			if (parameter_Find1.Count > 0)
+			if (matchingParameters.Count > 0)
 			{
 				//Get the first one
-				parameter_Find = parameter_Find1.First();
+				parameter_Find = matchingParameters.First();
 			}
             
         }
