@@ -38,6 +38,9 @@ namespace ZenvaVan
             { Comment_TextBox.Text = "No comments"; }
         }
         private double inchValue = 25.4;
+        // The stored device when its sizes are shown in rounded inches; a size left as shown keeps
+        // the millimetres it had.
+        private Device _shownInInches;
         private static bool _updatingNumericText;
         private bool initial;
         private bool _optionsExists;
@@ -90,6 +93,7 @@ namespace ZenvaVan
                 TextBox_ShortName.Text = dv.Manufacturer;
                 TextBox_ShortModel.Text = dv.Model;
                 TextBox_Sysname.Text = dv.Sysname;
+                _shownInInches = inches ? dv : null;
                 TextBox_Width.Text = inches ? ToInches(dv.Width, mmToInchValue) : dv.Width;
                 TextBox_Height.Text = inches ? ToInches(dv.Height, anotherMmToInchValue) : dv.Height;
                 TextBox_Depth.Text = inches ? ToInches(dv.Depth, mmToInchValue) : dv.Depth;
@@ -111,6 +115,9 @@ namespace ZenvaVan
 
         private static string ToInches(string mm, double factor) =>
             Math.Round(ElmeDor.HardOptions.GetDouble(mm ?? "0", 0) * factor, 2).ToString(CultureInfo.InvariantCulture);
+
+        private string UnchangedSize(TextBox box, string mm, double factor) =>
+            _shownInInches != null && box.Text == ToInches(mm, factor) ? mm : null;
 
         /// <summary>
         /// The device as the form describes it, sizes in millimetres; the connector strings are
@@ -310,6 +317,7 @@ namespace ZenvaVan
         }
         private string getWidth()
         {
+            if (UnchangedSize(TextBox_Width, _shownInInches?.Width, mmToInchValue) is string width) return width;
             // In inch mode a width of exactly "19" maps to 483 rather than being multiplied by
             // inchValue; any other text, such as "19.0", takes the multiplied path.
             if (Inches_RBTN.IsChecked == true & TextBox_Width.Text == "19")
@@ -329,6 +337,7 @@ namespace ZenvaVan
         }
         private string getHeight()
         {
+            if (UnchangedSize(TextBox_Height, _shownInInches?.Height, anotherMmToInchValue) is string height) return height;
             // Height uses its own factor, anotherInchValue, unlike width and depth, and is keyed
             // on the metric button rather than the inch button.
             if (Metric_RBTN.IsChecked == true)
@@ -339,6 +348,7 @@ namespace ZenvaVan
         }
         private string getDepth()
         {
+            if (UnchangedSize(TextBox_Depth, _shownInInches?.Depth, mmToInchValue) is string depth) return depth;
             if (Inches_RBTN.IsChecked == true)
             {
                 return (Convert.ToDouble(TextBox_Depth.Text, CultureInfo.InvariantCulture) * inchValue).ToString().Replace(",", ".");

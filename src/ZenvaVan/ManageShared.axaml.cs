@@ -80,6 +80,9 @@ public partial class ManageShared : Window
         {
             if (ListBox_BELDAVIO_Bases.SelectedIndex == -1)
             { ListBox_BELDAVIO_Bases.SelectedIndex = 0; }
+            // While a removal is changing the list the index above does not take; the delete
+            // selects the first database again once it is done.
+            if (ListBox_BELDAVIO_Bases.SelectedValue == null) return;
             Database = ListBox_BELDAVIO_Bases.SelectedValue.ToString();
             FillDataComboBases(Database, ListBox_BELDAVIO_Tables);
             // Selects the first table so the delete button has a target after switching database.
@@ -114,6 +117,7 @@ public partial class ManageShared : Window
             var bases = ListBox_BELDAVIO_Bases.ItemsSource;
             ListBox_BELDAVIO_Bases.ItemsSource = null;
             ListBox_BELDAVIO_Bases.ItemsSource = bases;
+            ListBox_BELDAVIO_Bases.SelectedIndex = 0;
         }
         var tables = ListBox_BELDAVIO_Tables.ItemsSource;
         ListBox_BELDAVIO_Tables.ItemsSource = null;

@@ -110,6 +110,7 @@ public class CreateDeviceTests : UiTest
         ApplicationSettingsManager.Current.SystemSettings = "Metric";
         Assert.Equal(304.8, double.Parse(Dm.Scalar(Dm.Db("Acme"), "SELECT Depth FROM Switchers WHERE Model='SW 8'"), System.Globalization.CultureInfo.InvariantCulture), 3);
         Assert.Equal(88, double.Parse(Dm.Scalar(Dm.Db("Acme"), "SELECT Height FROM Switchers WHERE Model='SW 8'"), System.Globalization.CultureInfo.InvariantCulture), 3);
+        Assert.Equal("483", Dm.Scalar(Dm.Db("Acme"), "SELECT Width FROM Switchers WHERE Model='SW 8'"));
         cd.Close();
     }
 

@@ -238,10 +238,18 @@ public class DeviceEditTests : UiTest
         mw.Press("Synchronize parameters and kits");
         Ui.Answer("parameter synchronization has been successfully completed");
         mw.AddDatabase("Zeta");
+        mw.AddTable("Amps");
         mw.Press("Synchronize");
         Ui.Answer("synchronization of all databases and parameters was successful");
         Assert.True(File.Exists(Path.Combine(Dm.Shared, "Zeta.xml")));
         Assert.True(File.Exists(Path.Combine(Dm.Shared, "Parameters.sqlite3")));
+        mw.Press("Manage Shared Folder");
+        var shared = Ui.WaitFor<ManageShared>();
+        shared.Select("ListBox_BELDAVIO_Bases", "Acme");
+        Ui.Click(shared.Get<Button>("BTN_Delete"));
+        Ui.Answer("Acme was removed successfully");
+        Assert.Equal(new[] { "Zeta" }, shared.Items("ListBox_BELDAVIO_Bases"));
+        Assert.Equal(new[] { "Amps" }, shared.Items("ListBox_BELDAVIO_Tables"));
     }
 
     [AvaloniaFact]

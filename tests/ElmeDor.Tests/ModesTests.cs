@@ -91,6 +91,14 @@ public class ModesTests : UiTest
 
         var grid = w.Get<DataGrid>("AssignmentsDatagrid");
         grid.SelectedIndex = 0;
+        Menu(grid, "Edit");
+        var edit = Ui.WaitFor<AddEditEquipmentAssignment>();
+        edit.Get<TextBox>("QuantityTextBox").Text = "6";
+        Ui.Click(edit.Get<Button>("SubmitBTN"));
+        Ui.Answer("Do you want to update it?", "Yes");
+        Ui.Settle();
+        Assert.Equal("Audio Mixer 6, Video Camera 3, Video Mixer 2", Dm.Scalar(Dm.Parameters, "SELECT group_concat(Family || ' ' || Description || ' ' || Quantity, ', ') FROM (SELECT * FROM EquipmentAssignments ORDER BY Family, Description)"));
+        grid.SelectedIndex = 0;
         Menu(grid, "Delete");
         Ui.Answer("delete selected items", "Yes");
         Ui.Settle();
@@ -136,6 +144,20 @@ public class ModesTests : UiTest
         Ui.MouseClick(w.Tip("Import from Excel"));
         Ui.Answer("Import completed successfully.");
         Assert.Equal("1", Dm.Scalar(Dm.Parameters, "SELECT count(*) FROM Assignments"));
+
+        w.Press("Add assignment");
+        add = Ui.WaitFor<AddEditDeviceAssignment>();
+        add.Get<TextBox>("ManufacturerTextBox").Text = "Acme";
+        add.Get<TextBox>("ModelTextBox").Text = "SW 8";
+        add.Get<TextBox>("DescriptionTextBox").Text = "Spot";
+        Ui.Click(add.Get<Button>("SubmitBTN"));
+        Ui.Settle();
+        var grid = w.Get<DataGrid>("AssignmentsDatagrid");
+        grid.SelectedItem = grid.ItemsSource.Cast<DeviceAssignments.Assignment>().First(a => a.Description == "");
+        Menu(grid, "Delete");
+        Ui.Answer("delete selected items", "Yes");
+        Ui.Settle();
+        Assert.Equal("Spot", Dm.Scalar(Dm.Parameters, "SELECT group_concat(Description) FROM Assignments"));
     }
 
     [AvaloniaFact]

@@ -16,6 +16,7 @@ public partial class AddEditEquipmentAssignment : Window
     private string originalManufacturer = null;
     private string originalModel = null;
     private string originalDescription = null;
+    private string originalFamily = null;
     private string originalQuantity = null;
 
     /// <summary>
@@ -87,6 +88,7 @@ public partial class AddEditEquipmentAssignment : Window
         FamilyComboBox.ItemsSource = familiesList;
         FamilyComboBox.SelectedItem = assignment.Family;
         originalDescription = assignment.Description;
+        originalFamily = assignment.Family;
         // Kept separately from the text boxes so the lookup and update can find the row as it was
         // loaded, even after the user edits the fields.
         originalQuantity = assignment.Quantity;
@@ -161,17 +163,18 @@ public partial class AddEditEquipmentAssignment : Window
             {
                 connection.Open();
 
-                // Counts the rows that still match the original description and quantity. The
-                // result is a row count, not an id. When adding, both originals are null and bind
-                // as DBNull, and `= NULL` is never true in SQL, so the count is 0.
+                // Counts the rows that still match the original family, description and quantity.
+                // The result is a row count, not an id. When adding, the originals are null and
+                // bind as DBNull, and `= NULL` is never true in SQL, so the count is 0.
                 string findQuery = @"
 SELECT COUNT(*) FROM EquipmentAssignments
-WHERE Description = @Description AND Quantity = @Quantity;";
+WHERE Family = @Family AND Description = @Description AND Quantity = @Quantity;";
 
                 int? existingId = null;
 
                 using (var findCmd = new SqliteCommand(findQuery, connection))
                 {
+                    findCmd.Parameters.AddWithValue("@Family", (object?)originalFamily ?? DBNull.Value);
                     findCmd.Parameters.AddWithValue("@Description", (object?)originalDescription ?? DBNull.Value);
                     findCmd.Parameters.AddWithValue("@Quantity", (object?)originalQuantity ?? DBNull.Value);
 
@@ -198,18 +201,19 @@ WHERE Description = @Description AND Quantity = @Quantity;";
 
                     if (await result == MessageBox.MessageBoxResult.Yes)
                     {
-                        // Rewrites every row that shares the original description and quantity,
-                        // not just one.
+                        // Rewrites every row that shares the original family, description and
+                        // quantity, not just one.
                         string updateQuery = @"
 UPDATE EquipmentAssignments 
 SET Description = @Description, Family = @Family, Quantity = @Quantity
-WHERE Description = @OldDescription AND Quantity = @OldQuantity;";
+WHERE Family = @OldFamily AND Description = @OldDescription AND Quantity = @OldQuantity;";
 
                         using (var updateCmd = new SqliteCommand(updateQuery, connection))
                         {
                             updateCmd.Parameters.AddWithValue("@Description", description);
                             updateCmd.Parameters.AddWithValue("@Family", family);
                             updateCmd.Parameters.AddWithValue("@Quantity", quantity);
+                            updateCmd.Parameters.AddWithValue("@OldFamily", (object?)originalFamily ?? DBNull.Value);
                             updateCmd.Parameters.AddWithValue("@OldDescription", (object?)originalDescription ?? DBNull.Value);
                             updateCmd.Parameters.AddWithValue("@OldQuantity", (object?)originalQuantity ?? DBNull.Value);
                             updateCmd.ExecuteNonQuery();

@@ -281,11 +281,11 @@ public partial class DeviceAssignments : Window
                         // the transaction is disposed without Commit and no row is removed.
                         using (var transaction = connection.BeginTransaction())
                         {
-                            // Rows are matched on Manufacturer and Model only. Every row sharing
-                            // that pair is removed, whatever its Family or Description.
+                            // Rows are matched on Manufacturer, Model and Description, the values
+                            // that keep rows apart when they are added.
                             string deleteQuery = @"
                     DELETE FROM Assignments 
-                    WHERE Manufacturer = @Manufacturer AND Model = @Model;";
+                    WHERE Manufacturer = @Manufacturer AND Model = @Model AND Description = @Description;";
 
                             using (var command = new SqliteCommand(deleteQuery, connection, transaction))
                             {
@@ -296,6 +296,7 @@ public partial class DeviceAssignments : Window
                                     command.Parameters.Clear();
                                     command.Parameters.AddWithValue("@Manufacturer", item.Manufacturer);
                                     command.Parameters.AddWithValue("@Model", item.Model);
+                                    command.Parameters.AddWithValue("@Description", item.Description ?? "");
 
                                     command.ExecuteNonQuery();
                                 }
